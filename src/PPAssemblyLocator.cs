@@ -1,0 +1,6 @@
+using UnityEngine;
+
+//Script to pack into the asset bundle to locate its assembly
+public class PPAssemblyLocator : MonoBehaviour
+{
+}

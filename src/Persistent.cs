@@ -1,0 +1,27 @@
+using UnityEngine;
+
+public class Persistent : MonoBehaviour
+{
+    public void Awake()
+	{
+		DontDestroyOnLoad(gameObject);
+		// Only children present during Awake are flagged; ones added later are not.
+		SpriteText[] stxts = GetComponentsInChildren<SpriteText>();
+		foreach(SpriteText st in stxts)
+		{
+			st.Persistent = true;
+		}
+		
+		var uiSlider = GetComponentsInChildren<UIProgressBar>();
+        foreach (var us in uiSlider)
+        {
+            us.persistent = true;
+        }
+        
+        var uiButton = GetComponentsInChildren<UIButton>();
+        foreach (UIButton ut in uiButton)
+        {
+            ut.persistent = true;
+        }
+	}
+}
