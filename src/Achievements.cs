@@ -5,6 +5,8 @@ using System.Reflection;
 [AddComponentMenu("Achievements/Achievements")]
 public class Achievements : MonoBehaviour
 {
+    public enum eID { NO_BLOCKS }
+
     public GameObject m_AchievementsPrefab;
 
     /// <summary>

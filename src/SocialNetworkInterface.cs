@@ -10,6 +10,13 @@ using UnityEngine;
 /// </summary>
 public class SocialNetworkInterface : MonoBehaviour
 {
+	/// Ids of the wall-post templates.
+	public static class PostType
+	{
+		public const int LEVEL_COMPLETED = 0;
+		public const int WORLD_COMPLETED = 1;
+	}
+
 	public class WallPost
 	{
 		public int ID;

@@ -1,0 +1,80 @@
+using UnityEngine;
+using System.Collections;
+using System;
+using System.Collections.Generic;
+
+/// <summary>
+/// The one registry that every Messenger class shares.
+/// </summary>
+public static class MessengerInternal {
+    /// Key: the object and the hash of the event name; value: that object's listener.
+    public static Dictionary<KeyValuePair<GameObject, int>, Delegate> s_EventRegistry = new Dictionary<KeyValuePair<GameObject, int>, Delegate>();
+
+    /// Quietly overwrites any listener already there.
+    public static void OnListenerAdding(KeyValuePair<GameObject, int> Key, Delegate Handler) {
+        s_EventRegistry[Key] = Handler;
+    }
+
+    public static void OnListenerRemoving(KeyValuePair<GameObject, int> Key, Delegate Handler) {
+        Delegate d;
+        if (s_EventRegistry.TryGetValue(Key, out d) && d == Handler) {
+            s_EventRegistry.Remove(Key);
+        }
+    }
+
+    /// Every listener registered under the name on any object, copied so that listeners may
+    /// add or remove themselves while the broadcast runs.
+    public static void OnBroadcastToAll(string EventName, ref ArrayList AllHandlers) {
+        int Hash = EventName.GetHashCode();
+        AllHandlers = new ArrayList();
+        foreach (KeyValuePair<KeyValuePair<GameObject, int>, Delegate> Entry in s_EventRegistry) {
+            if (Entry.Key.Value == Hash) {
+                AllHandlers.Add(Entry.Value);
+            }
+        }
+    }
+}
+
+/// <summary>
+/// 0 Parameter Messenger, with the same rules as the generic ones.
+/// </summary>
+public static class Messenger {
+    public static void AddListener(GameObject GameObject, string EventName, Callback Handler) {
+        MessengerInternal.OnListenerAdding(new KeyValuePair<GameObject, int>(GameObject, EventName.GetHashCode()), Handler);
+    }
+
+    public static void RemoveListener(GameObject GameObject, string EventName, Callback Handler) {
+        MessengerInternal.OnListenerRemoving(new KeyValuePair<GameObject, int>(GameObject, EventName.GetHashCode()), Handler);
+    }
+
+    public static bool Broadcast(GameObject GameObject, string EventName, bool IgnoreChildren = false) {
+        bool Result = false;
+        Delegate d;
+        if (MessengerInternal.s_EventRegistry.TryGetValue(new KeyValuePair<GameObject, int>(GameObject, EventName.GetHashCode()), out d)) {
+            Callback callback = d as Callback;
+            if (callback == null) {
+                throw new Exception(String.Format("Broadcasting message {0} but listeners have a different signature than the broadcaster.", EventName.GetHashCode()));
+            }
+            callback();
+            Result = true;
+        }
+        if (!IgnoreChildren) {
+            foreach (Transform child in GameObject.transform) {
+                Broadcast(child.gameObject, EventName, false);
+            }
+        }
+        return Result;
+    }
+
+    public static bool BroadcastToAllListeners(string EventName) {
+        ArrayList AllHandlers = null;
+        MessengerInternal.OnBroadcastToAll(EventName, ref AllHandlers);
+        if (AllHandlers == null) {
+            return false;
+        }
+        foreach (Callback After_Callback in AllHandlers) {
+            After_Callback();
+        }
+        return true;
+    }
+}

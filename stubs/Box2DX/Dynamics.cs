@@ -1,0 +1,264 @@
+// Stand-in for the Box2DX 2D physics library, written from the game's calls: World, Body, BodyDef, MassData, contact listener.
+using System.Collections.Generic;
+using Box2DX.Common;
+using Box2DX.Collision;
+
+namespace Box2DX.Dynamics
+{
+    public struct MassData
+    {
+        public float Mass;
+        public float I;
+    }
+
+    public class BodyDef
+    {
+        public MassData MassData;
+        public Vec2 Position;
+        public float Angle;
+    }
+
+    public class ContactPoint
+    {
+        public Shape Shape1;
+        public Shape Shape2;
+    }
+
+    public abstract class ContactListener
+    {
+        public virtual void Add(ContactPoint point) { }
+        public virtual void Persist(ContactPoint point) { }
+    }
+
+    // A rigid body; its mass centre is its origin. Mass 0 makes it static.
+    public class Body
+    {
+        internal World m_World;
+        internal Vec2 m_Position, m_Velocity, m_Force;
+        internal float m_Angle, m_AngularVelocity, m_Torque;
+        internal float m_Mass, m_I, m_InvMass, m_InvI;
+        private Shape m_ShapeList;
+        private object m_UserData;
+
+        internal Body(BodyDef def, World world)
+        {
+            m_World = world;
+            m_Position = def.Position;
+            m_Angle = def.Angle;
+            SetMass(def.MassData);
+        }
+
+        // New shapes go to the end of the list, so GetShapeList gives the first one created.
+        public Shape CreateShape(ShapeDef def)
+        {
+            Shape NewShape = def.Create();
+            NewShape.m_Body = this;
+            NewShape.m_Density = def.Density;
+            NewShape.m_Friction = def.Friction;
+            NewShape.m_Restitution = def.Restitution;
+            NewShape.m_Sensor = def.IsSensor;
+            if (null == m_ShapeList) m_ShapeList = NewShape;
+            else
+            {
+                Shape Last = m_ShapeList;
+                while (null != Last.m_Next) Last = Last.m_Next;
+                Last.m_Next = NewShape;
+            }
+            return NewShape;
+        }
+
+        public Shape GetShapeList() { return m_ShapeList; }
+
+        // Mass and inertia from the shapes' densities and areas.
+        public void SetMassFromShapes()
+        {
+            MassData Data = new MassData();
+            for (Shape s = m_ShapeList; null != s; s = s.m_Next)
+            {
+                float Mass, Inertia;
+                s.ComputeMass(out Mass, out Inertia);
+                Data.Mass += Mass;
+                Data.I += Inertia;
+            }
+            SetMass(Data);
+        }
+
+        public void SetMass(MassData data)
+        {
+            m_Mass = data.Mass > 0f ? data.Mass : 0f;
+            m_I = data.I > 0f ? data.I : 0f;
+            m_InvMass = m_Mass > 0f ? 1f / m_Mass : 0f;
+            m_InvI = m_Mass > 0f && m_I > 0f ? 1f / m_I : 0f;
+            if (0f == m_Mass)
+            {
+                m_Velocity = m_Force = Vec2.Zero;
+                m_AngularVelocity = m_Torque = 0f;
+            }
+        }
+
+        public float GetMass() { return m_Mass; }
+        public float GetInertia() { return m_I; }
+
+        public void ApplyForce(Vec2 force, Vec2 point)
+        {
+            if (0f == m_InvMass) return;
+            m_Force += force;
+            m_Torque += Cross(point - GetWorldCenter(), force);
+        }
+
+        public void ApplyImpulse(Vec2 impulse, Vec2 point)
+        {
+            if (0f == m_InvMass) return;
+            m_Velocity += m_InvMass * impulse;
+            m_AngularVelocity += m_InvI * Cross(point - GetWorldCenter(), impulse);
+        }
+
+        public Vec2 GetLinearVelocity() { return m_Velocity; }
+        public void SetLinearVelocity(Vec2 v) { m_Velocity = v; }
+        public float GetAngularVelocity() { return m_AngularVelocity; }
+        public void SetAngularVelocity(float w) { m_AngularVelocity = w; }
+
+        public Vec2 GetPosition() { return m_Position; }
+        public float GetAngle() { return m_Angle; }
+        public XForm GetXForm() { return new XForm(m_Position, m_Angle); }
+
+        public void SetXForm(Vec2 position, float angle)
+        {
+            m_Position = position;
+            m_Angle = angle;
+        }
+
+        public Vec2 GetWorldPoint(Vec2 localPoint) { return Common.Math.Mul(GetXForm(), localPoint); }
+        public Vec2 GetWorldCenter() { return m_Position; }
+
+        public void SetUserData(object data) { m_UserData = data; }
+        public object GetUserData() { return m_UserData; }
+
+        private static float Cross(Vec2 a, Vec2 b) { return a.X * b.Y - a.Y * b.X; }
+    }
+
+    public class World
+    {
+        // Below this approach speed a contact does not bounce, so resting bodies settle.
+        private const float BounceThreshold = 1f;
+
+        private AABB m_Bounds;
+        private Vec2 m_Gravity;
+        private ContactListener m_Listener;
+        private List<Body> m_Bodies = new List<Body>();
+        private HashSet<(Shape, Shape)> m_Touching = new HashSet<(Shape, Shape)>();
+
+        // doSleep is taken but there is no sleeping.
+        public World(AABB worldAABB, Vec2 gravity, bool doSleep)
+        {
+            m_Bounds = worldAABB;
+            m_Gravity = gravity;
+        }
+
+        public void SetContactListener(ContactListener listener) { m_Listener = listener; }
+
+        public Body CreateBody(BodyDef def)
+        {
+            Body NewBody = new Body(def, this);
+            m_Bodies.Add(NewBody);
+            return NewBody;
+        }
+
+        public void DestroyBody(Body body)
+        {
+            if (body.m_World != this) return;
+            body.m_World = null;
+            m_Bodies.Remove(body);
+            m_Touching.RemoveWhere(pair => pair.Item1.GetBody() == body || pair.Item2.GetBody() == body);
+        }
+
+        // Bodies outside the world bounds are frozen: not moved and not collided.
+        private bool InBounds(Body b)
+        {
+            Vec2 p = b.m_Position;
+            return p.X >= m_Bounds.LowerBound.X && p.Y >= m_Bounds.LowerBound.Y && p.X <= m_Bounds.UpperBound.X && p.Y <= m_Bounds.UpperBound.Y;
+        }
+
+        // Moves the dynamic bodies, then finds touching shapes of different bodies (at least one dynamic),
+        // separates and bounces non-sensor pairs, and reports new (Add) and lasting (Persist) contacts.
+        public void Step(float dt, int velocityIterations, int positionIterations)
+        {
+            List<Body> Bodies = new List<Body>();
+            foreach (Body b in m_Bodies) if (InBounds(b)) Bodies.Add(b);
+
+            foreach (Body b in Bodies)
+            {
+                if (0f == b.m_InvMass) continue;
+                b.m_Velocity += dt * (m_Gravity + b.m_InvMass * b.m_Force);
+                b.m_AngularVelocity += dt * b.m_InvI * b.m_Torque;
+                b.m_Position += dt * b.m_Velocity;
+                b.m_Angle += dt * b.m_AngularVelocity;
+                b.m_Force = Vec2.Zero;
+                b.m_Torque = 0f;
+            }
+
+            HashSet<(Shape, Shape)> Touching = new HashSet<(Shape, Shape)>();
+            List<ContactPoint> Added = new List<ContactPoint>(), Persisted = new List<ContactPoint>();
+            for (int i = 0; i < Bodies.Count; ++i)
+            {
+                for (int j = i + 1; j < Bodies.Count; ++j)
+                {
+                    Body b1 = Bodies[i], b2 = Bodies[j];
+                    if (0f == b1.m_InvMass && 0f == b2.m_InvMass) continue;
+                    for (Shape s1 = b1.GetShapeList(); null != s1; s1 = s1.GetNext())
+                    {
+                        for (Shape s2 = b2.GetShapeList(); null != s2; s2 = s2.GetNext())
+                        {
+                            Vec2 Normal, Point;
+                            float Separation;
+                            if (!Collide.Test(s1, b1.GetXForm(), s2, b2.GetXForm(), out Normal, out Separation, out Point)) continue;
+
+                            if (!s1.IsSensor && !s2.IsSensor) Resolve(s1, s2, Normal, Separation);
+
+                            ContactPoint Contact = new ContactPoint();
+                            Contact.Shape1 = s1;
+                            Contact.Shape2 = s2;
+                            Touching.Add((s1, s2));
+                            (m_Touching.Contains((s1, s2)) ? Persisted : Added).Add(Contact);
+                        }
+                    }
+                }
+            }
+            m_Touching = Touching;
+
+            if (null == m_Listener) return;
+            // A callback may destroy bodies; their later contacts are skipped.
+            foreach (ContactPoint c in Added) if (Alive(c)) m_Listener.Add(c);
+            foreach (ContactPoint c in Persisted) if (Alive(c)) m_Listener.Persist(c);
+        }
+
+        private bool Alive(ContactPoint c)
+        {
+            return c.Shape1.GetBody().m_World == this && c.Shape2.GetBody().m_World == this;
+        }
+
+        // Pushes the bodies apart along the normal (by inverse mass) and applies a bounce impulse with the larger
+        // restitution of the two shapes, plus Coulomb friction with the geometric mean of their frictions.
+        private static void Resolve(Shape s1, Shape s2, Vec2 n, float separation)
+        {
+            Body b1 = s1.GetBody(), b2 = s2.GetBody();
+            float InvSum = b1.m_InvMass + b2.m_InvMass;
+            b1.m_Position += (separation * b1.m_InvMass / InvSum) * n;
+            b2.m_Position += (-separation * b2.m_InvMass / InvSum) * n;
+
+            Vec2 Relative = b2.m_Velocity - b1.m_Velocity;
+            float vn = Vec2.Dot(Relative, n);
+            if (vn >= 0f) return;
+            float Restitution = -vn > BounceThreshold ? System.Math.Max(s1.m_Restitution, s2.m_Restitution) : 0f;
+            float jn = -(1f + Restitution) * vn / InvSum;
+
+            Vec2 t = new Vec2(-n.Y, n.X);
+            float Friction = (float)System.Math.Sqrt(s1.m_Friction * s2.m_Friction);
+            float jt = System.Math.Clamp(-Vec2.Dot(Relative, t) / InvSum, -Friction * jn, Friction * jn);
+
+            Vec2 Impulse = jn * n + jt * t;
+            b1.m_Velocity -= b1.m_InvMass * Impulse;
+            b2.m_Velocity += b2.m_InvMass * Impulse;
+        }
+    }
+}

@@ -1,0 +1,169 @@
+// Stand-in for the EZ GUI library, written from the game's calls: panels, the panel manager and transitions.
+using System.Collections.Generic;
+using UnityEngine;
+
+public class EZTransition
+{
+	public class AnimParams
+	{
+		public float duration = 0.5f;
+	}
+
+	public AnimParams[] animParams = new AnimParams[] { new AnimParams() };
+}
+
+public class UIPanelBase : MonoBehaviour
+{
+	public delegate void TransitionCompleteDelegate(UIPanelBase panel, EZTransition transition);
+
+	public int index;
+	// One transition per UIPanelManager.SHOW_MODE.
+	public EZTransition[] transitions = new EZTransition[] { new EZTransition(), new EZTransition(), new EZTransition(), new EZTransition() };
+
+	List<TransitionCompleteDelegate> m_TempDelegates = new List<TransitionCompleteDelegate>();
+
+	public EZTransition GetTransition(UIPanelManager.SHOW_MODE mode)
+	{
+		return transitions[(int)mode];
+	}
+
+	public void AddTempTransitionDelegate(TransitionCompleteDelegate del)
+	{
+		m_TempDelegates.Add(del);
+	}
+
+	// Activates the panel's object tree, then runs the temporary delegates once.
+	public virtual void BringIn()
+	{
+		gameObject.SetActiveRecursively(true);
+		RunTempDelegates(GetTransition(UIPanelManager.SHOW_MODE.BringInForward));
+	}
+
+	// Deactivates the panel's object tree, then runs the temporary delegates once.
+	public virtual void Dismiss()
+	{
+		gameObject.SetActiveRecursively(false);
+		RunTempDelegates(GetTransition(UIPanelManager.SHOW_MODE.DismissForward));
+	}
+
+	void RunTempDelegates(EZTransition transition)
+	{
+		TransitionCompleteDelegate[] dels = m_TempDelegates.ToArray();
+		m_TempDelegates.Clear();
+		foreach (TransitionCompleteDelegate d in dels)
+			d(this, transition);
+	}
+}
+
+public class UIPanel : UIPanelBase
+{
+}
+
+// Shows one of its panels at a time; its panels are the UIPanelBase components of its child objects.
+public class UIPanelManager : MonoBehaviour
+{
+	public enum SHOW_MODE { BringInForward, BringInBack, DismissForward, DismissBack }
+	public enum MENU_DIRECTION { Forwards, Backwards, UNSPECIFIED }
+
+	UIPanelBase m_Current;
+	List<UIPanelBase> m_History = new List<UIPanelBase>();
+
+	public UIPanelBase CurrentPanel
+	{
+		get { return m_Current; }
+	}
+
+	// At start the first active child panel becomes the current one and the other child panels are deactivated.
+	void Start()
+	{
+		foreach (UIPanelBase p in Panels())
+		{
+			if (m_Current == null && p.gameObject.active)
+				m_Current = p;
+			else if (p != m_Current && p.gameObject.active)
+				p.gameObject.SetActiveRecursively(false);
+		}
+	}
+
+	List<UIPanelBase> Panels()
+	{
+		List<UIPanelBase> list = new List<UIPanelBase>();
+		foreach (Transform t in transform)
+		{
+			UIPanelBase p = t.GetComponent<UIPanelBase>();
+			if (p != null)
+				list.Add(p);
+		}
+		return list;
+	}
+
+	public void AddChild(GameObject child)
+	{
+		if (child.transform.parent != transform)
+			child.transform.parent = transform;
+	}
+
+	public void BringIn(int panelIndex, MENU_DIRECTION dir = MENU_DIRECTION.UNSPECIFIED)
+	{
+		foreach (UIPanelBase p in Panels())
+		{
+			if (p.index == panelIndex)
+			{
+				BringIn(p, dir);
+				return;
+			}
+		}
+		Debug.LogWarning("UIPanelManager " + name + ": no panel with index " + panelIndex);
+	}
+
+	public void BringIn(string panelName, MENU_DIRECTION dir = MENU_DIRECTION.UNSPECIFIED)
+	{
+		foreach (UIPanelBase p in Panels())
+		{
+			if (p.name == panelName)
+			{
+				BringIn(p, dir);
+				return;
+			}
+		}
+		Debug.LogWarning("UIPanelManager " + name + ": no panel named " + panelName);
+	}
+
+	// Dismisses the current panel (remembered for MoveBack) and brings in the given one.
+	public void BringIn(UIPanelBase panel, MENU_DIRECTION dir = MENU_DIRECTION.UNSPECIFIED)
+	{
+		if (panel == null)
+			return;
+		if (m_Current != null && m_Current != panel)
+		{
+			m_History.Add(m_Current);
+			m_Current.Dismiss();
+		}
+		m_Current = panel;
+		panel.BringIn();
+	}
+
+	public void Dismiss(MENU_DIRECTION dir = MENU_DIRECTION.UNSPECIFIED)
+	{
+		if (m_Current == null)
+			return;
+		UIPanelBase p = m_Current;
+		m_Current = null;
+		p.Dismiss();
+	}
+
+	// Goes back to the panel shown before the current one; false when there is none.
+	public bool MoveBack()
+	{
+		if (m_History.Count == 0)
+			return false;
+		UIPanelBase prev = m_History[m_History.Count - 1];
+		m_History.RemoveAt(m_History.Count - 1);
+		if (m_Current != null)
+			m_Current.Dismiss();
+		m_Current = prev;
+		if (prev != null)
+			prev.BringIn();
+		return true;
+	}
+}

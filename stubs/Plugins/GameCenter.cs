@@ -1,0 +1,35 @@
+// Stand-in for the iOS Game Center plugin (GameCenterBinding, GameCenterManager and their types), written from the game's calls.
+// The player is not signed in, so requests send nothing back; the binding records the calls it gets.
+using System;
+using System.Collections.Generic;
+
+public enum GameCenterLeaderboardTimeScope
+{
+	AllTime
+}
+
+public class GameCenterAchievement
+{
+	public string identifier;
+}
+
+public class GameCenterAchievementMetadata
+{
+	public string identifier;
+}
+
+public static class GameCenterManager
+{
+	public static event Action playerAuthenticated;
+
+	public static event Action<List<GameCenterAchievementMetadata>> achievementMetadataLoaded;
+}
+
+public static class GameCenterBinding
+{
+	public static readonly List<string> calls = new List<string>();
+
+	public static void retrieveAchievementMetadata() { calls.Add("retrieveAchievementMetadata"); }
+
+	public static void getAchievements() { calls.Add("getAchievements"); }
+}

@@ -1,0 +1,39 @@
+// Base of the tests: a fresh engine, an empty Messenger registry and a temporary data folder for each test.
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public abstract class GameTest : IDisposable
+{
+	readonly string m_DataFolder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+
+	protected GameTest()
+	{
+		Engine.Reset(m_DataFolder);
+		MessengerInternal.s_EventRegistry.Clear();
+		MakeSingleton._LoadedSingletons.Clear();
+	}
+
+	public void Dispose()
+	{
+		Engine.Reset(m_DataFolder);
+		if (Directory.Exists(m_DataFolder)) Directory.Delete(m_DataFolder, true);
+	}
+
+	/// A listener on its own object that counts a plain message.
+	protected static Func<int> Count(string eventName)
+	{
+		int count = 0;
+		Messenger.AddListener(new GameObject("probe-" + eventName), eventName, () => count++);
+		return () => count;
+	}
+
+	protected static T Ask<T>(string eventName, T start = default(T))
+	{
+		Messenger<T>.BroadcastToAllListeners(eventName, ref start);
+		return start;
+	}
+}
