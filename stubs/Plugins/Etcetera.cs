@@ -1,6 +1,8 @@
 // Stand-in for the Android Etcetera plugin's alerts (EtceteraAndroid, EtceteraAndroidManager), written from the game's calls.
 // showAlert records the alert; the host presses one of its buttons with PressAlertButton.
+// Engine.Reset clears what they hold (accounts, records, event handlers), as a new run of the app would.
 using System;
+using UnityEngine;
 
 public static class EtceteraAndroid
 {
@@ -15,6 +17,8 @@ public static class EtceteraAndroid
 
 	// The alert on screen, null when none.
 	public static Alert alert;
+
+	static EtceteraAndroid() { Engine.Resetting += () => alert = null; }
 
 	public static void showAlert(string title, string message, string positiveButton, string negativeButton)
 	{
@@ -37,6 +41,8 @@ public static class EtceteraAndroid
 public static class EtceteraAndroidManager
 {
 	public static event Action<string> alertButtonClickedEvent;
+
+	static EtceteraAndroidManager() { Engine.Resetting += () => alertButtonClickedEvent = null; }
 
 	internal static void RaiseAlertButtonClicked(string buttonText) { alertButtonClickedEvent?.Invoke(buttonText); }
 }

@@ -1,9 +1,11 @@
 // Stand-in for the Facebook plugins (FacebookAndroid with FacebookAndroidManager; the iOS FacebookBinding with SocialNetworkingManager), written from the game's calls.
 // Not logged in unless a test gives an account (TestSetAccount); the login dialog then signs it in. Post dialogs record what they were
 // asked to post and complete as the user posting would; direct posts are recorded only while logged in.
+// Engine.Reset clears what they hold (accounts, records, event handlers), as a new run of the app would.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using UnityEngine;
 
 public class FacebookPost
 {
@@ -29,6 +31,8 @@ public static class FacebookAndroid
 	public static string applicationId;
 
 	public static readonly List<FacebookPost> posts = new List<FacebookPost>();
+
+	static FacebookAndroid() { Engine.Resetting += () => { TestSetAccount(null); applicationId = null; posts.Clear(); }; }
 
 	// Test switch: the user id that signs in at the login dialog (null: the user closes it). Logs out.
 	public static void TestSetAccount(string userId)
@@ -93,6 +97,8 @@ public static class FacebookAndroidManager
 
 	public static event Action<object> restRequestDidSucceedEvent;
 
+	static FacebookAndroidManager() { Engine.Resetting += () => { authDidSucceedEvent = null; dialogDidSucceedEvent = null; restRequestDidSucceedEvent = null; }; }
+
 	internal static void RaiseAuthDidSucceed() { authDidSucceedEvent?.Invoke(); }
 
 	internal static void RaiseDialogDidSucceed() { dialogDidSucceedEvent?.Invoke(); }
@@ -109,6 +115,8 @@ public static class FacebookBinding
 	public static string applicationId;
 
 	public static readonly List<FacebookPost> posts = new List<FacebookPost>();
+
+	static FacebookBinding() { Engine.Resetting += () => { TestSetAccount(null); applicationId = null; posts.Clear(); }; }
 
 	// Test switch: the user id that signs in at the login dialog (null: the user closes it). Logs out.
 	public static void TestSetAccount(string userId)
@@ -191,6 +199,8 @@ public static class SocialNetworkingManager
 	public static event Action facebookDialogCompleted;
 
 	public static event Action<object> facebookReceivedCustomRequest;
+
+	static SocialNetworkingManager() { Engine.Resetting += () => { facebookLogin = null; facebookDialogCompleted = null; facebookReceivedCustomRequest = null; }; }
 
 	internal static void RaiseFacebookLogin() { facebookLogin?.Invoke(); }
 

@@ -1,12 +1,16 @@
 // Stand-in for the OpenFeint plugins (the Android OpenFeintFacade and the static OpenFeint API), written from the game's calls.
 // Not logged in unless a test says so (OpenFeintFacade.TestSetUser); both record the calls they get.
+// Engine.Reset clears what they hold (accounts, records, event handlers), as a new run of the app would.
 using System.Collections.Generic;
+using UnityEngine;
 
 public class OpenFeintFacade
 {
 	private static string s_UserName;
 
 	public static readonly List<string> calls = new List<string>();
+
+	static OpenFeintFacade() { Engine.Resetting += () => { s_UserName = null; calls.Clear(); }; }
 
 	// Test switch: logs this user in (null: logged out).
 	public static void TestSetUser(string userName) { s_UserName = userName; }
@@ -43,6 +47,8 @@ public static class OpenFeint
 	public static string releaseVersionString = "stand-in";
 
 	public static readonly List<string> calls = new List<string>();
+
+	static OpenFeint() { Engine.Resetting += () => calls.Clear(); }
 
 	public static void LaunchDashboard() { calls.Add("LaunchDashboard"); }
 

@@ -1,5 +1,7 @@
 // Stand-in for the Papaya social plugin (PPY), written from the game's calls: no user is logged in; the calls are recorded.
+// Engine.Reset clears what they hold (accounts, records, event handlers), as a new run of the app would.
 using System.Collections.Generic;
+using UnityEngine;
 
 public class PPYUser
 {
@@ -9,6 +11,8 @@ public class PPYUser
 public static class PPY
 {
 	public static readonly List<string> calls = new List<string>();
+
+	static PPY() { Engine.Resetting += () => calls.Clear(); }
 
 	public static void SetScore(int score, string leaderboard) { calls.Add("SetScore " + score + " " + leaderboard); }
 

@@ -1,7 +1,9 @@
 // Stand-in for the Android Twitter plugin (TwitterAndroid, TwitterAndroidManager), written from the game's calls.
 // Not logged in unless a test gives an account (TestSetAccount); the login dialog then signs it in. Updates are recorded while logged in.
+// Engine.Reset clears what they hold (accounts, records, event handlers), as a new run of the app would.
 using System;
 using System.Collections.Generic;
+using UnityEngine;
 
 public static class TwitterAndroid
 {
@@ -14,6 +16,8 @@ public static class TwitterAndroid
 	public static string consumerSecret;
 
 	public static readonly List<string> updates = new List<string>();
+
+	static TwitterAndroid() { Engine.Resetting += () => { TestSetAccount(null); consumerKey = consumerSecret = null; updates.Clear(); }; }
 
 	// Test switch: the user name that signs in at the login dialog (null: the user cancels it). Logs out.
 	public static void TestSetAccount(string userName)
@@ -62,6 +66,8 @@ public static class TwitterAndroidManager
 	public static event Action<string> loginDidFailEvent;
 
 	public static event Action<string> requestFailedEvent;
+
+	static TwitterAndroidManager() { Engine.Resetting += () => { twitterInitializedEvent = null; loginDidSucceedEvent = null; loginDidFailEvent = null; requestFailedEvent = null; }; }
 
 	internal static void RaiseTwitterInitialized() { twitterInitializedEvent?.Invoke(); }
 
