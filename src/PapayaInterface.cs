@@ -20,7 +20,7 @@ public class PapayaInterface : MonoBehaviour
 
 	private void OnDisable()
 	{
-		Messenger.AddListener(base.gameObject, "DoneLoading", OnDoneLoading);
+		Messenger.RemoveListener(base.gameObject, "DoneLoading", OnDoneLoading);
 	}
 
 	private void OnDoneLoading()
