@@ -50,6 +50,8 @@ namespace UnityEngine
 
 		// ---- scenes ----
 		public static void RegisterScene(string name, Action builder) { if (!s_SceneOrder.Contains(name)) s_SceneOrder.Add(name); s_Scenes[name] = builder; }
+		/// A scene of the downloaded level content: loaded by name, outside the build order (levelCount leaves it out, loadedLevel is -1 while it is loaded).
+		public static void RegisterStreamedScene(string name, Action builder) { s_Scenes[name] = builder; }
 		internal static int SceneCount { get { return s_SceneOrder.Count; } }
 		internal static int SceneIndex(string name) { return s_SceneOrder.IndexOf(name); }
 		internal static string SceneName(int index) { return index >= 0 && index < s_SceneOrder.Count ? s_SceneOrder[index] : null; }

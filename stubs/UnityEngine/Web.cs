@@ -11,7 +11,8 @@ namespace UnityEngine
 	public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
 
 	// A real HTTP GET run in the background from the constructor. error is null on success and
-	// holds the message on a failure or a non-2xx status.
+	// holds the message on a failure or a non-2xx status. While the host says there is no network
+	// (Application.internetReachability), only the cache answers.
 	public class WWW : IDisposable
 	{
 		static readonly HttpClient s_Client = new HttpClient();
@@ -31,6 +32,11 @@ namespace UnityEngine
 			if (null != cacheFile && File.Exists(cacheFile))
 			{
 				m_Bytes = File.ReadAllBytes(cacheFile);
+				m_Done = true;
+			}
+			else if (Application.internetReachability == NetworkReachability.NotReachable)
+			{
+				m_Error = "No network connection";
 				m_Done = true;
 			}
 			else
