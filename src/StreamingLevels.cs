@@ -185,7 +185,7 @@ using UnityEngine;
 				}
 			}
 			
-			if(HaveUpdate || Cached)
+			if(HaveUpdate || Cached || _FoundCurrentVersion)
 			{
 				int Version = _CurrentVersion;
 				if(_FoundCurrentVersion)
