@@ -89,6 +89,8 @@ public class AudioMixer : MonoBehaviour
         AudioMix Newest = m_ActiveMixes.Count > 0 ? m_ActiveMixes[m_ActiveMixes.Count - 1] : null;
         if (Newest == m_Playing && audio.isPlaying)
         {
+            // A mix activated again while it fades out keeps playing at its own volume.
+            audio.volume = Newest.m_Volume;
             return;
         }
         m_Playing = Newest;
