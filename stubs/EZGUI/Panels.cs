@@ -17,6 +17,8 @@ public class UIPanelBase : MonoBehaviour
 	public delegate void TransitionCompleteDelegate(UIPanelBase panel, EZTransition transition);
 
 	public int index;
+	// Off: a dismissed panel keeps its own object active (still found by name) and only its contents are deactivated.
+	public bool deactivateAllOnDismiss = true;
 	// One transition per UIPanelManager.SHOW_MODE.
 	public EZTransition[] transitions = new EZTransition[] { new EZTransition(), new EZTransition(), new EZTransition(), new EZTransition() };
 
@@ -39,10 +41,14 @@ public class UIPanelBase : MonoBehaviour
 		RunTempDelegates(GetTransition(UIPanelManager.SHOW_MODE.BringInForward));
 	}
 
-	// Deactivates the panel's object tree, then runs the temporary delegates once.
+	// Deactivates the panel's object tree (see deactivateAllOnDismiss), then runs the temporary delegates once.
 	public virtual void Dismiss()
 	{
-		gameObject.SetActiveRecursively(false);
+		if (deactivateAllOnDismiss)
+			gameObject.SetActiveRecursively(false);
+		else
+			foreach (Transform child in transform)
+				child.gameObject.SetActiveRecursively(false);
 		RunTempDelegates(GetTransition(UIPanelManager.SHOW_MODE.DismissForward));
 	}
 
