@@ -1,4 +1,5 @@
 // Stand-in for the EZ GUI library, written from the game's calls: panels, the panel manager and transitions.
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -34,22 +35,43 @@ public class UIPanelBase : MonoBehaviour
 		m_TempDelegates.Add(del);
 	}
 
-	// Activates the panel's object tree, then runs the temporary delegates once.
+	bool m_Leaving;
+
+	// Activates the panel's object tree (calling off a dismissal still under way), then runs the temporary delegates once.
 	public virtual void BringIn()
 	{
+		m_Leaving = false;
 		gameObject.SetActiveRecursively(true);
 		RunTempDelegates(GetTransition(UIPanelManager.SHOW_MODE.BringInForward));
 	}
 
-	// Deactivates the panel's object tree (see deactivateAllOnDismiss), then runs the temporary delegates once.
+	// Runs the temporary delegates once; the panel leaves at the end of the frame, as its dismiss transition plays out
+	// (until then its scripts still hear messages). Leaving deactivates its object tree (see deactivateAllOnDismiss).
 	public virtual void Dismiss()
 	{
+		m_Leaving = true;
+		if (gameObject.active)
+			StartCoroutine(Leave());
+		else
+			Deactivate();
+		RunTempDelegates(GetTransition(UIPanelManager.SHOW_MODE.DismissForward));
+	}
+
+	IEnumerator Leave()
+	{
+		yield return new WaitForEndOfFrame();
+		if (m_Leaving)
+			Deactivate();
+	}
+
+	void Deactivate()
+	{
+		m_Leaving = false;
 		if (deactivateAllOnDismiss)
 			gameObject.SetActiveRecursively(false);
 		else
 			foreach (Transform child in transform)
 				child.gameObject.SetActiveRecursively(false);
-		RunTempDelegates(GetTransition(UIPanelManager.SHOW_MODE.DismissForward));
 	}
 
 	void RunTempDelegates(EZTransition transition)
