@@ -8,9 +8,12 @@ using Xunit;
 
 public class StoreTests : GameTest, IDisposable
 {
+	// An item's buttons (as GoodiesItem's fields list them) and what a tap on each calls.
 	static readonly string[] s_Buttons = { "Buy", "Dep", "Use", "Cooldown", "Active", "CantUse" };
+	static readonly string[] s_Methods = { "OnBuy", "OnConditionalUse", "OnUse", "", "", "" };
 	readonly LocalServer m_Server = new LocalServer();
 	string m_Options = "store/options.xml";
+	GoodiesManager m_Store;
 
 	void IDisposable.Dispose()
 	{
@@ -19,35 +22,34 @@ public class StoreTests : GameTest, IDisposable
 		OpenFeintFacade.TestSetUser(null);
 		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 		m_Server.Dispose();
+		Exception[] logged = Engine.Exceptions.ToArray();
 		Dispose();
+		Assert.Empty(logged);
 	}
 
-	static GameObject Obj(string name, GameObject parent, params Type[] types)
+	static T Add<T>(string name, GameObject parent) where T : Component
 	{
-		GameObject go = new GameObject(name, types);
+		GameObject go = new GameObject(name);
 		if (parent != null) go.transform.parent = parent.transform;
-		return go;
+		return go.AddComponent<T>();
 	}
+	static GameObject Btn(string name, GameObject parent, MonoBehaviour script, string method)
+	{
+		UIButton b = Add<UIButton>(name, parent);
+		b.scriptWithMethodToInvoke = script;
+		b.methodToInvoke = method;
+		return b.gameObject;
+	}
+	static GameObject Panel(string name, GameObject parent, int index) { UIPanel p = Add<UIPanel>(name, parent); p.index = index; return p.gameObject; }
 	static T Get<T>(string path) where T : Component { return GameObject.Find(path).GetComponent<T>(); }
 	static string Text(string path) { return Get<SpriteText>(path).Text; }
 	static void Tap(string path) { Get<UIControl>(path).Tap(); Engine.Step(3); }
-	static UIControl Button(string name, GameObject parent, MonoBehaviour script, string method, Type type = null)
-	{
-		UIControl b = (UIControl)Obj(name, parent, type ?? typeof(UIButton)).GetComponent(type ?? typeof(UIButton));
-		b.scriptWithMethodToInvoke = script;
-		b.methodToInvoke = method;
-		return b;
-	}
-	static UIPanel Panel(string name, GameObject parent, int index)
-	{
-		UIPanel p = Obj(name, parent, typeof(UIPanel)).GetComponent<UIPanel>();
-		p.index = index;
-		return p;
-	}
 	static string Shown(int id) { return string.Join(",", s_Buttons.Where(b => GameObject.Find("Item-" + id + "/" + b) != null)); }
 	static void Until(Func<bool> done) { for (int i = 0; i < 3000 && !done(); i++) { Engine.Step(); Thread.Sleep(1); } Assert.True(done()); }
 	static int Owned(int id) { int last = -1; Messenger<int, int>.BroadcastToAllListeners("CanPlayerUse", ref id, ref last); return last; }
-
+	static void Send(string message, int value) { Messenger<int>.BroadcastToAllListeners(message, ref value); Engine.Step(2); }
+	static string OptionsFile() { return File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Server/www/store/options.xml")); }
+	static BasicEffect Effect(string name) { return Engine.Prefab(() => new GameObject(name, typeof(BasicEffect))).GetComponent<BasicEffect>(); }
 	static GameObject Character(string name)
 	{
 		return Engine.Prefab(() => {
@@ -56,36 +58,40 @@ public class StoreTests : GameTest, IDisposable
 			return c;
 		});
 	}
-	static PlayerGoodies.BounceSkins[] Skins(params (int id, GameObject prefab)[] skins)
+	static PlayerGoodies.BounceSkins Skin(int id, GameObject skin) { return new PlayerGoodies.BounceSkins { m_OptionID = id, m_Prefab = skin }; }
+
+	// The level (GameManager loads its UI scene and the goodies UI scene beside it), then the store brought in.
+	void Open()
 	{
-		return skins.Select(s => new PlayerGoodies.BounceSkins { m_OptionID = s.id, m_Prefab = s.prefab }).ToArray();
+		LoadLevel();
+		Until(() => PlayerPrefs.HasKey("StoreData"));
+		Tap("Btn-Goodies");
 	}
 
-	// The level with the game manager, the player's goodies, the spawn point, the tools and the two extras' objects,
-	// its UI scene (panel manager, error, coin prompt and confirm panels, loading panel) and the goodies UI scene.
 	void LoadLevel()
 	{
 		GameObject bouncer = Character("Bouncer"), rocket = Character("Rocket"), diver = Character("Diver");
-		GameObject soap = Engine.Prefab(() => new GameObject("Soap"));
+		GameObject soap = Engine.Prefab(() => new GameObject("Soap")), bubble = Engine.Prefab(() => new GameObject("Bubble"));
 		Engine.RegisterScene("W1-L1", () => {
-			Obj("GameManager", null, typeof(GameManager), typeof(GameModeStrategy), typeof(PhysicsWorld), typeof(SuccessListener));
-			Get<GameManager>("GameManager").m_UIScene = "Level-UI";
-			Get<SuccessListener>("GameManager").m_SuccessDelay = 1000f;
-			Obj("Billing", null, typeof(IAPInterface));
-			Obj("OpenFeint", null, typeof(OpenFeintInterface));
-			PlayerGoodies goodies = Obj("PlayerGoodies", null, typeof(PlayerGoodies)).GetComponent<PlayerGoodies>();
-			goodies.m_PlayerSkins = Skins((4, bouncer), (5, rocket), (12, diver));
-			goodies.m_BubbleSkins = Skins((20, soap));
-			Obj("Spawn", null, typeof(PlayerSelector)).GetComponent<PlayerSelector>().m_DefaultPrefab = bouncer;
-			Obj("Main Camera", null, typeof(Camera)).tag = "MainCamera";
-			GameObject spring = Obj("Springboard", null, typeof(MeshRenderer), typeof(ExtraSizeChanger));
-			spring.renderer.sharedMaterial = new Material();
-			spring.GetComponent<ExtraSizeChanger>().m_ExtraID = 41;
-			spring.GetComponent<ExtraSizeChanger>().m_ScaleMultiplier = 2f;
-			PlayerInput input = Obj("Input", null, typeof(PlayerInput)).GetComponent<PlayerInput>();
-			input.m_SpringBoard = spring;
-			input.m_BubblePrefab = Engine.Prefab(() => new GameObject("Bubble"));
-			ExtraPortalFinish portal = Obj("Portal", null, typeof(ExtraPortalFinish)).GetComponent<ExtraPortalFinish>();
+			Add<GameManager>("GameManager", null).m_UIScene = "Level-UI";
+			Add<GameModeStrategy>("GameMode", null);
+			Add<PhysicsWorld>("Physics", null);
+			Add<SuccessListener>("Success", null).m_SuccessDelay = 1000f;
+			Add<IAPInterface>("Billing", null);
+			Add<OpenFeintInterface>("OpenFeint", null);
+			PlayerGoodies goodies = Add<PlayerGoodies>("PlayerGoodies", null);
+			goodies.m_PlayerSkins = new[] { Skin(4, bouncer), Skin(5, rocket), Skin(12, diver) };
+			goodies.m_BubbleSkins = new[] { Skin(20, soap) };
+			Add<PlayerSelector>("Spawn", null).m_DefaultPrefab = bouncer;
+			Add<Camera>("Main Camera", null).gameObject.tag = "MainCamera";
+			ExtraSizeChanger spring = Add<ExtraSizeChanger>("Springboard", null);
+			spring.m_ExtraID = 41;
+			spring.m_ScaleMultiplier = 2f;
+			spring.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material();
+			PlayerInput input = Add<PlayerInput>("Input", null);
+			input.m_SpringBoard = spring.gameObject;
+			input.m_BubblePrefab = bubble;
+			ExtraPortalFinish portal = Add<ExtraPortalFinish>("Portal", null);
 			portal.m_ExtraID = 40;
 			portal.transform.position = new Vector3(50f, 2f, 0f);
 		});
@@ -96,82 +102,74 @@ public class StoreTests : GameTest, IDisposable
 
 	static void BuildLevelUI()
 	{
-		GameObject manager = Obj("Panel-Manager", null, typeof(UIPanelManager), typeof(GoodiesErrorListener), typeof(CoinPromptListener));
-		Button("Btn-Goodies", Panel("Panel-Main", manager, 0).gameObject, null, "OnPress").gameObject.AddComponent<GoodiesLoader>();
-		Get<UIButton>("Btn-Goodies").scriptWithMethodToInvoke = Get<GoodiesLoader>("Btn-Goodies");
-		UIPanel error = Panel("Panel-Error", manager, 3);
-		Obj("Error-Title", error.gameObject, typeof(SpriteText));
-		Obj("Error-Body", error.gameObject, typeof(SpriteText));
-		Button("Btn-Error", error.gameObject, manager.GetComponent<GoodiesErrorListener>(), "OnGotoPreviousPanel").gameObject.AddComponent<MeshRenderer>();
-		manager.GetComponent<GoodiesErrorListener>().m_ErrorPanel = error;
-		Button("Btn-ToCoins", Panel("Panel-CoinPrompt", manager, 4).gameObject, manager.GetComponent<CoinPromptListener>(), "OnGotoCoinsPanel");
-		GameObject confirm = Panel("Panel-Confirm", manager, 5).gameObject;
-		PurchaseConfirm purchase = confirm.AddComponent<PurchaseConfirm>();
-		purchase._header = Obj("Confirm-Header", confirm, typeof(SpriteText)).GetComponent<SpriteText>();
-		purchase._description = Obj("Confirm-Text", confirm, typeof(SpriteText)).GetComponent<SpriteText>();
-		Button("Btn-Yes", confirm, purchase, "OnYes");
-		Button("Btn-No", confirm, purchase, "OnNo");
-		// Found by name whenever the store loads, so it stays active and only its contents come and go.
-		UIPanel loading = Panel("Panel-Loading", null, 0);
-		loading.deactivateAllOnDismiss = false;
-		Obj("Loading-Text", loading.gameObject, typeof(SpriteText)).active = false;
+		UIPanelManager manager = Add<UIPanelManager>("Panel-Manager", null);
+		GoodiesErrorListener errors = manager.gameObject.AddComponent<GoodiesErrorListener>();
+		CoinPromptListener prompt = manager.gameObject.AddComponent<CoinPromptListener>();
+		GameObject open = Btn("Btn-Goodies", Panel("Panel-Main", manager.gameObject, 0), null, "OnPress");
+		open.GetComponent<UIButton>().scriptWithMethodToInvoke = open.AddComponent<GoodiesLoader>();
+		GameObject error = Panel("Panel-Error", manager.gameObject, 3);
+		Add<SpriteText>("Error-Title", error);
+		Add<SpriteText>("Error-Body", error);
+		Btn("Btn-Error", error, errors, "OnGotoPreviousPanel").AddComponent<MeshRenderer>();
+		errors.m_ErrorPanel = error.GetComponent<UIPanel>();
+		Btn("Btn-ToCoins", Panel("Panel-CoinPrompt", manager.gameObject, 4), prompt, "OnGotoCoinsPanel");
+		PurchaseConfirm confirm = Panel("Panel-Confirm", manager.gameObject, 5).AddComponent<PurchaseConfirm>();
+		confirm._header = Add<SpriteText>("Confirm-Header", confirm.gameObject);
+		confirm._description = Add<SpriteText>("Confirm-Text", confirm.gameObject);
+		Btn("Btn-Yes", confirm.gameObject, confirm, "OnYes");
+		Btn("Btn-No", confirm.gameObject, confirm, "OnNo");
+		// Looked up by name whenever the store loads: it stays active, only its contents come and go.
+		GameObject loading = Panel("Panel-Loading", null, 0);
+		loading.GetComponent<UIPanel>().deactivateAllOnDismiss = false;
+		Add<SpriteText>("Loading-Text", loading).gameObject.active = false;
 	}
 
-	// The store: the goodies panel (inactive until linked and brought in) with its coins, back button, tabs and items.
+	// The goodies panel, inactive until linked and brought in: coins, back button, hint, a tab with the items.
 	void BuildGoodiesUI()
 	{
-		GameObject root = Obj("Goodies-UI", null);
-		UIPanel panel = Panel("Goodies-Select-Panel", root, 2);
-		GoodiesManager store = panel.gameObject.AddComponent<GoodiesManager>();
-		root.AddComponent<LinkGoodies>().m_GoodiesObject = store;
+		GameObject panel = Panel("Goodies-Select-Panel", new GameObject("Goodies-UI"), 2);
+		GoodiesManager store = m_Store = panel.AddComponent<GoodiesManager>();
+		panel.transform.parent.gameObject.AddComponent<LinkGoodies>().m_GoodiesObject = store;
 		store.m_URL = m_Server.Url + m_Options;
 		store.m_RefundURL = m_Server.Url + "store/refunds.xml?";
-		store.m_Coins = Obj("Coins", panel.gameObject, typeof(SpriteText)).GetComponent<SpriteText>();
-		GoodiesBackListener back = panel.gameObject.AddComponent<GoodiesBackListener>();
-		store.m_BackButton = (UIBtnChangePanel)Button("Btn-Back", panel.gameObject, back, "OnBack", typeof(UIBtnChangePanel));
+		store.m_Coins = Add<SpriteText>("Coins", panel);
+		GoodiesBackListener back = panel.AddComponent<GoodiesBackListener>();
+		store.m_BackButton = Add<UIBtnChangePanel>("Btn-Back", panel);
 		store.m_BackButton.panel = "Panel-Main";
-		Button("Tab-Coins", panel.gameObject, null, "", typeof(UIPanelTab));
-		Obj("Hint", panel.gameObject, typeof(GoodieHintListener));
-		GameObject tabs = Obj("Tab-Panel-Manager", panel.gameObject, typeof(UIPanelManager));
-		store.m_TabPanel = back.m_TabPanel = tabs.GetComponent<UIPanelManager>();
-		GameObject items = Panel("Panel-Items", tabs, 0).gameObject;
+		store.m_BackButton.scriptWithMethodToInvoke = back;
+		store.m_BackButton.methodToInvoke = "OnBack";
+		Add<GoodieHintListener>("Hint", panel).m_UseGoodiesHintEffect = Effect("FX-Hint");
+		BasicEffect fail = Effect("FX-Fail");
+		store.m_TabPanel = back.m_TabPanel = Add<UIPanelManager>("Tab-Panel-Manager", panel);
+		GameObject items = Panel("Panel-Items", store.m_TabPanel.gameObject, 0);
 		foreach (int id in new[] { 4, 5, 12, 20, 28, 31, 40, 41, 50, 60 }) {
-			GoodiesItem item = Obj("Item-" + id, items, typeof(GoodiesItem)).GetComponent<GoodiesItem>();
+			GoodiesItem item = Add<GoodiesItem>("Item-" + id, items);
 			item.m_OptionID = id;
 			item.m_SecondsBetweenUse = id == 31 ? 3600f : 0f;
-			item.m_CostText = Obj("Cost", item.gameObject, typeof(SpriteText)).GetComponent<SpriteText>();
-			item.m_ProgressBar = (UIProgressBar)Button("Bar", item.gameObject, null, "", typeof(UIProgressBar));
-			item.m_BtnCanBuy = Button("Buy", item.gameObject, item, "OnBuy").gameObject;
-			item.m_BtnDepRequired = Button("Dep", item.gameObject, item, "OnConditionalUse").gameObject;
-			item.m_BtnCanUse = Button("Use", item.gameObject, item, "OnUse").gameObject;
-			item.m_BtnCooldown = Button("Cooldown", item.gameObject, item, "").gameObject;
-			Obj("Timer", item.m_BtnCooldown, typeof(SpriteText));
-			item.m_BtnActive = Button("Active", item.gameObject, item, "").gameObject;
-			item.m_BtnCantUse = Button("CantUse", item.gameObject, item, "").gameObject;
+			item.m_FXBuyFail = fail;
+			item.m_CostText = Add<SpriteText>("Cost", item.gameObject);
+			item.m_ProgressBar = Add<UIProgressBar>("Bar", item.gameObject);
+			GameObject[] b = s_Buttons.Select((name, i) => Btn(name, item.gameObject, item, s_Methods[i])).ToArray();
+			item.m_BtnCanBuy = b[0]; item.m_BtnDepRequired = b[1]; item.m_BtnCanUse = b[2]; item.m_BtnCooldown = b[3]; item.m_BtnActive = b[4]; item.m_BtnCantUse = b[5];
+			Add<SpriteText>("Timer", item.m_BtnCooldown);
 		}
-		panel.gameObject.SetActiveRecursively(false);
+		panel.SetActiveRecursively(false);
 	}
 
 	[Fact]
-	public void StoreLinksOnDoneLoadingFetchesRefundsAndOptionsThenBuysAndUsesACharacterWithCoins()
+	public void LinkedStoreFetchesRefundsAndOptionsThenSellsAndSwapsACharacterForCoins()
 	{
 		OpenFeintFacade.TestSetUser("Tester");
-		LoadLevel();
-		Until(() => PlayerPrefs.HasKey("StoreData"));
-		Assert.Equal(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Server/www/store/options.xml")), PlayerPrefs.GetString("StoreData"));
-		Assert.Equal(300, Ask<int>("GetCoins"));
-		Assert.NotNull(GameObject.Find("Bouncer(Clone)"));
-
-		Tap("Btn-Goodies");
+		Open();
+		Assert.Equal(OptionsFile(), PlayerPrefs.GetString("StoreData"));
 		Assert.True(Ask<bool>("IsStoreActive"));
 		Assert.Equal("300", Text("Coins"));
 		Assert.Equal("Active", Shown(4));
 		Assert.Equal("Buy", Shown(5));
 		Assert.Equal("Dep", Shown(12));
-		Assert.Equal("200", Get<SpriteText>("Item-5/Cost").Text);
+		Assert.Equal("200", Text("Item-5/Cost"));
 
 		Tap("Item-5/Buy");
-		Assert.Equal(100, Ask<int>("GetCoins"));
 		Assert.Equal("100", Text("Coins"));
 		Assert.Equal(0, Owned(5));
 		Assert.Equal("Use", Shown(5));
@@ -183,6 +181,203 @@ public class StoreTests : GameTest, IDisposable
 		Assert.Equal("Use", Shown(4));
 		Assert.NotNull(GameObject.Find("Rocket(Clone)"));
 		Assert.Null(GameObject.Find("Bouncer(Clone)"));
-		Assert.Empty(Engine.Exceptions);
+	}
+
+	[Fact]
+	public void FailedFetchShowsTheFinalErrorAndBadAnswerOrOfflineUsesTheSavedCopy()
+	{
+		m_Options = "store/missing.xml";
+		Func<int> doneLoading = Count("DoneLoading");
+		LoadLevel();
+		Until(() => doneLoading() == 1);
+		Tap("Btn-Goodies");
+		Assert.NotNull(GameObject.Find("Loading-Text"));
+		Assert.False(Get<UIControl>("Item-5/Buy").controlIsEnabled);
+		Until(() => GameObject.Find("Panel-Error") != null);
+		Engine.Step();
+		Assert.Equal("Connection Problems", Text("Error-Title"));
+		Assert.Equal("We can't contact the store - please try again later!", Text("Error-Body"));
+		Assert.False(Get<UIButton>("Btn-Error").renderer.enabled || Get<UIButton>("Btn-Error").controlIsEnabled);
+		Assert.Null(GameObject.Find("Loading-Text"));
+
+		PlayerPrefs.SetString("StoreData", OptionsFile());
+		m_Store.m_URL = m_Server.Url + "store/refunds.xml";
+		Get<UIPanelManager>("Panel-Manager").BringIn("Goodies-Select-Panel");
+		Until(() => Shown(5) == "Buy");
+		Assert.Null(GameObject.Find("Panel-Error"));
+		Assert.False(Ask<bool>("IsStoreActive"));
+		Assert.True(Get<UIControl>("Item-5/Buy").controlIsEnabled);
+
+		Tap("Btn-Back");
+		Assert.Null(GameObject.Find("Panel-Items"));
+		Application.internetReachability = NetworkReachability.NotReachable;
+		Tap("Btn-Goodies");
+		Assert.Null(GameObject.Find("Loading-Text"));
+		Assert.Null(GameObject.Find("Panel-Error"));
+		Assert.Equal("Buy", Shown(5));
+	}
+
+	[Fact]
+	public void ExtrasRaiseTheFuelOpenThePortalOnUnpauseAndScaleOnce()
+	{
+		Open();
+		Send("AddCoins", 1000);
+		Tap("Item-28/Buy");
+		Assert.Equal(1330f, Ask<float>("GetStartingFuel"), 1);
+		Tap("Item-31/Buy");
+		Tap("Item-31/Use");
+		Assert.Equal(1830f, Ask<float>("GetStartingFuel"), 1);
+		Assert.True(Owned(31) > 0);
+		Assert.Equal("Cooldown", Shown(31));
+		Assert.Contains(Text("Item-31/Cooldown/Timer"), new[] { "59:59", "00:00" });
+		Assert.True(Get<UIProgressBar>("Item-31/Bar").Value < 0.01f);
+
+		Tap("Item-41/Buy");
+		Tap("Item-41/Use");
+		Tap("Item-41/Use");
+		Assert.Equal(2f, GameObject.Find("Springboard").transform.localScale.x);
+
+		Tap("Item-40/Buy");
+		Tap("Item-40/Use");
+		Transform player = GameObject.Find("Bouncer(Clone)").transform;
+		foreach (bool pause in new[] { true, false }) { bool p = pause; Messenger<bool>.BroadcastToAllListeners("PauseWorld", ref p); }
+		Engine.StepSeconds(1f);
+		Assert.Equal(0f, player.position.y);
+		Engine.StepSeconds(1f);
+		Assert.True(player.position.y > 2.5f && player.position.x == 50f);
+		Engine.StepSeconds(3f);
+		Assert.Equal(2.5f, player.position.y, 0.3f);
+	}
+
+	[Fact]
+	public void SkinsSwapThePrefabsAndACharacterWaitsForTheRestartWhileScoring()
+	{
+		Open();
+		Send("AddCoins", 1000);
+		Tap("Item-5/Buy");
+		Tap("Item-12/Buy");
+		Tap("Item-12/Use");
+		Assert.Equal(12, Ask<int>("GetSkin"));
+		Assert.Equal(5, Ask<int>("GetCharacter"));
+		Assert.Equal("Active", Shown(12));
+		Assert.NotNull(GameObject.Find("Diver(Clone)"));
+		Assert.Null(GameObject.Find("Bouncer(Clone)"));
+
+		Tap("Item-20/Buy");
+		Tap("Item-20/Use");
+		Assert.Equal(20, Ask<int>("GetBubbleSkin"));
+		Assert.Equal("Soap", Get<PlayerInput>("Input").m_BubblePrefab.name);
+
+		Messenger.BroadcastToAllListeners("Success");
+		Tap("Item-4/Use");
+		Assert.Equal(0, Ask<int>("GetSkin"));
+		Assert.NotNull(GameObject.Find("Diver(Clone)"));
+		Messenger.BroadcastToAllListeners("Restart");
+		Engine.Step(3);
+		Assert.Null(GameObject.Find("Diver(Clone)"));
+		Assert.NotNull(GameObject.Find("Bouncer(Clone)"));
+	}
+
+	[Fact]
+	public void TooFewCoinsPromptsTheHintShowsOnceAndPurchaseConfirmAnswers()
+	{
+		Open();
+		Get<UIControl>("Item-5/Buy").Tap();
+		Assert.NotNull(GameObject.Find("FX-Fail(Clone)"));
+		Engine.Step(3);
+		Assert.Equal(-1, Owned(5));
+		Tap("Btn-ToCoins");
+		Assert.NotNull(GameObject.Find("Goodies-Select-Panel"));
+
+		foreach (int coins in new[] { 900, 100 }) {
+			Send("AddCoins", coins);
+			Assert.Equal(coins == 900, GameObject.Find("FX-Hint(Clone)") != null);
+			Engine.Step(5);
+		}
+
+		int option = 0;
+		bool answer = false;
+		Messenger<int, bool>.AddListener(new GameObject("Shop"), "PurchaseConfirm", (ref int o, ref bool yes) => { option = o; answer = yes; });
+		foreach (string button in new[] { "Btn-Yes", "Btn-No" }) {
+			string header = "Buy coins?", text = "1000 coins";
+			option = 50;
+			Messenger<int, string, string>.BroadcastToAllListeners("ShowPurchaseConfirm", ref option, ref header, ref text);
+			Engine.Step();
+			Assert.Null(GameObject.Find("Goodies-Select-Panel"));
+			Assert.Equal("1000 coins", Text("Confirm-Text"));
+			option = 0;
+			Tap(button);
+			Assert.Equal(50, option);
+			Assert.Equal(button == "Btn-Yes", answer);
+			Assert.NotNull(GameObject.Find("Goodies-Select-Panel"));
+		}
+	}
+
+	[Fact]
+	public void PlayerDataIsKeptButAnotherDevicesSaveKeepsOnlyMedals()
+	{
+		PlayerGoodies goodies = Add<PlayerGoodies>("PlayerGoodies", null);
+		Engine.Step();
+		Send("AddCoins", 500);
+		Send("AddOption", 31);
+		Send("UseOption", 31);
+		Send("AddOption", 5);
+		Send("SetCharacter", 5);
+		int medal = 2;
+		string level = "1-1", device = iPhoneSettings.uniqueIdentifier;
+		Messenger<string, int>.BroadcastToAllListeners("AwardBonus", ref level, ref medal);
+		try {
+			foreach (string from in new[] { device, "another device" }) {
+				UnityEngine.Object.DestroyImmediate(goodies.gameObject);
+				iPhoneSettings.uniqueIdentifier = from;
+				PlayerPrefs.Load();
+				goodies = Add<PlayerGoodies>("PlayerGoodies", null);
+				Engine.Step();
+				bool sameDevice = from == device, hasMedal = false;
+				Messenger<string, int, bool>.BroadcastToAllListeners("HasBonus", ref level, ref medal, ref hasMedal);
+				Assert.True(hasMedal);
+				Assert.Equal(sameDevice ? 500 : 0, Ask<int>("GetCoins"));
+				Assert.Equal(sameDevice ? 5 : 4, Ask<int>("GetCharacter"));
+				Assert.Equal(sameDevice, Owned(31) > 0);
+			}
+		} finally { iPhoneSettings.uniqueIdentifier = device; }
+	}
+
+	[Fact]
+	public void MoneyPurchaseFailsWithBillingNotAvailableAndRestoreReportsIt()
+	{
+		Open();
+		Assert.Equal("CantUse", Shown(50));
+		Tap("Btn-Back");
+		Tap("Btn-Goodies");
+		Assert.Equal("Buy", Shown(50));
+		Tap("Item-50/Buy");
+		Assert.Equal("Purchase Failed", Text("Error-Title"));
+		Assert.Equal("Billing is not available.", Text("Error-Body"));
+		Assert.True(Get<UIButton>("Btn-Error").controlIsEnabled);
+		Assert.Null(GameObject.Find("Loading-Text"));
+		Tap("Btn-Error");
+		Assert.NotNull(GameObject.Find("Goodies-Select-Panel"));
+
+		string failure = null;
+		IAPInterface.requestPreviousPurchases(id => { }, () => { }, error => failure = error);
+		Assert.Equal("Billing is not available.", failure);
+	}
+
+	[Fact]
+	public void SupportedBillingSellsAnOptionAndCoinsAndRestoresAfterAReinstall()
+	{
+		IABAndroid.TestSetBillingSupported(true);
+		Open();
+		Tap("Item-60/Buy");
+		Assert.Equal(0, Owned(60));
+		Assert.Equal("Active", Shown(60));
+		Tap("Item-50/Buy");
+		Assert.Equal(1000, Ask<int>("GetCoins"));
+
+		PlayerPrefs.DeleteAll();
+		Open();
+		Assert.Equal(0, Owned(60));
+		Assert.Equal(0, Ask<int>("GetCoins"));
 	}
 }
