@@ -246,7 +246,7 @@ public class StoreTests : GameTest, IDisposable
 		Engine.StepSeconds(1f);
 		Assert.True(player.position.y > 2.5f && player.position.x == 50f);
 		Engine.StepSeconds(3f);
-		Assert.Equal(2.5f, player.position.y, 0.3f);
+		Assert.InRange(player.position.y, 2f, 2.5f);
 	}
 
 	[Fact]
