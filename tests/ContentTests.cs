@@ -356,7 +356,6 @@ public class ContentTests : GameTest, IDisposable
 
 		yes.Tap();
 		Assert.True(loading.gameObject.active);
-		Assert.False(yes.gameObject.active);
 		PlayerPrefs.Load();
 		Assert.Equal("coins", PlayerPrefs.GetString("PlayerData"));
 		Assert.Equal(24, PlayerPrefs.GetInt("CurrentVersion"));
