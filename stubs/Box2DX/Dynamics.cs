@@ -180,7 +180,7 @@ namespace Box2DX.Dynamics
         }
 
         // Moves the dynamic bodies, then finds touching shapes of different bodies (at least one dynamic),
-        // separates and bounces non-sensor pairs, and reports new (Add) and lasting (Persist) contacts.
+        // reports new (Add) and lasting (Persist) contacts, then separates and bounces non-sensor pairs.
         public void Step(float dt, int velocityIterations, int positionIterations)
         {
             List<Body> Bodies = new List<Body>();
@@ -198,7 +198,6 @@ namespace Box2DX.Dynamics
             }
 
             HashSet<(Shape, Shape)> Touching = new HashSet<(Shape, Shape)>();
-            List<ContactPoint> Added = new List<ContactPoint>(), Persisted = new List<ContactPoint>();
             for (int i = 0; i < Bodies.Count; ++i)
             {
                 for (int j = i + 1; j < Bodies.Count; ++j)
@@ -213,23 +212,25 @@ namespace Box2DX.Dynamics
                             float Separation;
                             if (!Collide.Test(s1, b1.GetXForm(), s2, b2.GetXForm(), out Normal, out Separation, out Point)) continue;
 
-                            if (!s1.IsSensor && !s2.IsSensor) Resolve(s1, s2, Normal, Separation);
-
                             ContactPoint Contact = new ContactPoint();
                             Contact.Shape1 = s1;
                             Contact.Shape2 = s2;
+                            // A callback may destroy bodies; their later contacts are skipped.
+                            if (!Alive(Contact)) continue;
                             Touching.Add((s1, s2));
-                            (m_Touching.Contains((s1, s2)) ? Persisted : Added).Add(Contact);
+                            // Reported before it is solved, as in Box2D, so a listener sees the velocities of the impact.
+                            if (null != m_Listener)
+                            {
+                                if (m_Touching.Contains((s1, s2))) m_Listener.Persist(Contact);
+                                else m_Listener.Add(Contact);
+                            }
+
+                            if (!s1.IsSensor && !s2.IsSensor && Alive(Contact)) Resolve(s1, s2, Normal, Separation);
                         }
                     }
                 }
             }
             m_Touching = Touching;
-
-            if (null == m_Listener) return;
-            // A callback may destroy bodies; their later contacts are skipped.
-            foreach (ContactPoint c in Added) if (Alive(c)) m_Listener.Add(c);
-            foreach (ContactPoint c in Persisted) if (Alive(c)) m_Listener.Persist(c);
         }
 
         private bool Alive(ContactPoint c)
