@@ -181,6 +181,7 @@ namespace Box2DX.Dynamics
 
         // Moves the dynamic bodies, then finds touching shapes of different bodies (at least one dynamic),
         // reports new (Add) and lasting (Persist) contacts, then separates and bounces non-sensor pairs.
+        // As in Box2D, the listener runs before the solver, so it still sees the velocities of the impact.
         public void Step(float dt, int velocityIterations, int positionIterations)
         {
             List<Body> Bodies = new List<Body>();
@@ -198,6 +199,8 @@ namespace Box2DX.Dynamics
             }
 
             HashSet<(Shape, Shape)> Touching = new HashSet<(Shape, Shape)>();
+            List<ContactPoint> Added = new List<ContactPoint>(), Persisted = new List<ContactPoint>();
+            List<(Shape, Shape, Vec2, float)> Solid = new List<(Shape, Shape, Vec2, float)>();
             for (int i = 0; i < Bodies.Count; ++i)
             {
                 for (int j = i + 1; j < Bodies.Count; ++j)
@@ -212,30 +215,34 @@ namespace Box2DX.Dynamics
                             float Separation;
                             if (!Collide.Test(s1, b1.GetXForm(), s2, b2.GetXForm(), out Normal, out Separation, out Point)) continue;
 
+                            if (!s1.IsSensor && !s2.IsSensor) Solid.Add((s1, s2, Normal, Separation));
+
                             ContactPoint Contact = new ContactPoint();
                             Contact.Shape1 = s1;
                             Contact.Shape2 = s2;
-                            // A callback may destroy bodies; their later contacts are skipped.
-                            if (!Alive(Contact)) continue;
                             Touching.Add((s1, s2));
-                            // Reported before it is solved, as in Box2D, so a listener sees the velocities of the impact.
-                            if (null != m_Listener)
-                            {
-                                if (m_Touching.Contains((s1, s2))) m_Listener.Persist(Contact);
-                                else m_Listener.Add(Contact);
-                            }
-
-                            if (!s1.IsSensor && !s2.IsSensor && Alive(Contact)) Resolve(s1, s2, Normal, Separation);
+                            (m_Touching.Contains((s1, s2)) ? Persisted : Added).Add(Contact);
                         }
                     }
                 }
             }
             m_Touching = Touching;
+
+            if (null != m_Listener)
+            {
+                // A callback may destroy bodies; their later contacts are skipped.
+                foreach (ContactPoint c in Added) if (Alive(c.Shape1, c.Shape2)) m_Listener.Add(c);
+                foreach (ContactPoint c in Persisted) if (Alive(c.Shape1, c.Shape2)) m_Listener.Persist(c);
+            }
+            foreach ((Shape s1, Shape s2, Vec2 Normal, float Separation) in Solid)
+            {
+                if (Alive(s1, s2)) Resolve(s1, s2, Normal, Separation);
+            }
         }
 
-        private bool Alive(ContactPoint c)
+        private bool Alive(Shape s1, Shape s2)
         {
-            return c.Shape1.GetBody().m_World == this && c.Shape2.GetBody().m_World == this;
+            return s1.GetBody().m_World == this && s2.GetBody().m_World == this;
         }
 
         // Pushes the bodies apart along the normal (by inverse mass) and applies a bounce impulse with the larger
@@ -244,6 +251,8 @@ namespace Box2DX.Dynamics
         {
             Body b1 = s1.GetBody(), b2 = s2.GetBody();
             float InvSum = b1.m_InvMass + b2.m_InvMass;
+            // A callback may have made both bodies static.
+            if (0f == InvSum) return;
             b1.m_Position += (separation * b1.m_InvMass / InvSum) * n;
             b2.m_Position += (-separation * b2.m_InvMass / InvSum) * n;
 
