@@ -13,7 +13,7 @@ using Feat = AchievementListener.SAchievement;
 public class LevelsTests : GameTest, IDisposable
 {
 	const BindingFlags Statics = BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
-	readonly string m_Folder = Directory.GetCurrentDirectory();
+	readonly string m_Folder = Directory.GetCurrentDirectory(), m_Content = Path.Combine(Path.GetTempPath(), "levels-" + Guid.NewGuid().ToString("N"));
 
 	// A run of the app starts the game's static state fresh.
 	public LevelsTests()
@@ -30,6 +30,7 @@ public class LevelsTests : GameTest, IDisposable
 	public new void Dispose()
 	{
 		Directory.SetCurrentDirectory(m_Folder);
+		if (Directory.Exists(m_Content)) Directory.Delete(m_Content, true);
 		ForgetLevelList();
 		OpenFeintFacade.TestSetUser(null);
 		base.Dispose();
@@ -356,10 +357,9 @@ public class LevelsTests : GameTest, IDisposable
 	[Fact]
 	public void LevelSelectUnlocksInOrderShowsRecordsLoadsALevelThroughItsIntroOnceAndUnlocksAllOnTheGesture()
 	{
-		string content = Path.Combine(Path.GetTempPath(), "levels-" + Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(Path.Combine(content, "Assets/Data"));
-		File.WriteAllLines(Path.Combine(content, StreamingLevels.CFileName), new[] { "W1-L1.unity", "W1-L2intro.unity", "W1-L2.unity" });
-		Directory.SetCurrentDirectory(content);
+		Directory.CreateDirectory(Path.Combine(m_Content, "Assets/Data"));
+		File.WriteAllLines(Path.Combine(m_Content, StreamingLevels.CFileName), new[] { "W1-L1.unity", "W1-L2intro.unity", "W1-L2.unity" });
+		Directory.SetCurrentDirectory(m_Content);
 		Utilities.Save("lvl1-1", new GameModeStrategy.TrackedStats { Score = 1234, m_StarsCollected = 2, m_TotalStars = 3 });
 		Utilities.Save("world1", new GameModeStrategy.TrackedStats { Score = 12345, SuperStars = 7 });
 		UIPanelManager panels = null;
