@@ -40,7 +40,13 @@ namespace UnityEngine
 		public static void SetMouseButton(int button, bool down) { s_Buttons[button] = down; }
 		public static void SetKey(KeyCode key, bool down) { if (down) s_Keys.Add(key); else s_Keys.Remove(key); }
 		public static void SetAxis(string axisName, float value) { s_Axes[axisName] = value; }
-		public static void SetTouches(params Touch[] touches) { s_Touches = touches; }
+		// As Unity does on touch screens, the first touch also drives mouse button 0 and the mouse position.
+		public static void SetTouches(params Touch[] touches)
+		{
+			s_Touches = touches;
+			s_Buttons[0] = touches.Length > 0 && touches[0].phase != TouchPhase.Ended && touches[0].phase != TouchPhase.Canceled;
+			if (touches.Length > 0) mousePosition = new Vector3(touches[0].position.x, touches[0].position.y, 0f);
+		}
 		internal static void EndFrame()
 		{
 			s_LastButtons = (bool[])s_Buttons.Clone();
