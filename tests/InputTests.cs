@@ -57,6 +57,7 @@ public class InputTests : GameTest
 			m_Character.AddComponent<SphereCollider>();
 			m_Character.AddComponent<LaunchedObject>();
 			m_Character.AddComponent<RigidBodyBox2D>();
+			m_Character.AddComponent<RestartableObject>().m_InformCamera = true;
 			PlayerInput input = new GameObject("PlayerInput").AddComponent<PlayerInput>();
 			input.m_BubblePrefab = bubble;
 			input.m_SpringBoard = m_Board;
@@ -227,5 +228,68 @@ public class InputTests : GameTest
 		Mouse(20, 20, true);
 		Mouse(30, 20, true);
 		Assert.Empty(Bubbles());
+	}
+
+	[Fact]
+	public void APullOnTheSpringboardLaunchesTheCharacterWithTheScaledForce()
+	{
+		Level(false);
+		Input.multiTouchEnabled = false;
+		List<PlayerInput.ELaunchMode> modes = Heard<PlayerInput.ELaunchMode>("Launching");
+		List<Vector3> shoves = Heard<Vector3>("ShovedOff");
+		AnimationState launch = m_Board.animation["Launch"];
+		Mouse(-40, -30, true);
+		Assert.True(launch.enabled);
+		Assert.Equal(Color.green, m_Board.renderer.material.color);
+		Mouse(-40, -44, true);
+		Assert.Equal(0.24f, launch.normalizedTime, 4);
+		Mouse(-40, -44, false);
+		Assert.Equal(new[] { PlayerInput.ELaunchMode.Normal }, modes);
+		Near(new Vector3(4.8f, 4.8f, 0), Assert.Single(shoves));
+		Assert.Equal(1f, launch.speed);
+		Assert.Equal(Color.white, m_Board.renderer.material.color);
+		Assert.True(Ask<bool>("IsShovedOff"));
+		Engine.StepSeconds(0.5f);
+		Assert.True(m_Character.transform.position.y > -23f && m_Character.transform.position.x > -40f);
+	}
+
+	[Fact]
+	public void AShortPullTakesTheLastShoveOrTheMinimumAndUndoRestoresThePreviousLaunch()
+	{
+		Level(false);
+		Input.multiTouchEnabled = false;
+		new GameObject("Achievements").AddComponent<AchievementLaunching>().m_AchievementMax = 6;
+		List<PlayerInput.ELaunchMode> modes = Heard<PlayerInput.ELaunchMode>("Launching");
+		List<Vector3> shoves = Heard<Vector3>("ShovedOff");
+		List<float> ghosts = Heard<float>("SetGhostedRotation");
+		List<int> achievements = new List<int>();
+		Messenger<int, float>.AddListener(new GameObject("probe-achievement"), "Achievement", (ref int id, ref float p) => achievements.Add(id));
+		Messenger<float>.AddListener(new GameObject("Ghost"), "GetGhostedRotation", (ref float r) => r = 30f);
+		Action launch = () => {
+			Messenger.BroadcastToAllListeners("Restart");
+			Mouse(-40, -30, true);
+			Mouse(-40, -30, false, 2);
+		};
+
+		launch();
+		Assert.Equal(0.1f, Ask<float>("GetLastShoveOff"), 4);
+		Messenger.BroadcastToAllListeners("Restart");
+		Mouse(-40, -30, true);
+		Mouse(-40, -80, true);
+		Mouse(-40, -80, false, 5);
+		Assert.Single(shoves);
+		Engine.Step(10);
+		Assert.Equal(new[] { PlayerInput.ELaunchMode.Normal, PlayerInput.ELaunchMode.Maximum }, modes);
+		Assert.Equal(new[] { 6 }, achievements);
+		Near(new Vector3(2, 2, 0), shoves[0]);
+		Near(new Vector3(10, 10, 0), shoves[1]);
+
+		Messenger.BroadcastToAllListeners("Undo");
+		Assert.Equal(new[] { 30f }, ghosts);
+		launch();
+		Near(new Vector3(2, 2, 0), shoves[2]);
+		Messenger.BroadcastToAllListeners("Undo");
+		Messenger.BroadcastToAllListeners("Undo");
+		Assert.Equal(2, ghosts.Count);
 	}
 }
