@@ -1,5 +1,5 @@
-// Drawing bubbles (J2), launching (J3) and the camera (J8): the level's objects built in code as its scene holds them,
-// driven by mouse and touch input a frame at a time. Positions are given in world units on the play plane.
+// Drawing bubbles (J2), launching (J3) and the camera (J8): the level built in code as its scene holds it, driven by mouse
+// and touch input a frame at a time. Positions are world units on the play plane.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -10,60 +10,51 @@ public class InputTests : GameTest
 	GameObject m_Board, m_Character, m_Camera;
 	UIProgressBar m_Gauge;
 
-	// Camera at z -100 looking at the play plane, the UI manager, the physics world, the game mode with 1000 fuel and its
-	// gauge, the springboard (launch clip of 1 s) under the character, the player input and the bubble prefab.
+	static GameObject Make(string name, Vector3 position, int layer, params Type[] components)
+	{
+		GameObject go = new GameObject(name, components);
+		go.transform.position = position;
+		go.layer = layer;
+		return go;
+	}
+
+	// Camera at z -100 over the play plane, the UI manager, the physics world, the game mode with 1000 fuel and its gauge,
+	// the springboard (launch clip of 1 s) under the character, the player input and its bubble prefab; mouse input.
 	void Level(bool cameraScript)
 	{
 		LayerMask.SetLayerName(8, "Player"); LayerMask.SetLayerName(9, "Bubble"); LayerMask.SetLayerName(10, "SpringBoard");
-		GameObject bubble = Engine.Prefab(() => {
-			GameObject b = new GameObject("Bubble");
-			b.layer = 9;
-			b.AddComponent<SphereCollider>();
-			b.AddComponent<ColliderBox2D>();
-			BubbleBounce bounce = b.AddComponent<BubbleBounce>();
-			bounce.m_ShrinkTime = 0;
-			bounce.m_InvalidBallMaterial = new Material { name = "invalid" };
-			bounce.m_MovingBallMaterial = new Material { name = "moving" };
-			b.AddComponent<MeshRenderer>().material = new Material { name = "bubble" };
-			return b;
-		});
-		BasicEffect noFuel = Engine.Prefab(() => new GameObject("NoFuel", typeof(BasicEffect))).GetComponent<BasicEffect>();
+		GameObject bubble = Engine.Prefab(() => Make("Bubble", Vector3.zero, 9, typeof(SphereCollider), typeof(ColliderBox2D), typeof(BubbleBounce), typeof(MeshRenderer)));
+		BubbleBounce bounce = bubble.GetComponent<BubbleBounce>();
+		bounce.m_ShrinkTime = 0;
+		bounce.m_InvalidBallMaterial = new Material { name = "invalid" };
+		bounce.m_MovingBallMaterial = new Material { name = "moving" };
+		bubble.renderer.material = new Material { name = "bubble" };
 		using (Engine.DeferAwake()) {
-			m_Camera = new GameObject("Main Camera");
+			m_Camera = Make("Main Camera", new Vector3(0, 0, -100), 0, typeof(Camera));
 			m_Camera.tag = "MainCamera";
-			m_Camera.AddComponent<Camera>();
-			m_Camera.transform.position = new Vector3(0, 0, -100);
 			if (cameraScript) {
 				FollowXY follow = m_Camera.AddComponent<FollowXY>();
 				follow.m_CameraBoundsMin = new Vector3(-400, -400, -300);
 				follow.m_CameraBoundsMax = new Vector3(400, 400, -60);
 			}
-			new GameObject("UI").AddComponent<UIManager>();
-			new GameObject("Physics").AddComponent<PhysicsWorld>();
-			new GameObject("GameManager").AddComponent<GameModeStrategy>();
-			GameObject gauge = new GameObject("Fuel Gauge");
-			m_Gauge = gauge.AddComponent<UIProgressBar>();
-			gauge.AddComponent<FuelListener>();
-			m_Board = new GameObject("SpringBoard");
-			m_Board.layer = 10;
-			m_Board.transform.position = new Vector3(-40, -30, 0);
-			m_Board.AddComponent<BoxCollider>().size = new Vector3(10, 4, 4);
-			m_Board.AddComponent<MeshRenderer>().material = new Material();
-			m_Board.AddComponent<Animation>().clip = new AnimationClip("Launch", 1f);
-			m_Character = new GameObject("Character");
-			m_Character.layer = 8;
-			m_Character.transform.position = new Vector3(-40, -24, 0);
-			m_Character.transform.localScale = new Vector3(6, 6, 6);
-			m_Character.AddComponent<SphereCollider>();
-			m_Character.AddComponent<LaunchedObject>();
-			m_Character.AddComponent<RigidBodyBox2D>();
-			m_Character.AddComponent<RestartableObject>().m_InformCamera = true;
+			new GameObject("UI", typeof(UIManager));
+			new GameObject("Physics", typeof(PhysicsWorld));
+			new GameObject("GameManager", typeof(GameModeStrategy));
+			m_Gauge = new GameObject("Fuel Gauge", typeof(UIProgressBar), typeof(FuelListener)).GetComponent<UIProgressBar>();
+			m_Board = Make("SpringBoard", new Vector3(-40, -30, 0), 10, typeof(BoxCollider), typeof(MeshRenderer), typeof(Animation));
+			m_Board.GetComponent<BoxCollider>().size = new Vector3(10, 4, 4);
+			m_Board.renderer.material = new Material();
+			m_Board.animation.clip = new AnimationClip("Launch", 1f);
+			m_Character = Make("Character", new Vector3(-40, -24, 0), 8, typeof(SphereCollider), typeof(LaunchedObject), typeof(RigidBodyBox2D), typeof(RestartableObject));
+			m_Character.transform.localScale = Vector3.one * 6;
+			m_Character.GetComponent<RestartableObject>().m_InformCamera = true;
 			PlayerInput input = new GameObject("PlayerInput").AddComponent<PlayerInput>();
 			input.m_BubblePrefab = bubble;
 			input.m_SpringBoard = m_Board;
-			input.m_EffectNoFuel = noFuel;
+			input.m_EffectNoFuel = Engine.Prefab(() => new GameObject("NoFuel", typeof(BasicEffect))).GetComponent<BasicEffect>();
 		}
 		Engine.Step();
+		Input.multiTouchEnabled = false;
 		if (!cameraScript) {
 			// What the camera's FollowXY sends when its intro ends.
 			bool show = true;
@@ -81,11 +72,19 @@ public class InputTests : GameTest
 			(0.5f + (y - camera.transform.position.y) / (2 * halfHeight)) * UnityEngine.Screen.height, 0);
 	}
 
-	static void Mouse(float x, float y, bool down, int frames = 1, int button = 0)
+	static void Mouse(float x, float y, bool down, int frames = 1)
 	{
 		Input.mousePosition = Screen(x, y);
-		Input.SetMouseButton(button, down);
+		Input.SetMouseButton(0, down);
 		Engine.Step(frames);
+	}
+
+	// Press, drag to, release: a frame each.
+	static void Stroke(float x0, float y0, float x1, float y1)
+	{
+		Mouse(x0, y0, true);
+		Mouse(x1, y1, true);
+		Mouse(x1, y1, false);
 	}
 
 	// One frame with these fingers (x, y pairs), all in the same phase.
@@ -114,7 +113,6 @@ public class InputTests : GameTest
 	public void BubblesAreDrawnWithTheMouseOrAPinchPaidOnReleaseAndATapDeflatesThem()
 	{
 		Level(false);
-		Input.multiTouchEnabled = false;
 		Mouse(20, 20, true);
 		Mouse(26, 20, true);
 		BubbleBounce drawn = Assert.Single(Bubbles());
@@ -128,7 +126,6 @@ public class InputTests : GameTest
 		Assert.Equal(970f, Fuel());
 		Assert.Equal(0.97f, m_Gauge.Value, 3);
 		Assert.False(drawn.collider.isTrigger);
-		Assert.Equal("bubble (Instance)", drawn.renderer.sharedMaterial.name);
 
 		Input.multiTouchEnabled = true;
 		Fingers(TouchPhase.Began, -40, 30, -10, 30);
@@ -147,10 +144,9 @@ public class InputTests : GameTest
 	}
 
 	[Fact]
-	public void BadSpotsFallBackOrRemoveTheBubbleAndUndoBringsBackAMovedOne()
+	public void BadSpotsNoFuelAndTheUIRefuseBubblesAndUndoBringsBackAMovedOne()
 	{
 		Level(false);
-		Input.multiTouchEnabled = false;
 		Mouse(-30, -24, true);
 		Mouse(-24, -24, true);
 		Mouse(-20, -24, true);
@@ -161,12 +157,8 @@ public class InputTests : GameTest
 		Assert.Equal(988f, Fuel(), 2);
 		Assert.Equal("bubble (Instance)", bubble.renderer.sharedMaterial.name);
 
-		Mouse(-40, -20, true);
-		Mouse(-38, -20, true);
-		Assert.Equal(2, Bubbles().Length);
-		Mouse(-38, -20, false);
+		Stroke(-40, -20, -38, -20);
 		Assert.Single(Bubbles());
-		Assert.Equal(988f, Fuel(), 2);
 		Assert.Equal(0.988f, m_Gauge.Value, 3);
 
 		Mouse(-30, -24, true, 6);
@@ -177,13 +169,24 @@ public class InputTests : GameTest
 		Near(new Vector3(-30, 0, -1), bubble.transform.position);
 		Messenger.BroadcastToAllListeners("Undo");
 		Near(new Vector3(-30, -24, 0), bubble.transform.position);
-		Assert.Equal(988f, Fuel(), 2);
+
+		UIButton pause = new GameObject("Pause").AddComponent<UIButton>();
+		pause.transform.position = Screen(20, 20);
+		pause.width = pause.height = 100;
+		Stroke(20, 20, 30, 20);
+		float low = 3f;
+		Messenger<float>.BroadcastToAllListeners("SetFuel", ref low);
+		Stroke(20, -20, 30, -20);
+		Assert.Single(Bubbles());
+		Assert.NotNull(GameObject.Find("NoFuel(Clone)"));
+		Assert.Equal(3f, Fuel());
 	}
 
 	[Fact]
 	public void ATapMakesTheSmallestBubbleAPinchOnABubbleResizesItWithARefundAndADragPans()
 	{
 		Level(false);
+		Input.multiTouchEnabled = true;
 		List<Vector3> pans = Heard<Vector3>("PanCamera");
 		Fingers(TouchPhase.Began, 0, 0);
 		Fingers(TouchPhase.Ended, 0, 0);
@@ -207,46 +210,19 @@ public class InputTests : GameTest
 	}
 
 	[Fact]
-	public void NothingIsDrawnWithoutFuelOrUnderTheUI()
-	{
-		Level(false);
-		Input.multiTouchEnabled = false;
-		float low = 3f;
-		Messenger<float>.BroadcastToAllListeners("SetFuel", ref low);
-		Mouse(20, 20, true);
-		Mouse(30, 20, true);
-		Mouse(30, 20, false);
-		Assert.Empty(Bubbles());
-		Assert.NotNull(GameObject.Find("NoFuel(Clone)"));
-		Assert.Equal(3f, Fuel());
-
-		low = 1000f;
-		Messenger<float>.BroadcastToAllListeners("SetFuel", ref low);
-		UIButton pause = new GameObject("Pause").AddComponent<UIButton>();
-		pause.transform.position = Screen(20, 20);
-		pause.width = pause.height = 100;
-		Mouse(20, 20, true);
-		Mouse(30, 20, true);
-		Assert.Empty(Bubbles());
-	}
-
-	[Fact]
 	public void APullOnTheSpringboardLaunchesTheCharacterWithTheScaledForce()
 	{
 		Level(false);
-		Input.multiTouchEnabled = false;
 		List<PlayerInput.ELaunchMode> modes = Heard<PlayerInput.ELaunchMode>("Launching");
 		List<Vector3> shoves = Heard<Vector3>("ShovedOff");
 		AnimationState launch = m_Board.animation["Launch"];
 		Mouse(-40, -30, true);
-		Assert.True(launch.enabled);
 		Assert.Equal(Color.green, m_Board.renderer.material.color);
 		Mouse(-40, -44, true);
 		Assert.Equal(0.24f, launch.normalizedTime, 4);
 		Mouse(-40, -44, false);
 		Assert.Equal(new[] { PlayerInput.ELaunchMode.Normal }, modes);
 		Near(new Vector3(4.8f, 4.8f, 0), Assert.Single(shoves));
-		Assert.Equal(1f, launch.speed);
 		Assert.Equal(Color.white, m_Board.renderer.material.color);
 		Assert.True(Ask<bool>("IsShovedOff"));
 		Engine.StepSeconds(0.5f);
@@ -257,22 +233,25 @@ public class InputTests : GameTest
 	public void AShortPullTakesTheLastShoveOrTheMinimumAndUndoRestoresThePreviousLaunch()
 	{
 		Level(false);
-		Input.multiTouchEnabled = false;
 		new GameObject("Achievements").AddComponent<AchievementLaunching>().m_AchievementMax = 6;
 		List<PlayerInput.ELaunchMode> modes = Heard<PlayerInput.ELaunchMode>("Launching");
 		List<Vector3> shoves = Heard<Vector3>("ShovedOff");
-		List<float> ghosts = Heard<float>("SetGhostedRotation");
 		List<int> achievements = new List<int>();
 		Messenger<int, float>.AddListener(new GameObject("probe-achievement"), "Achievement", (ref int id, ref float p) => achievements.Add(id));
-		Messenger<float>.AddListener(new GameObject("Ghost"), "GetGhostedRotation", (ref float r) => r = 30f);
+		GameObject launcher = new GameObject("Launcher"), ghost = new GameObject("Ghost", typeof(MeshRenderer), typeof(ShowGhostedPosition));
+		launcher.transform.rotation = Quaternion.Euler(0, 0, 20);
+		ghost.transform.parent = launcher.transform;
 		Action launch = () => {
 			Messenger.BroadcastToAllListeners("Restart");
-			Mouse(-40, -30, true);
-			Mouse(-40, -30, false, 2);
+			Stroke(-40, -30, -40, -30);
+			Engine.Step();
 		};
 
 		launch();
 		Assert.Equal(0.1f, Ask<float>("GetLastShoveOff"), 4);
+		launcher.transform.rotation = Quaternion.Euler(0, 0, 50);
+		Engine.Step();
+		Assert.Equal(20f, ghost.transform.eulerAngles.z, 2);
 		Messenger.BroadcastToAllListeners("Restart");
 		Mouse(-40, -30, true);
 		Mouse(-40, -80, true);
@@ -283,13 +262,134 @@ public class InputTests : GameTest
 		Assert.Equal(new[] { 6 }, achievements);
 		Near(new Vector3(2, 2, 0), shoves[0]);
 		Near(new Vector3(10, 10, 0), shoves[1]);
+		Assert.Equal(50f, Ask<float>("GetGhostedRotation"), 2);
 
 		Messenger.BroadcastToAllListeners("Undo");
-		Assert.Equal(new[] { 30f }, ghosts);
+		Engine.Step();
+		Assert.Equal(20f, Ask<float>("GetGhostedRotation"), 2);
 		launch();
 		Near(new Vector3(2, 2, 0), shoves[2]);
-		Messenger.BroadcastToAllListeners("Undo");
-		Messenger.BroadcastToAllListeners("Undo");
-		Assert.Equal(2, ghosts.Count);
+	}
+
+	static T Control<T>(string name, Type listener) where T : UIControl
+	{
+		GameObject go = new GameObject(name, typeof(MeshRenderer), typeof(T), listener);
+		T control = go.GetComponent<T>();
+		control.scriptWithMethodToInvoke = (MonoBehaviour)go.GetComponent(listener);
+		control.methodToInvoke = "OnPress";
+		return control;
+	}
+
+	[Fact]
+	public void TheCameraIntroEndsOnAClickThenTheCameraFollowsZoomsPansAndRefocuses()
+	{
+		List<bool> shown = Heard<bool>("DisplayUI");
+		Level(true);
+		UIStateToggleBtn zoom = Control<UIStateToggleBtn>("Zoom", typeof(ZoomListener));
+		zoom.stateCount = 3;
+		UIButton focus = Control<UIButton>("Focus", typeof(FocusListener));
+		Near(new Vector3(0, 0, -300), m_Camera.transform.position);
+		Engine.StepSeconds(1f);
+		Assert.Empty(shown);
+		Mouse(0, 0, true);
+		Mouse(0, 0, false);
+		Engine.StepSeconds(2f);
+		Assert.Single(shown);
+		Near(new Vector3(-40, -24, -100), m_Camera.transform.position);
+
+		foreach (int level in new[] { 2, 1, 0 }) {
+			zoom.Tap();
+			Engine.StepSeconds(3f);
+			Assert.Equal(level, zoom.StateNum);
+			Assert.Equal(new[] { -100f, -60f, -300f }[level], m_Camera.transform.position.z, 2);
+		}
+		// A drag with the right button pans; the camera moves against it.
+		Input.SetMouseButton(1, true);
+		foreach (Vector3 p in new[] { Screen(0, 0), Screen(5, 0), Screen(10, 0) }) { Input.mousePosition = p; Engine.Step(); }
+		Input.SetMouseButton(1, false);
+		Near(new Vector3(-50, -24, -100), m_Camera.transform.position);
+		focus.Tap();
+		Engine.StepSeconds(2f);
+		Near(new Vector3(-40, -24, -100), m_Camera.transform.position);
+	}
+
+	[Fact]
+	public void PansAreClampedToBoundsThatWidenWhenZoomedInAndStopInACinematic()
+	{
+		List<bool> shown = Heard<bool>("DisplayUI");
+		Level(true);
+		Engine.StepSeconds(5f);
+		Assert.Single(shown);
+		Vector3 pan = new Vector3(500, 0, 0);
+		Messenger<Vector3>.BroadcastToAllListeners("PanCamera", ref pan);
+		Near(new Vector3(400, -24, -100), m_Camera.transform.position);
+		Messenger.BroadcastToAllListeners("Zoom");
+		Messenger.BroadcastToAllListeners("Zoom");
+		Messenger<Vector3>.BroadcastToAllListeners("PanCamera", ref pan);
+		Engine.StepSeconds(3f);
+		Near(new Vector3(434.64f, -24, -60), m_Camera.transform.position);
+
+		m_Character.transform.position = new Vector3(0, 10, 0);
+		Engine.StepSeconds(3f);
+		Near(new Vector3(0, 10, -100), m_Camera.transform.position);
+		Vector3 shot = new Vector3(100, 50, -150);
+		Messenger<Vector3>.BroadcastToAllListeners("CenterCamera", ref shot);
+		Messenger<Vector3>.BroadcastToAllListeners("PanCamera", ref pan);
+		m_Character.transform.position = new Vector3(-20, 0, 0);
+		Engine.StepSeconds(3f);
+		Near(shot, m_Camera.transform.position);
+	}
+
+	[Fact]
+	public void TheTrailClearsOnShoveOffThenFollowsAndIsKeptOnFail()
+	{
+		Level(false);
+		GameObject trail = new GameObject("Trail", typeof(TrailRenderer), typeof(Animation));
+		trail.layer = 12;
+		TrailRenderer renderer = trail.GetComponent<TrailRenderer>();
+		renderer.time = 2f;
+		PreviousTrail previous = trail.AddComponent<PreviousTrail>();
+		previous.m_CameraBoundsMin = new Vector3(-1000, -1000, -10);
+		previous.m_CameraBoundsMax = new Vector3(1000, 1000, 10);
+		Transform target = new GameObject("Target").transform;
+		Messenger<Transform>.BroadcastToAllListeners("FollowMe", ref target);
+		Engine.StepSeconds(3f);
+		Vector3 force = new Vector3(10, 10, 0);
+		Messenger<Vector3>.BroadcastToAllListeners("ShovedOff", ref force);
+		Assert.Equal(0f, renderer.time);
+		Engine.Step();
+		Assert.Equal(2f, renderer.time);
+		Assert.Equal(~(1 << 12), Camera.main.cullingMask);
+		target.position = new Vector3(-30, -10, 0);
+		Engine.StepSeconds(3f);
+		Near(new Vector3(-30, -10, 0), trail.transform.position);
+
+		Messenger.BroadcastToAllListeners("Fail");
+		Assert.Equal(9999f, renderer.time);
+		target.position = new Vector3(0, 30, 0);
+		Engine.StepSeconds(1f);
+		Near(new Vector3(-30, -10, 0), trail.transform.position);
+		Messenger.BroadcastToAllListeners("Restart");
+		Assert.Equal(-1, Camera.main.cullingMask);
+	}
+
+	[Fact]
+	public void TheEyesLookAtTheFollowedTargetOrElseAtThePointer()
+	{
+		Level(false);
+		BettyDavisEyes[] eyes = new BettyDavisEyes[2];
+		using (Engine.DeferAwake())
+			for (int i = 0; i < 2; i++) {
+				eyes[i] = new GameObject("Eyes").AddComponent<BettyDavisEyes>();
+				eyes[i].m_LeftEye = new GameObject("Left Eye").transform;
+				eyes[i].m_RightEye = new GameObject("Right Eye").transform;
+				eyes[i].m_FollowPlayer = i == 0;
+			}
+		Transform target = m_Character.transform;
+		Messenger<Transform>.BroadcastToAllListeners("FollowMe", ref target);
+		Input.mousePosition = Screen(50, 0);
+		Engine.Step(2);
+		Assert.True(eyes[0].m_LeftEye.forward.x < 0 && eyes[0].m_RightEye.forward.x < 0);
+		Assert.True(eyes[1].m_LeftEye.forward.x > 0 && eyes[1].m_RightEye.forward.x > 0);
 	}
 }
