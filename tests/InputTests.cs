@@ -389,7 +389,8 @@ public class InputTests : GameTest
 		Messenger<Transform>.BroadcastToAllListeners("FollowMe", ref target);
 		Input.mousePosition = Screen(50, 0);
 		Engine.Step(2);
-		Assert.True(eyes[0].m_LeftEye.forward.x < 0 && eyes[0].m_RightEye.forward.x < 0);
-		Assert.True(eyes[1].m_LeftEye.forward.x > 0 && eyes[1].m_RightEye.forward.x > 0);
+		// Turned by the offset over 75, in radians: -40 gives -0.53, the pointer's 50.5 gives 0.67.
+		Assert.Equal(Mathf.Sin(-40f / 75f), eyes[0].m_LeftEye.forward.x, 2);
+		Assert.Equal(Mathf.Sin(50.5f / 75f), eyes[1].m_RightEye.forward.x, 2);
 	}
 }

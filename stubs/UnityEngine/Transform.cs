@@ -108,7 +108,8 @@ namespace UnityEngine
 			position = point + q * (position - point);
 			rotation = q * rotation;
 		}
-		public void RotateAround(Vector3 axis, float angle) { Rotate(axis, angle, Space.World); }
+		// The old two-argument form takes the angle in radians.
+		public void RotateAround(Vector3 axis, float angle) { Rotate(axis, angle * Mathf.Rad2Deg, Space.World); }
 		public int GetChildCount() { return childCount; }
 		public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
 		public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
