@@ -17,6 +17,9 @@ public class UIPanelBase : MonoBehaviour
 	public delegate void TransitionCompleteDelegate(UIPanelBase panel, EZTransition transition);
 
 	public int index;
+	// As the panel's Inspector setting: when false the panel stays active while it is not shown
+	// (EZ GUI only moves it off screen), so its scripts keep listening.
+	public bool deactivateAllOnDismiss = true;
 	// One transition per UIPanelManager.SHOW_MODE.
 	public EZTransition[] transitions = new EZTransition[] { new EZTransition(), new EZTransition(), new EZTransition(), new EZTransition() };
 
@@ -32,17 +35,20 @@ public class UIPanelBase : MonoBehaviour
 		m_TempDelegates.Add(del);
 	}
 
-	// Activates the panel's object tree, then runs the temporary delegates once.
+	// Activates the panel's object tree (a panel that stays active keeps its children as they are),
+	// then runs the temporary delegates once.
 	public virtual void BringIn()
 	{
-		gameObject.SetActiveRecursively(true);
+		if (deactivateAllOnDismiss || !gameObject.active)
+			gameObject.SetActiveRecursively(true);
 		RunTempDelegates(GetTransition(UIPanelManager.SHOW_MODE.BringInForward));
 	}
 
-	// Deactivates the panel's object tree, then runs the temporary delegates once.
+	// Deactivates the panel's object tree (when set to), then runs the temporary delegates once.
 	public virtual void Dismiss()
 	{
-		gameObject.SetActiveRecursively(false);
+		if (deactivateAllOnDismiss)
+			gameObject.SetActiveRecursively(false);
 		RunTempDelegates(GetTransition(UIPanelManager.SHOW_MODE.DismissForward));
 	}
 
@@ -73,14 +79,15 @@ public class UIPanelManager : MonoBehaviour
 		get { return m_Current; }
 	}
 
-	// At start the first active child panel becomes the current one and the other child panels are deactivated.
+	// At start the first active child panel becomes the current one and the other child panels that
+	// deactivate on dismiss are deactivated.
 	void Start()
 	{
 		foreach (UIPanelBase p in Panels())
 		{
 			if (m_Current == null && p.gameObject.active)
 				m_Current = p;
-			else if (p != m_Current && p.gameObject.active)
+			else if (p != m_Current && p.gameObject.active && p.deactivateAllOnDismiss)
 				p.gameObject.SetActiveRecursively(false);
 		}
 	}
