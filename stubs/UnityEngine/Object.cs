@@ -77,7 +77,7 @@ namespace UnityEngine
 				copy.transform.localScale = src.localScale;
 				if (place != null) place(copy.transform);
 				foreach (KeyValuePair<Object, Object> pair in map)
-					if (pair.Key is Component) CopyFields((Component)pair.Key, (Component)pair.Value, map);
+					if (pair.Key is Component && !(pair.Key is Transform)) CopyFields((Component)pair.Key, (Component)pair.Value, map);
 			}
 			return map[original];
 		}
