@@ -36,7 +36,7 @@ public class UITests : GameTest
 		p.deactivateAllOnDismiss = !staysActive;
 		return p.gameObject;
 	}
-	// A shown button that invokes the method of script T beside it.
+	// Buttons are shown (they have a renderer): one invokes a method of script T beside it, the other changes panel on Escape.
 	static UIButton Button<T>(string name, GameObject panel, string method) where T : MonoBehaviour
 	{
 		UIButton b = Add<MeshRenderer>(name, panel).gameObject.AddComponent<UIButton>();
@@ -44,7 +44,6 @@ public class UITests : GameTest
 		b.methodToInvoke = method;
 		return b;
 	}
-	// A shown button that changes panel and is pressed by Escape with that priority.
 	void EscapeButton(string name, GameObject panel, string target, int priority)
 	{
 		UIBtnChangePanel b = Add<MeshRenderer>(name, panel).gameObject.AddComponent<UIBtnChangePanel>();
@@ -86,7 +85,8 @@ public class UITests : GameTest
 	void LoadLevel(Action level, Action ui)
 	{
 		Engine.RegisterScene("W2-L5", () => {
-			GameObject camera = Obj("Camera", null, 0f, 0f); camera.tag = "MainCamera"; camera.AddComponent<Camera>(); camera.transform.position = new Vector3(0f, 0f, -10f);
+			Obj("Camera", null, 0f, 0f).AddComponent<Camera>().transform.position = new Vector3(0f, 0f, -10f);
+			GameObject.Find("Camera").tag = "MainCamera";
 			Add<GameManager>("GameManager").m_UIScene = "Level-UI";
 			GameModeStrategy mode = GameObject.Find("GameManager").AddComponent<GameModeStrategy>();
 			mode.m_Title = "Bounce"; mode.m_BounceMultiplier = 10;
@@ -449,6 +449,7 @@ public class UITests : GameTest
 	public void SkinChangeWaitsForTheRestartDuringSuccess()
 	{
 		using (Engine.DeferAwake()) {
+			Add<PhysicsWorld>("Physics");
 			PlayerGoodies goodies = Add<PlayerGoodies>("Goodies");
 			goodies.m_PlayerSkins = new[] { "Red", "Blue" }.Select((n, i) => new PlayerGoodies.BounceSkins {
 				m_OptionID = 4 + 3 * i, m_Prefab = Engine.Prefab(() => { GameObject c = Body(n, 0f); c.AddComponent<LaunchedObject>(); return c; }) }).ToArray();
@@ -457,17 +458,16 @@ public class UITests : GameTest
 			Manager();
 			SuccessPanel();
 		}
+		Func<int, bool[]> after = skin => {
+			if (skin > 0) Send("SetSkin", skin); else Send("Restart");
+			Engine.Step(2);
+			return new[] { GameObject.Find("Red(Clone)") != null, GameObject.Find("Blue(Clone)") != null };
+		};
 		Engine.Step(2);
 		Assert.Equal(new Vector3(2f, 5f, 0f), GameObject.Find("Red(Clone)").transform.position);
 		Send("Success");
-		Send("SetSkin", 7);
-		Engine.Step(2);
-		Assert.NotNull(GameObject.Find("Red(Clone)"));
-		Send("Restart");
-		Engine.Step(2);
-		Assert.Equal(new[] { false, true }, new[] { "Red(Clone)", "Blue(Clone)" }.Select(n => GameObject.Find(n) != null));
-		Send("SetSkin", 4);
-		Engine.Step(2);
-		Assert.Equal(new[] { true, false }, new[] { "Red(Clone)", "Blue(Clone)" }.Select(n => GameObject.Find(n) != null));
+		Assert.Equal(new[] { true, false }, after(7));
+		Assert.Equal(new[] { false, true }, after(0));
+		Assert.Equal(new[] { true, false }, after(4));
 	}
 }
