@@ -24,6 +24,13 @@ public class UIPanelBase : MonoBehaviour
 	public EZTransition[] transitions = new EZTransition[] { new EZTransition(), new EZTransition(), new EZTransition(), new EZTransition() };
 
 	List<TransitionCompleteDelegate> m_TempDelegates = new List<TransitionCompleteDelegate>();
+	bool m_OffScreen;
+
+	// False while a panel that stays active is dismissed (off screen): its controls take no pointer hits.
+	public bool IsShown
+	{
+		get { return gameObject.active && !m_OffScreen; }
+	}
 
 	public EZTransition GetTransition(UIPanelManager.SHOW_MODE mode)
 	{
@@ -39,6 +46,7 @@ public class UIPanelBase : MonoBehaviour
 	// then runs the temporary delegates once.
 	public virtual void BringIn()
 	{
+		m_OffScreen = false;
 		if (deactivateAllOnDismiss || !gameObject.active)
 			gameObject.SetActiveRecursively(true);
 		RunTempDelegates(GetTransition(UIPanelManager.SHOW_MODE.BringInForward));
@@ -47,6 +55,7 @@ public class UIPanelBase : MonoBehaviour
 	// Deactivates the panel's object tree (when set to), then runs the temporary delegates once.
 	public virtual void Dismiss()
 	{
+		m_OffScreen = true;
 		if (deactivateAllOnDismiss)
 			gameObject.SetActiveRecursively(false);
 		RunTempDelegates(GetTransition(UIPanelManager.SHOW_MODE.DismissForward));
@@ -87,8 +96,8 @@ public class UIPanelManager : MonoBehaviour
 		{
 			if (m_Current == null && p.gameObject.active)
 				m_Current = p;
-			else if (p != m_Current && p.gameObject.active && p.deactivateAllOnDismiss)
-				p.gameObject.SetActiveRecursively(false);
+			else if (p != m_Current && p.gameObject.active)
+				p.Dismiss();
 		}
 	}
 
