@@ -141,6 +141,7 @@ public class UITests : GameTest
 		Assert.False(Ask<bool>("IsPaused"));
 	}
 
+	// Bonus and achievement pop-ups come one at a time (blank names are skipped); Restart drops queued bonuses.
 	[Fact]
 	public void PopupsShowOneAtATimeAndRestartDropsQueuedBonuses()
 	{
