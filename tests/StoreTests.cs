@@ -100,6 +100,8 @@ public class StoreTests : GameTest, IDisposable
 		Application.LoadLevel("W1-L1");
 	}
 
+	static bool LoadingShown() { return GameObject.Find("Panel-Loading").GetComponent<UIPanel>().IsShown; }
+
 	static void BuildLevelUI()
 	{
 		UIPanelManager manager = Add<UIPanelManager>("Panel-Manager", null);
@@ -118,10 +120,10 @@ public class StoreTests : GameTest, IDisposable
 		confirm._description = Add<SpriteText>("Confirm-Text", confirm.gameObject);
 		Btn("Btn-Yes", confirm.gameObject, confirm, "OnYes");
 		Btn("Btn-No", confirm.gameObject, confirm, "OnNo");
-		// Looked up by name whenever the store loads: it stays active, only its contents come and go.
+		// Looked up by name whenever the store loads: it stays active, off screen until brought in.
 		GameObject loading = Panel("Panel-Loading", null, 0);
 		loading.GetComponent<UIPanel>().deactivateAllOnDismiss = false;
-		Add<SpriteText>("Loading-Text", loading).gameObject.active = false;
+		loading.GetComponent<UIPanel>().Dismiss();
 	}
 
 	// The goodies panel, inactive until linked and brought in: coins, back button, hint, a tab with the items.
@@ -191,14 +193,14 @@ public class StoreTests : GameTest, IDisposable
 		LoadLevel();
 		Until(() => doneLoading() == 1);
 		Tap("Btn-Goodies");
-		Assert.NotNull(GameObject.Find("Loading-Text"));
+		Assert.True(LoadingShown());
 		Assert.False(Get<UIControl>("Item-5/Buy").controlIsEnabled);
 		Until(() => GameObject.Find("Panel-Error") != null);
 		Engine.Step();
 		Assert.Equal("Connection Problems", Text("Error-Title"));
 		Assert.Equal("We can't contact the store - please try again later!", Text("Error-Body"));
 		Assert.False(Get<UIButton>("Btn-Error").renderer.enabled || Get<UIButton>("Btn-Error").controlIsEnabled);
-		Assert.Null(GameObject.Find("Loading-Text"));
+		Assert.False(LoadingShown());
 
 		PlayerPrefs.SetString("StoreData", OptionsFile());
 		m_Store.m_URL = m_Server.Url + "store/refunds.xml";
@@ -212,7 +214,7 @@ public class StoreTests : GameTest, IDisposable
 		Assert.Null(GameObject.Find("Panel-Items"));
 		Application.internetReachability = NetworkReachability.NotReachable;
 		Tap("Btn-Goodies");
-		Assert.Null(GameObject.Find("Loading-Text"));
+		Assert.False(LoadingShown());
 		Assert.Null(GameObject.Find("Panel-Error"));
 		Assert.Equal("Buy", Shown(5));
 	}
@@ -355,7 +357,7 @@ public class StoreTests : GameTest, IDisposable
 		Assert.Equal("Purchase Failed", Text("Error-Title"));
 		Assert.Equal("Billing is not available.", Text("Error-Body"));
 		Assert.True(Get<UIButton>("Btn-Error").controlIsEnabled);
-		Assert.Null(GameObject.Find("Loading-Text"));
+		Assert.False(LoadingShown());
 		Tap("Btn-Error");
 		Assert.NotNull(GameObject.Find("Goodies-Select-Panel"));
 

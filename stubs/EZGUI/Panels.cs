@@ -18,12 +18,20 @@ public class UIPanelBase : MonoBehaviour
 	public delegate void TransitionCompleteDelegate(UIPanelBase panel, EZTransition transition);
 
 	public int index;
-	// Off: a dismissed panel keeps its own object active (still found by name) and only its contents are deactivated.
+	// As the panel's Inspector setting: when false the panel stays active while it is not shown
+	// (EZ GUI only moves it off screen), so its scripts keep listening.
 	public bool deactivateAllOnDismiss = true;
 	// One transition per UIPanelManager.SHOW_MODE.
 	public EZTransition[] transitions = new EZTransition[] { new EZTransition(), new EZTransition(), new EZTransition(), new EZTransition() };
 
 	List<TransitionCompleteDelegate> m_TempDelegates = new List<TransitionCompleteDelegate>();
+	bool m_OffScreen;
+
+	// False while a panel that stays active is dismissed (off screen): its controls take no pointer hits.
+	public bool IsShown
+	{
+		get { return gameObject.active && !m_OffScreen; }
+	}
 
 	public EZTransition GetTransition(UIPanelManager.SHOW_MODE mode)
 	{
@@ -37,41 +45,47 @@ public class UIPanelBase : MonoBehaviour
 
 	bool m_Leaving;
 
-	// Activates the panel's object tree (calling off a dismissal still under way), then runs the temporary delegates once.
+	// Activates the panel's object tree (a panel that stays active keeps its children as they are;
+	// a dismissal still under way is called off), then runs the temporary delegates once.
 	public virtual void BringIn()
 	{
 		m_Leaving = false;
-		gameObject.SetActiveRecursively(true);
+		m_OffScreen = false;
+		if (deactivateAllOnDismiss || !gameObject.active)
+			gameObject.SetActiveRecursively(true);
 		RunTempDelegates(GetTransition(UIPanelManager.SHOW_MODE.BringInForward));
 	}
 
-	// Runs the temporary delegates once; the panel leaves at the end of the frame, as its dismiss transition plays out
-	// (until then its scripts still hear messages). Leaving deactivates its object tree (see deactivateAllOnDismiss).
+	// Runs the temporary delegates once; the panel leaves at the end of the frame, as its dismiss
+	// transition plays out (until then its scripts still hear messages). Leaving deactivates its
+	// object tree when set to.
 	public virtual void Dismiss()
 	{
 		m_Leaving = true;
 		if (gameObject.active)
-			StartCoroutine(Leave());
+			StartCoroutine(Leave(true));
 		else
-			Deactivate();
+			LeaveNow();
 		RunTempDelegates(GetTransition(UIPanelManager.SHOW_MODE.DismissForward));
 	}
 
-	IEnumerator Leave()
+	// A manager hides its other panels at once when it starts.
+	internal void LeaveNow()
 	{
-		yield return new WaitForEndOfFrame();
-		if (m_Leaving)
-			Deactivate();
+		m_Leaving = true;
+		Leave(false).MoveNext();
 	}
 
-	void Deactivate()
+	IEnumerator Leave(bool wait)
 	{
+		if (wait)
+			yield return new WaitForEndOfFrame();
+		if (!m_Leaving)
+			yield break;
 		m_Leaving = false;
+		m_OffScreen = true;
 		if (deactivateAllOnDismiss)
 			gameObject.SetActiveRecursively(false);
-		else
-			foreach (Transform child in transform)
-				child.gameObject.SetActiveRecursively(false);
 	}
 
 	void RunTempDelegates(EZTransition transition)
@@ -101,7 +115,8 @@ public class UIPanelManager : MonoBehaviour
 		get { return m_Current; }
 	}
 
-	// At start the first active child panel becomes the current one and the other child panels are deactivated.
+	// At start the first active child panel becomes the current one and the other child panels that
+	// deactivate on dismiss are deactivated.
 	void Start()
 	{
 		foreach (UIPanelBase p in Panels())
@@ -109,7 +124,7 @@ public class UIPanelManager : MonoBehaviour
 			if (m_Current == null && p.gameObject.active)
 				m_Current = p;
 			else if (p != m_Current && p.gameObject.active)
-				p.gameObject.SetActiveRecursively(false);
+				p.LeaveNow();
 		}
 	}
 
