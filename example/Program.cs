@@ -12,8 +12,13 @@ static class Program
 		Engine.Reset(Path.Combine(AppContext.BaseDirectory, "data"));
 		MessengerInternal.s_EventRegistry.Clear();
 		Scenes.Register();
+		// A mouse, not a touch screen.
+		Input.multiTouchEnabled = false;
+		// As the level select names the level it loads.
+		StreamingLevels.loadedLevelName = Scenes.Level;
 		Application.LoadLevel(Scenes.Level);
 		Engine.Step();
+		Record();
 		Status("start");
 
 		string line;
@@ -36,7 +41,16 @@ static class Program
 			}
 			Status(words[0]);
 		}
+		Record();
 		Engine.Quit();
+	}
+
+	// The level's saved record, as the level select reads it.
+	static void Record()
+	{
+		GameModeStrategy.TrackedStats record = Utilities.Load<GameModeStrategy.TrackedStats>("lvl2-5");
+		Console.WriteLine(record == null ? "[record] lvl2-5: none" : string.Format("[record] lvl2-5: score {0}, stars {1}/{2}, super stars {3}",
+			record.Score, record.m_StarsCollected, record.m_TotalStars, record.SuperStars));
 	}
 
 	static void Pointer(string[] words, bool down)
@@ -56,11 +70,22 @@ static class Program
 
 	static void Status(string after)
 	{
-		string title = "";
-		Messenger<string>.BroadcastToAllListeners("GetGameTitle", ref title);
-		bool over = false;
-		Messenger<bool>.BroadcastToAllListeners("IsGameOver", ref over);
+		LaunchedObject launched = (LaunchedObject)UnityEngine.Object.FindObjectOfType(typeof(LaunchedObject));
+		GameObject character = launched != null ? launched.gameObject : null;
+		GameObject fuel = GameObject.Find("Fuel"), score = GameObject.Find("Score"), manager = GameObject.Find("Panel-Manager");
+		UIPanelBase panel = manager != null ? manager.GetComponent<UIPanelManager>().CurrentPanel : null;
 		Console.WriteLine(string.Format(System.Globalization.CultureInfo.InvariantCulture,
-			"[status] t={0:F2} level={1} title=\"{2}\" over={3}", Time.time, Application.loadedLevelName, title, over));
+			"[status] t={0:F2} character={1} fuel={2} score=\"{3}\" panel={4}",
+			Time.time,
+			character != null ? string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:F1}, {1:F1})", character.transform.position.x, character.transform.position.y) : "-",
+			fuel != null ? fuel.GetComponent<UIProgressBar>().Value.ToString("F3", System.Globalization.CultureInfo.InvariantCulture) : "-",
+			score != null ? score.GetComponent<SpriteText>().Text : "",
+			panel != null ? panel.name : "-"));
+		if (panel != null && panel.name == "Success-Panel") {
+			Func<string, string> text = name => panel.transform.Find(name).GetComponent<SpriteText>().Text;
+			Console.WriteLine(string.Format("[tally] level={0} stars={1} fuel left={2} fuel bonus={3} star bonus={4} high score={5}",
+				text("Level Name"), text("Stars"), text("Fuel Left"), text("Fuel Bonus"), text("Star Bonus"),
+				panel.transform.Find("High Score").gameObject.active ? "shown" : "not shown"));
+		}
 	}
 }
