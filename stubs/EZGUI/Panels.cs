@@ -148,28 +148,19 @@ public class UIPanelManager : MonoBehaviour
 
 	public void BringIn(int panelIndex, MENU_DIRECTION dir = MENU_DIRECTION.UNSPECIFIED)
 	{
-		foreach (UIPanelBase p in Panels())
-		{
-			if (p.index == panelIndex)
-			{
-				BringIn(p, dir);
-				return;
-			}
-		}
-		Debug.LogWarning("UIPanelManager " + name + ": no panel with index " + panelIndex);
+		BringIn(Panels().Find(p => p.index == panelIndex), "with index " + panelIndex, dir);
 	}
 
 	public void BringIn(string panelName, MENU_DIRECTION dir = MENU_DIRECTION.UNSPECIFIED)
 	{
-		foreach (UIPanelBase p in Panels())
-		{
-			if (p.name == panelName)
-			{
-				BringIn(p, dir);
-				return;
-			}
-		}
-		Debug.LogWarning("UIPanelManager " + name + ": no panel named " + panelName);
+		BringIn(Panels().Find(p => p.name == panelName), "named " + panelName, dir);
+	}
+
+	void BringIn(UIPanelBase panel, string which, MENU_DIRECTION dir)
+	{
+		if (panel == null)
+			Debug.LogWarning("UIPanelManager " + name + ": no panel " + which);
+		BringIn(panel, dir);
 	}
 
 	// Dismisses the current panel (remembered for MoveBack) and brings in the given one.
