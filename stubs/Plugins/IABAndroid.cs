@@ -10,6 +10,8 @@ public static class IABAndroid
 	// Products bought while billing was supported; restoreTransactions reports them again. Tests may fill or clear it.
 	public static readonly List<string> ownedProducts = new List<string>();
 
+	static IABAndroid() { UnityEngine.Engine.Resetting += () => { s_BillingSupported = false; ownedProducts.Clear(); }; }
+
 	// Test switch: sets whether billing is supported and answers the pending availability check with it.
 	public static void TestSetBillingSupported(bool supported)
 	{
