@@ -27,10 +27,7 @@ public class ContentTests : GameTest, IDisposable
 	static void ResetStatics()
 	{
 		Action<Type, string, object> set = (type, field, value) => type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
-		foreach (string name in new[] { "_loadedLevelName", "Levels", "LoadedBundle" }) set(typeof(StreamingLevels), name, null);
-		set(typeof(StreamingLevels), "StreamingDisabled", false);
-		set(typeof(StreamingLevels), "LevelsLoaded", false);
-		set(typeof(StreamingLevels), "_loadedLevel", -1);
+		ForgetLevelList();
 		set(typeof(StartupSettingsManager), "m_Init", false);
 		set(typeof(PlatformExtraInfo), "_sBundleID", string.Empty);
 	}

@@ -1,6 +1,7 @@
 // Base of the tests: a fresh engine, an empty Messenger registry and a temporary data folder for each test.
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -21,6 +22,16 @@ public abstract class GameTest : IDisposable
 	{
 		Engine.Reset(m_DataFolder);
 		if (Directory.Exists(m_DataFolder)) Directory.Delete(m_DataFolder, true);
+	}
+
+	/// StreamingLevels keeps its level list in statics, which live as long as the program: a new run starts them fresh.
+	protected static void ForgetLevelList()
+	{
+		Action<string, object> set = (field, value) => typeof(StreamingLevels).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
+		foreach (string name in new[] { "_loadedLevelName", "Levels", "LoadedBundle" }) set(name, null);
+		set("StreamingDisabled", false);
+		set("LevelsLoaded", false);
+		set("_loadedLevel", -1);
 	}
 
 	/// A listener on its own object that counts a plain message.

@@ -36,12 +36,6 @@ public class LevelsTests : GameTest, IDisposable
 		base.Dispose();
 	}
 
-	static void ForgetLevelList()
-	{
-		foreach (var f in new[] { ("_loadedLevelName", (object)null), ("Levels", null), ("StreamingDisabled", false), ("_loadedLevel", -1) })
-			typeof(StreamingLevels).GetField(f.Item1, Statics).SetValue(null, f.Item2);
-	}
-
 	static List<string> Awarded()
 	{
 		List<string> heard = new List<string>();
