@@ -11,7 +11,7 @@ using System.Collections.Generic;
 /// </typeparam>
 public static class Messenger<Type1> {
     /// <summary>
-    /// Adds a listener for the specified events, quietly overwriting any existing listeners.
+    /// Adds a listener for the specified events, beside any existing listeners.
     /// </summary>
     /// <param name="EventName">
     /// A <see cref="System.String"/>: The name of the event.
@@ -145,7 +145,7 @@ public static class Messenger<Type1> {
 /// </typeparam>
 public static class Messenger<Type1, Type2> {
     /// <summary>
-    /// Adds a listener for the specified events, quietly overwriting any existing listeners.
+    /// Adds a listener for the specified events, beside any existing listeners.
     /// </summary>
     /// <param name="EventName">
     /// A <see cref="System.String"/>: The name of the event.
@@ -260,7 +260,7 @@ public static class Messenger<Type1, Type2> {
 /// </typeparam>
 public static class Messenger<Type1, Type2, Type3> {
     /// <summary>
-    /// Adds a listener for the specified events, quietly overwriting any existing listeners.
+    /// Adds a listener for the specified events, beside any existing listeners.
     /// </summary>
     /// <param name="EventName">
     /// A <see cref="System.String"/>: The name of the event.
@@ -374,7 +374,7 @@ public static class Messenger<Type1, Type2, Type3> {
 /// </typeparam>
 public static class Messenger<Type1, Type2, Type3, Type4> {
     /// <summary>
-    /// Adds a listener for the specified events, quietly overwriting any existing listeners.
+    /// Adds a listener for the specified events, beside any existing listeners.
     /// </summary>
     /// <param name="EventName">
     /// A <see cref="System.String"/>: The name of the event.

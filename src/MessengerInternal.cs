@@ -7,22 +7,33 @@ using System.Collections.Generic;
 /// The one registry that every Messenger class shares.
 /// </summary>
 public static class MessengerInternal {
-    /// Key: the object and the hash of the event name; value: that object's listener.
+    /// Key: the object and the hash of the event name; value: every listener that object added, in one delegate.
     public static Dictionary<KeyValuePair<GameObject, int>, Delegate> s_EventRegistry = new Dictionary<KeyValuePair<GameObject, int>, Delegate>();
 
-    /// Quietly overwrites any listener already there.
+    /// Adds the listener beside those already there; a listener already there is kept once.
     public static void OnListenerAdding(KeyValuePair<GameObject, int> Key, Delegate Handler) {
-        s_EventRegistry[Key] = Handler;
-    }
-
-    public static void OnListenerRemoving(KeyValuePair<GameObject, int> Key, Delegate Handler) {
         Delegate d;
-        if (s_EventRegistry.TryGetValue(Key, out d) && d == Handler) {
-            s_EventRegistry.Remove(Key);
+        if (!s_EventRegistry.TryGetValue(Key, out d)) {
+            s_EventRegistry[Key] = Handler;
+        } else if (Array.IndexOf(d.GetInvocationList(), Handler) < 0) {
+            s_EventRegistry[Key] = Delegate.Combine(d, Handler);
         }
     }
 
-    /// Every listener registered under the name on any object, copied so that listeners may
+    /// Removes just that listener; the key goes once none is left.
+    public static void OnListenerRemoving(KeyValuePair<GameObject, int> Key, Delegate Handler) {
+        Delegate d;
+        if (s_EventRegistry.TryGetValue(Key, out d)) {
+            d = Delegate.Remove(d, Handler);
+            if (d == null) {
+                s_EventRegistry.Remove(Key);
+            } else {
+                s_EventRegistry[Key] = d;
+            }
+        }
+    }
+
+    /// Every object's listeners registered under the name, copied so that listeners may
     /// add or remove themselves while the broadcast runs.
     public static void OnBroadcastToAll(string EventName, ref ArrayList AllHandlers) {
         int Hash = EventName.GetHashCode();

@@ -58,12 +58,20 @@ public class LevelStartTests : GameTest
 public class MessengerTests : GameTest
 {
 	[Fact]
-	public void SecondListenerOnTheSameObjectReplacesTheFirst()
+	public void EveryListenerOnTheSameObjectIsHeardOnceAndRemovedAlone()
 	{
 		GameObject target = new GameObject("target");
 		List<string> heard = new List<string>();
-		Messenger.AddListener(target, "Ping", () => heard.Add("first"));
+		Callback first = () => heard.Add("first");
+		Messenger.AddListener(target, "Ping", first);
+		Messenger.AddListener(target, "Ping", first);
 		Messenger.AddListener(target, "Ping", () => heard.Add("second"));
+		Messenger.Broadcast(target, "Ping");
+		Messenger.BroadcastToAllListeners("Ping");
+		Assert.Equal(new[] { "first", "second", "first", "second" }, heard);
+
+		heard.Clear();
+		Messenger.RemoveListener(target, "Ping", first);
 		Messenger.Broadcast(target, "Ping");
 		Assert.Equal(new[] { "second" }, heard);
 	}

@@ -234,10 +234,12 @@ public class LevelsTests : GameTest, IDisposable
 		GameObject player = new GameObject("Player", typeof(Rigidbody), typeof(SphereCollider));
 		Add<AchievementHitCount>(player, 1).m_Hits = 2;
 		Add<AchievementBounceTime>(player, 2).m_TimeBetweenBounces = 1f;
-		// One listener per message on an object: the other feats judged on success sit on objects of their own.
-		Add<AchievementConservationist>(new GameObject("Saver"), 3).m_Percent = 0.9f;
-		Add<AchievementLevelTime>(new GameObject("Timer"), 4).m_CompletionTime = 1f;
-		Add<AchievementSuccessProximity>(player, 5).m_SuccessProximity = 5f;
+		// The level's feats prefab: the three judged on success are copied onto the player, and each hears it.
+		GameObject feats = Feats();
+		Add<AchievementConservationist>(feats, 3).m_Percent = 0.9f;
+		Add<AchievementLevelTime>(feats, 4).m_CompletionTime = 1f;
+		Add<AchievementSuccessProximity>(feats, 5).m_SuccessProximity = 5f;
+		using (Engine.DeferAwake()) player.AddComponent<Achievements>().m_AchievementsPrefab = feats;
 		AchievementCeiling ceiling = Add<AchievementCeiling>(new GameObject("Ceiling"), 6);
 		Spinner fast = new GameObject("Fast", typeof(Spinner)).GetComponent<Spinner>();
 		Add<AchievementVelocity>(fast.gameObject, 7).m_VelocityThreshold = 5f;

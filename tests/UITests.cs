@@ -250,6 +250,7 @@ public class UITests : GameTest
 
 	// J7: after launch the character comes to rest; Fail saves, then the fail panel comes in and pauses;
 	// Retry restarts: the used character goes, its spare takes the start pose and a new spare is made.
+	// FailConditions hears ShovedOff and Pause beside LaunchedObject and PausePhysics on the character.
 	[Fact]
 	public void StationaryCharacterFailsAndRetryRestoresIt()
 	{
@@ -259,6 +260,8 @@ public class UITests : GameTest
 			Box("Ground", 0f, -1f, 40f, false);
 			m_Character = Body("Character", 3f);
 			m_Character.AddComponent<FailConditions>().m_FailOnStationary = true;
+			m_Character.AddComponent<LaunchedObject>();
+			m_Character.AddComponent<PausePhysics>();
 			RestartableObject restart = m_Character.AddComponent<RestartableObject>();
 			restart.m_RestartEffect = Effect(); restart.m_PlayRestartIfParent = true;
 			m_Character.AddComponent<Copies>();
@@ -269,9 +272,12 @@ public class UITests : GameTest
 			Button<PlayAgainListener>("Retry", fail, "OnRestart");
 		}
 		Engine.StepSeconds(3f);
+		Assert.Equal(3f, m_Character.transform.position.y);
 		Send("ShovedOff", Vector3.zero);
 		Engine.StepSeconds(2.5f);
 		Assert.Equal(0f, m_Character.transform.position.y, 1);
+		Assert.Empty(m_Heard);
+		Engine.StepSeconds(1f);
 		Assert.Equal(new[] { "Fail", "SaveGameState" }, m_Heard);
 		Assert.False(Ask<bool>("IsPaused"));
 		Engine.StepSeconds(1f);
