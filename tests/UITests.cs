@@ -141,6 +141,18 @@ public class UITests : GameTest
 		Assert.False(Ask<bool>("IsPaused"));
 	}
 
+	// J9: a panel that pauses and unpauses as the UI scene loads leaves the character PlayerSelector makes at its start.
+	[Fact]
+	public void CharacterStaysAtItsStartWhileTheUISceneLoads()
+	{
+		GameObject prefab = Engine.Prefab(() => { GameObject c = Body("Character", 0f); c.AddComponent<LaunchedObject>(); c.AddComponent<PausePhysics>(); return c; });
+		LoadLevel(() => {
+			GameObject.Find("Goodies").GetComponent<PlayerGoodies>().m_PlayerSkins = new PlayerGoodies.BounceSkins[0];
+			Add<PlayerSelector>("PlayerStart").m_DefaultPrefab = prefab;
+		}, () => { Panel("In-Game-UI-Panel", 0); Add<OnBringinListener>("Pauser", Panel("Help-Panel", 4)); });
+		Assert.Equal(Vector3.zero, GameObject.Find("Character(Clone)").transform.position);
+	}
+
 	// Bonus and achievement pop-ups come one at a time (blank names are skipped); Restart drops queued bonuses.
 	[Fact]
 	public void PopupsShowOneAtATimeAndRestartDropsQueuedBonuses()

@@ -18,6 +18,8 @@ namespace UnityEngine
 		static List<Component> s_AwakeQueue = new List<Component>();
 		static int s_Defer;
 		static bool s_BuildingAsset, s_InFrame;
+		// The frame a load request is made in: the host between frames and the loads at the end of a frame make theirs in the next one.
+		static int s_RequestFrame;
 		static Dictionary<string, Action> s_Scenes = new Dictionary<string, Action>();
 		static List<string> s_SceneOrder = new List<string>();
 		static List<Pending> s_Loads = new List<Pending>();
@@ -39,7 +41,7 @@ namespace UnityEngine
 			foreach (GameObject go in s_Objects.ToArray()) if (go.transform.parent == null) DestroyNow(go);
 			s_Objects.Clear(); s_AwakeQueue.Clear(); s_Scenes.Clear(); s_SceneOrder.Clear(); s_Loads.Clear(); s_Destroys.Clear();
 			s_Awoken.Clear(); s_Started.Clear(); OpenedURLs.Clear(); Exceptions.Clear();
-			s_Defer = 0; s_BuildingAsset = false; QuitRequested = false;
+			s_Defer = 0; s_RequestFrame = 1; s_BuildingAsset = false; QuitRequested = false;
 			Time.Reset();
 			Input.Reset();
 			Application.Reset();
@@ -63,7 +65,7 @@ namespace UnityEngine
 				Debug.LogError("Level '" + scene + "' (-1) couldn't be loaded because it has not been added to the build settings.");
 				return async ? new AsyncOperation { isDone = true, progress = 1f } : null;
 			}
-			Pending p = new Pending { m_Scene = scene, m_Additive = additive, m_Operation = async ? new AsyncOperation() : null, m_Frame = Time.frameCount };
+			Pending p = new Pending { m_Scene = scene, m_Additive = additive, m_Operation = async ? new AsyncOperation() : null, m_Frame = s_RequestFrame };
 			if (!async && !s_InFrame) { Load(p); return null; }
 			s_Loads.Add(p);
 			return p.m_Operation;
@@ -293,6 +295,7 @@ namespace UnityEngine
 			s_InFrame = true;
 			try {
 				Time.BeginFrame(FrameTime);
+				s_RequestFrame = Time.frameCount;
 				while (Time.s_FixedTime + Time.fixedDeltaTime <= Time.time + 1E-5f) {
 					Time.BeginFixed();
 					CallAll("FixedUpdate");
@@ -300,8 +303,12 @@ namespace UnityEngine
 					RunCoroutines("fixed");
 					Time.EndFixed();
 				}
-				foreach (Component c in Live())
-					if (!c.m_Destroyed && c.m_GameObject.active && IsEnabled(c) && s_Awoken.Contains(c) && s_Started.Add(c)) Call(c, "Start");
+				// Objects made by a Start get theirs in the same pass, before any Update.
+				for (bool started = true; started; ) {
+					started = false;
+					foreach (Component c in Live())
+						if (!c.m_Destroyed && c.m_GameObject.active && IsEnabled(c) && s_Awoken.Contains(c) && s_Started.Add(c)) { started = true; Call(c, "Start"); }
+				}
 				CallAll("Update");
 				RunCoroutines("update");
 				RunInvokes();
@@ -310,6 +317,7 @@ namespace UnityEngine
 				RunCoroutines("end");
 				foreach (KeyValuePair<Object, float> d in s_Destroys.ToArray())
 					if (d.Value <= Time.time) { s_Destroys.Remove(d); DestroyNow(d.Key); }
+				s_RequestFrame++;
 				foreach (Pending p in s_Loads.ToArray())
 					if (p.m_Operation == null || p.m_Frame < Time.frameCount) { s_Loads.Remove(p); Load(p); }
 				Input.EndFrame();
