@@ -306,13 +306,14 @@ public class ContentTests : GameTest, IDisposable
 	{
 		QuitListener quit = new GameObject("Quit").AddComponent<QuitListener>();
 		UIPanel confirm = new GameObject("Confirm").AddComponent<UIPanel>();
+		confirm.deactivateAllOnDismiss = false;
 		Button("QuitButton", null, quit, "OnQuit", 0);
 		Button("CloseConfirm", confirm.gameObject, confirm, "Dismiss", 1);
 		Button("HiddenOpen", null, confirm, "BringIn", 2).renderer.enabled = false;
 		Engine.Step();
 
 		PressEscape();
-		Assert.False(confirm.gameObject.active);
+		Assert.False(confirm.IsShown);
 		Assert.False(Engine.QuitRequested);
 		PressEscape();
 		Assert.True(Engine.QuitRequested);

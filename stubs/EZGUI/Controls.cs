@@ -92,14 +92,8 @@ public class UIControl : MonoBehaviour, IUIObject
 
 	public bool HitTest(Vector2 screenPoint)
 	{
-		if (!gameObject.active || !enabled || !controlIsEnabled || m_Hidden || width <= 0f || height <= 0f)
+		if (!gameObject.active || !enabled || !controlIsEnabled || m_Hidden || width <= 0f || height <= 0f || !UIPanelBase.OnScreen(transform))
 			return false;
-		for (Transform t = transform; t != null; t = t.parent)
-		{
-			UIPanelBase panel = t.GetComponent<UIPanelBase>();
-			if (panel != null && !panel.IsShown)
-				return false;
-		}
 		Vector3 p = transform.position;
 		return Mathf.Abs(screenPoint.x - p.x) <= width / 2f && Mathf.Abs(screenPoint.y - p.y) <= height / 2f;
 	}

@@ -33,6 +33,18 @@ public class UIPanelBase : MonoBehaviour
 		get { return gameObject.active && !m_OffScreen; }
 	}
 
+	// False for an object under a panel that is not shown.
+	internal static bool OnScreen(Transform t)
+	{
+		for (; t != null; t = t.parent)
+		{
+			UIPanelBase panel = t.GetComponent<UIPanelBase>();
+			if (panel != null && !panel.IsShown)
+				return false;
+		}
+		return true;
+	}
+
 	public EZTransition GetTransition(UIPanelManager.SHOW_MODE mode)
 	{
 		return transitions[(int)mode];

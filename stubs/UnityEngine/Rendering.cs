@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	// Visible while enabled on an active object; sends OnBecameVisible / OnBecameInvisible when that changes.
+	// Visible while enabled on an active object that is not under an EZ GUI panel moved off screen; sends OnBecameVisible / OnBecameInvisible when that changes.
 	public class Renderer : Component
 	{
 		public bool enabled = true;
@@ -14,7 +14,7 @@ namespace UnityEngine
 		[NonSerialized] HashSet<Material> m_Instances = new HashSet<Material>();
 		[NonSerialized] bool m_WasVisible;
 
-		public bool isVisible { get { return enabled && gameObject.active; } }
+		public bool isVisible { get { return enabled && gameObject.active && UIPanelBase.OnScreen(transform); } }
 
 		public Material[] sharedMaterials
 		{
