@@ -144,6 +144,9 @@ public class StoreTests : GameTest, IDisposable
 		BasicEffect fail = Effect("FX-Fail");
 		store.m_TabPanel = back.m_TabPanel = Add<UIPanelManager>("Tab-Panel-Manager", panel);
 		GameObject items = Panel("Panel-Items", store.m_TabPanel.gameObject, 0);
+		UIPanelTab coins = GameObject.Find("Panel-Manager").GetComponent<CoinPromptListener>().m_CoinsTab = Add<UIPanelTab>("Tab-Coins", panel);
+		coins.panelManager = store.m_TabPanel;
+		coins.panel = Panel("Panel-Coins", store.m_TabPanel.gameObject, 1).GetComponent<UIPanel>();
 		foreach (int id in new[] { 4, 5, 12, 20, 28, 31, 40, 41, 50, 60 }) {
 			GoodiesItem item = Add<GoodiesItem>("Item-" + id, items);
 			item.m_OptionID = id;
@@ -290,6 +293,7 @@ public class StoreTests : GameTest, IDisposable
 		Assert.Equal(-1, Owned(5));
 		Tap("Btn-ToCoins");
 		Assert.NotNull(GameObject.Find("Goodies-Select-Panel"));
+		Assert.Equal("Panel-Coins", m_Store.m_TabPanel.CurrentPanel.name);
 
 		foreach (int coins in new[] { 900, 100 }) {
 			Send("AddCoins", coins);

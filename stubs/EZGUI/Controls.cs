@@ -195,16 +195,24 @@ public class UIProgressBar : UIControl
 public class UIPanelTab : UIControl
 {
 	public bool value;
+	public UIPanelManager panelManager;
+	public UIPanelBase panel;
 
+	// Turning the tab on brings its panel in on its panel manager.
 	public bool Value
 	{
 		get { return value; }
-		set { this.value = value; }
+		set
+		{
+			this.value = value;
+			if (value && panelManager != null)
+				panelManager.BringIn(panel);
+		}
 	}
 
 	protected override void OnTap()
 	{
-		value = true;
+		Value = true;
 		InvokeMethod();
 	}
 }
