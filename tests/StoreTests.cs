@@ -17,7 +17,6 @@ public class StoreTests : GameTest, IDisposable
 
 	void IDisposable.Dispose()
 	{
-		IABAndroid.TestSetBillingSupported(false);
 		IABAndroid.ownedProducts.Clear();
 		OpenFeintFacade.TestSetUser(null);
 		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
@@ -368,6 +367,17 @@ public class StoreTests : GameTest, IDisposable
 		string failure = null;
 		IAPInterface.requestPreviousPurchases(id => { }, () => { }, error => failure = error);
 		Assert.Equal("Billing is not available.", failure);
+	}
+
+	// A new run of the app does not keep the billing answer of the run before it.
+	[Fact]
+	public void BillingOfAnEarlierRunIsNotKept()
+	{
+		new GameObject("Billing").AddComponent<IAPInterface>();
+		IABAndroid.TestSetBillingSupported(true);
+		Assert.True(IAPInterface.canMakePayments());
+		Engine.Reset(Engine.DataFolder);
+		Assert.False(IAPInterface.canMakePayments());
 	}
 
 	[Fact]

@@ -75,6 +75,9 @@ public static class IABAndroidManager
 
 	public static event IABAndroidErrorDelegate transactionRestoreFailedEvent;
 
+	// Engine.Reset: the game hears that billing is not supported, then its handlers are dropped, as a new run of the app would.
+	static IABAndroidManager() { UnityEngine.Engine.Resetting += () => { RaiseBillingSupported(false); billingSupportedEvent = null; purchaseSucceededEvent = purchaseFailedEvent = purchaseCancelledEvent = null; transactionsRestoredEvent = null; transactionRestoreFailedEvent = null; }; }
+
 	internal static void RaiseBillingSupported(bool supported) { billingSupportedEvent?.Invoke(supported); }
 
 	internal static void RaisePurchaseSucceeded(string productId) { purchaseSucceededEvent?.Invoke(productId); }
