@@ -42,6 +42,17 @@ public abstract class GameTest : IDisposable
 		return () => count;
 	}
 
+	/// What is logged while the action runs.
+	protected static string Logged(Action action)
+	{
+		TextWriter console = Console.Out;
+		StringWriter log = new StringWriter();
+		Console.SetOut(log);
+		try { action(); }
+		finally { Console.SetOut(console); }
+		return log.ToString();
+	}
+
 	protected static T Ask<T>(string eventName, T start = default(T))
 	{
 		Messenger<T>.BroadcastToAllListeners(eventName, ref start);

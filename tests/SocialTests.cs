@@ -266,7 +266,7 @@ public class SocialTests : GameTest, IDisposable
 	[Fact]
 	public void FacebookLoginStoresTheUserIdAndTwitterLogsInBeforePosting()
 	{
-		LoadSocialScene("1234", 2, 5);
+		Assert.Contains("Log: Twitter ready", Logged(() => LoadSocialScene("1234", 2, 5)));
 		string[] values = { "5", "2", "2-5", "2", "3", "3", "1,234" };
 		SocialNetworkInterface.Facebook_Login();
 		Assert.Null(SocialNetworkInterface.FacebookID);
@@ -305,12 +305,8 @@ public class SocialTests : GameTest, IDisposable
 	public void PapayaInterfaceListensForDoneLoadingOnlyWhileEnabled()
 	{
 		PapayaInterface papaya = new GameObject("Papaya").AddComponent<PapayaInterface>();
-		TextWriter console = Console.Out;
-		StringWriter log = new StringWriter();
-		Console.SetOut(log);
-		try { Messenger.BroadcastToAllListeners("DoneLoading"); papaya.enabled = false; Messenger.BroadcastToAllListeners("DoneLoading"); }
-		finally { Console.SetOut(console); }
-		Assert.Single(Regex.Matches(log.ToString(), "Loading Papaya"));
+		string log = Logged(() => { Messenger.BroadcastToAllListeners("DoneLoading"); papaya.enabled = false; Messenger.BroadcastToAllListeners("DoneLoading"); });
+		Assert.Single(Regex.Matches(log, "Loading Papaya"));
 	}
 
 	[Fact]

@@ -30,7 +30,7 @@ public static class TwitterAndroid
 	{
 		consumerKey = key;
 		consumerSecret = secret;
-		TwitterAndroidManager.RaiseTwitterInitialized();
+		Engine.RunNextFrame(TwitterAndroidManager.RaiseTwitterInitialized);
 	}
 
 	public static bool isLoggedIn() { return s_LoggedIn; }

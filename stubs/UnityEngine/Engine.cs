@@ -24,6 +24,7 @@ namespace UnityEngine
 		static List<string> s_SceneOrder = new List<string>();
 		static List<Pending> s_Loads = new List<Pending>();
 		static List<KeyValuePair<Object, float>> s_Destroys = new List<KeyValuePair<Object, float>>();
+		static List<Action> s_NextFrame = new List<Action>();
 		static Dictionary<string, MethodInfo[]> s_Methods = new Dictionary<string, MethodInfo[]>();
 		internal static HashSet<Component> s_Awoken = new HashSet<Component>(), s_Started = new HashSet<Component>();
 
@@ -39,7 +40,7 @@ namespace UnityEngine
 		public static void Reset(string dataFolder)
 		{
 			foreach (GameObject go in s_Objects.ToArray()) if (go.transform.parent == null) DestroyNow(go);
-			s_Objects.Clear(); s_AwakeQueue.Clear(); s_Scenes.Clear(); s_SceneOrder.Clear(); s_Loads.Clear(); s_Destroys.Clear();
+			s_Objects.Clear(); s_AwakeQueue.Clear(); s_Scenes.Clear(); s_SceneOrder.Clear(); s_Loads.Clear(); s_Destroys.Clear(); s_NextFrame.Clear();
 			s_Awoken.Clear(); s_Started.Clear(); OpenedURLs.Clear(); Exceptions.Clear();
 			s_Defer = 0; s_RequestFrame = 1; s_BuildingAsset = false; QuitRequested = false;
 			Time.Reset();
@@ -83,6 +84,9 @@ namespace UnityEngine
 			if (p.m_Operation != null) { p.m_Operation.isDone = true; p.m_Operation.progress = 1f; }
 			foreach (GameObject go in SceneObjects().ToArray()) if (go.active) Send(go, "OnLevelWasLoaded", SceneIndex(p.m_Scene), true);
 		}
+
+		/// For the plugin stand-ins: runs the action at the start of the next frame, as a plugin's answer reaches the game.
+		public static void RunNextFrame(Action action) { s_NextFrame.Add(action); }
 
 		/// Builds objects that are assets (prefabs): they get no messages and are not in the scene until instantiated.
 		public static GameObject Prefab(Func<GameObject> builder)
@@ -296,6 +300,9 @@ namespace UnityEngine
 			try {
 				Time.BeginFrame(FrameTime);
 				s_RequestFrame = Time.frameCount;
+				Action[] due = s_NextFrame.ToArray();
+				s_NextFrame.Clear();
+				foreach (Action action in due) action();
 				while (Time.s_FixedTime + Time.fixedDeltaTime <= Time.time + 1E-5f) {
 					Time.BeginFixed();
 					CallAll("FixedUpdate");
