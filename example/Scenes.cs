@@ -7,7 +7,6 @@ static class Scenes
 {
 	public const string Level = "W2-L5";
 	public const string LevelUI = "Level-UI";
-	public static string ServerUrl = "http://127.0.0.1/";
 
 	public static void Register()
 	{

@@ -18,8 +18,6 @@ public class FacebookPost
 	public string linkToImage;
 
 	public string caption;
-
-	public byte[] image;
 }
 
 public static class FacebookAndroid
@@ -73,7 +71,7 @@ public static class FacebookAndroid
 	{
 		if (isSessionValid())
 		{
-			posts.Add(new FacebookPost { image = image, caption = caption });
+			posts.Add(new FacebookPost { caption = caption });
 		}
 	}
 

@@ -11,17 +11,14 @@ public static class FlurryAndroid
 	// Each event logged: its name, then " key=value" for each parameter.
 	public static readonly List<string> events = new List<string>();
 
-	public static bool sessionOpen;
-
-	static FlurryAndroid() { Engine.Resetting += () => { sessions.Clear(); events.Clear(); sessionOpen = false; }; }
+	static FlurryAndroid() { Engine.Resetting += () => { sessions.Clear(); events.Clear(); }; }
 
 	public static void onStartSession(string apiKey)
 	{
 		sessions.Add(apiKey);
-		sessionOpen = true;
 	}
 
-	public static void onEndSession() { sessionOpen = false; }
+	public static void onEndSession() { }
 
 	public static void logEvent(string eventName) { events.Add(eventName); }
 

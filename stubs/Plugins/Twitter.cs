@@ -11,13 +11,9 @@ public static class TwitterAndroid
 
 	private static bool s_LoggedIn;
 
-	public static string consumerKey;
-
-	public static string consumerSecret;
-
 	public static readonly List<string> updates = new List<string>();
 
-	static TwitterAndroid() { Engine.Resetting += () => { TestSetAccount(null); consumerKey = consumerSecret = null; updates.Clear(); }; }
+	static TwitterAndroid() { Engine.Resetting += () => { TestSetAccount(null); updates.Clear(); }; }
 
 	// Test switch: the user name that signs in at the login dialog (null: the user cancels it). Logs out.
 	public static void TestSetAccount(string userName)
@@ -28,8 +24,6 @@ public static class TwitterAndroid
 
 	public static void init(string key, string secret)
 	{
-		consumerKey = key;
-		consumerSecret = secret;
 		Engine.RunNextFrame(TwitterAndroidManager.RaiseTwitterInitialized);
 	}
 

@@ -18,8 +18,6 @@ namespace UnityEngine
 		public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
 		public static bool isEditor { get { return false; } }
 		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
-		public static string dataPath { get { return Engine.DataFolder; } }
-		public static string persistentDataPath { get { return Engine.DataFolder; } }
 		public static int loadedLevel { get { return s_LoadedLevel; } }
 		public static string loadedLevelName { get { return s_LoadedLevelName; } }
 		public static int levelCount { get { return Engine.SceneCount; } }

@@ -29,9 +29,8 @@ namespace UnityEngine
 
 		[NonSerialized] bool m_Playing;
 		[NonSerialized] bool m_Paused;
-		[NonSerialized] float m_OneShotLeft;
 
-		public bool isPlaying { get { return m_Playing || m_OneShotLeft > 0f; } }
+		public bool isPlaying { get { return m_Playing; } }
 
 		public void Play()
 		{
@@ -45,7 +44,6 @@ namespace UnityEngine
 		{
 			m_Playing = false;
 			m_Paused = false;
-			m_OneShotLeft = 0f;
 			time = 0f;
 		}
 
@@ -56,12 +54,6 @@ namespace UnityEngine
 			m_Paused = true;
 		}
 
-		public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
-		public void PlayOneShot(AudioClip clip, float volumeScale)
-		{
-			if (null != clip) m_OneShotLeft = Mathf.Max(m_OneShotLeft, clip.length);
-		}
-
 		void Awake()
 		{
 			if (playOnAwake) Play();
@@ -70,7 +62,6 @@ namespace UnityEngine
 		void Update()
 		{
 			float step = Time.deltaTime * Mathf.Abs(pitch);
-			if (m_OneShotLeft > 0f) m_OneShotLeft -= step;
 			if (!m_Playing) return;
 			time += step;
 			float length = null == clip ? 0f : clip.length;

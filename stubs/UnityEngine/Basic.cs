@@ -12,12 +12,10 @@ namespace UnityEngine
 		internal static int s_Frame;
 		public static float time { get { return s_Time; } }
 		public static float deltaTime { get { return s_Delta; } }
-		public static float fixedTime { get { return s_FixedTime; } }
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float timeScale { get; set; } = 1f;
 		public static int frameCount { get { return s_Frame; } }
 		public static float realtimeSinceStartup { get { return s_Real; } }
-		public static float timeSinceLevelLoad { get { return s_Time; } }
 		internal static void Reset() { s_Time = s_FixedTime = s_Delta = s_Real = 0f; s_Frame = 0; timeScale = 1f; fixedDeltaTime = 0.02f; }
 		internal static void BeginFrame(float dt) { s_Frame++; s_Real += dt; s_FrameDelta = dt * timeScale; s_Time += s_FrameDelta; s_Delta = s_FrameDelta; }
 		internal static void BeginFixed() { s_FixedTime += fixedDeltaTime; s_Delta = fixedDeltaTime; }
@@ -103,7 +101,6 @@ namespace UnityEngine
 		public static string GetString(string key) { return GetString(key, ""); }
 		public static string GetString(string key, string defaultValue) { object v; return s_Values.TryGetValue(key, out v) && v is string ? (string)v : defaultValue; }
 		public static bool HasKey(string key) { return s_Values.ContainsKey(key); }
-		public static void DeleteKey(string key) { s_Values.Remove(key); Save(); }
 		public static void DeleteAll() { s_Values.Clear(); Save(); }
 	}
 }

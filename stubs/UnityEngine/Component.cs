@@ -12,7 +12,6 @@ namespace UnityEngine
 		public Transform transform { get { return m_GameObject.transform; } }
 		public override string name { get { return m_GameObject.name; } set { m_GameObject.name = value; } }
 		public string tag { get { return m_GameObject.tag; } set { m_GameObject.tag = value; } }
-		public bool CompareTag(string t) { return m_GameObject.tag == t; }
 		public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
 		public T GetComponent<T>() where T : Component { return m_GameObject.GetComponent<T>(); }
 		public Component GetComponent(string type) { return m_GameObject.GetComponent(type); }
@@ -75,7 +74,6 @@ namespace UnityEngine
 	{
 		internal List<Coroutine> m_Coroutines = new List<Coroutine>();
 		internal List<Engine.Invocation> m_Invokes = new List<Engine.Invocation>();
-		public bool useGUILayout { get; set; } = true;
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine, null); }
 		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
@@ -84,8 +82,6 @@ namespace UnityEngine
 			object r = Engine.CallMethod(this, methodName, value, value != null);
 			return r is IEnumerator ? Engine.StartCoroutine(this, (IEnumerator)r, methodName) : null;
 		}
-		public void StopCoroutine(string methodName) { foreach (Coroutine c in m_Coroutines) if (c.m_MethodName == methodName) c.m_Done = true; }
-		public void StopAllCoroutines() { foreach (Coroutine c in m_Coroutines) c.m_Done = true; }
 
 		public void Invoke(string methodName, float time) { m_Invokes.Add(new Engine.Invocation { m_Method = methodName, m_Time = Time.time + time, m_Repeat = -1f }); }
 		public void InvokeRepeating(string methodName, float time, float repeatRate) { m_Invokes.Add(new Engine.Invocation { m_Method = methodName, m_Time = Time.time + time, m_Repeat = repeatRate }); }
@@ -94,6 +90,5 @@ namespace UnityEngine
 		public bool IsInvoking() { return m_Invokes.Count > 0; }
 		public bool IsInvoking(string methodName) { return m_Invokes.Exists(i => i.m_Method == methodName); }
 
-		public static void print(object message) { Debug.Log(message); }
 	}
 }

@@ -117,7 +117,6 @@ namespace UnityEngine
 			return null;
 		}
 		public static GameObject FindWithTag(string tag) { GameObject[] all = FindGameObjectsWithTag(tag); return all.Length > 0 ? all[0] : null; }
-		public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
 		public static GameObject[] FindGameObjectsWithTag(string tag) { return Engine.SceneObjects().Where(go => go.active && go.tag == tag).ToArray(); }
 
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }

@@ -10,9 +10,7 @@ namespace UnityEngine
 	{
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
 		public float deltaTime { get; set; }
-		public int tapCount { get; set; }
 		public TouchPhase phase { get; set; }
 	}
 
@@ -31,15 +29,12 @@ namespace UnityEngine
 		public static bool GetMouseButton(int button) { return s_Buttons[button]; }
 		public static bool GetMouseButtonDown(int button) { return s_Buttons[button] && !s_LastButtons[button]; }
 		public static bool GetMouseButtonUp(int button) { return !s_Buttons[button] && s_LastButtons[button]; }
-		public static bool GetKey(KeyCode key) { return s_Keys.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return s_Keys.Contains(key) && !s_LastKeys.Contains(key); }
-		public static bool GetKeyUp(KeyCode key) { return !s_Keys.Contains(key) && s_LastKeys.Contains(key); }
 		public static float GetAxis(string axisName) { float v; return s_Axes.TryGetValue(axisName, out v) ? v : 0f; }
 
 		// ---- host side ----
 		public static void SetMouseButton(int button, bool down) { s_Buttons[button] = down; }
 		public static void SetKey(KeyCode key, bool down) { if (down) s_Keys.Add(key); else s_Keys.Remove(key); }
-		public static void SetAxis(string axisName, float value) { s_Axes[axisName] = value; }
 		// As Unity does on touch screens, the first touch also drives mouse button 0 and the mouse position.
 		public static void SetTouches(params Touch[] touches)
 		{

@@ -14,7 +14,6 @@ namespace UnityEngine
 		string m_Name = "";
 
 		public virtual string name { get { return m_Name; } set { m_Name = value; } }
-		public HideFlags hideFlags { get; set; }
 		public int GetInstanceID() { return m_InstanceId; }
 		public override string ToString() { return name + " (" + GetType().Name + ")"; }
 
@@ -143,10 +142,8 @@ namespace UnityEngine
 		}
 	}
 
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 4, NotEditable = 8, HideAndDontSave = 13 }
 	public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
 	public enum Space { World = 0, Self = 1 }
-	public enum PrimitiveType { Sphere = 0, Capsule = 1, Cylinder = 2, Cube = 3, Plane = 4 }
 
 	[AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } }
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -159,6 +156,5 @@ namespace UnityEngine
 	}
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
 	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
-	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
 	[AttributeUsage(AttributeTargets.Method)] public sealed class ContextMenu : Attribute { public ContextMenu(string name) { } }
 }

@@ -8,14 +8,11 @@ namespace UnityEngine
 	public class ParticleEmitter : Behaviour
 	{
 		public bool emit;
-		public float minSize = 0.1f;
 		public float maxSize = 0.1f;
 		public float minEnergy = 3f;
 		public float maxEnergy = 3f;
 		public float minEmission = 50f;
 		public float maxEmission = 50f;
-		public Vector3 worldVelocity;
-		public Vector3 localVelocity;
 		public Vector3 rndVelocity;
 
 		readonly List<float> m_Energies = new List<float>();
@@ -32,7 +29,6 @@ namespace UnityEngine
 				m_Energies.Add(Random.Range(minEnergy, maxEnergy));
 		}
 
-		public void ClearParticles() { m_Energies.Clear(); }
 
 		void Update()
 		{

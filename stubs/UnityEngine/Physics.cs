@@ -73,8 +73,6 @@ namespace UnityEngine
 		{
 			public Vector3 point;
 			public Vector3 normal;
-			public Collider thisCollider;
-			public Collider otherCollider;
 		}
 
 		public Collider collider;

@@ -68,7 +68,6 @@ namespace UnityEngine
 
 	public class LineRenderer : Renderer
 	{
-		public bool useWorldSpace = true;
 		public float startWidth = 1f, endWidth = 1f;
 		public Color startColor = Color.white, endColor = Color.white;
 		Vector3[] m_Positions = new Vector3[2];
@@ -77,8 +76,6 @@ namespace UnityEngine
 		public void SetPosition(int index, Vector3 position) { m_Positions[index] = position; }
 		public Vector3 GetPosition(int index) { return m_Positions[index]; }
 		public int positionCount { get { return m_Positions.Length; } }
-		public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
-		public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
 	}
 
 	// Named colours, floats and texture offsets/scales; color and the main texture are "_Color" and "_MainTex".
@@ -132,7 +129,6 @@ namespace UnityEngine
 		public Vector2[] uv { get { return (Vector2[])m_Uv.Clone(); } set { m_Uv = Copy(value); } }
 		public Vector2[] uv2 { get { return (Vector2[])m_Uv2.Clone(); } set { m_Uv2 = Copy(value); } }
 		public Color[] colors { get { return (Color[])m_Colors.Clone(); } set { m_Colors = Copy(value); } }
-		public int vertexCount { get { return m_Vertices.Length; } }
 
 		public int subMeshCount
 		{
@@ -151,7 +147,6 @@ namespace UnityEngine
 		}
 
 		public int[] GetTriangles(int submesh) { return (int[])m_SubMeshes[submesh].Clone(); }
-		public void SetTriangles(int[] triangles, int submesh) { m_SubMeshes[submesh] = Copy(triangles); }
 
 		public void Clear()
 		{
@@ -167,20 +162,6 @@ namespace UnityEngine
 			Vector3 min = m_Vertices[0], max = m_Vertices[0];
 			foreach (Vector3 v in m_Vertices) { min = Vector3.Min(min, v); max = Vector3.Max(max, v); }
 			bounds = new Bounds((min + max) * 0.5f, max - min);
-		}
-
-		// Each vertex gets the normalised sum of the normals of the triangles it belongs to.
-		public void RecalculateNormals()
-		{
-			Vector3[] sums = new Vector3[m_Vertices.Length];
-			int[] tris = triangles;
-			for (int i = 0; i + 2 < tris.Length; i += 3)
-			{
-				Vector3 n = Vector3.Cross(m_Vertices[tris[i + 1]] - m_Vertices[tris[i]], m_Vertices[tris[i + 2]] - m_Vertices[tris[i]]);
-				sums[tris[i]] += n; sums[tris[i + 1]] += n; sums[tris[i + 2]] += n;
-			}
-			for (int i = 0; i < sums.Length; i++) sums[i] = sums[i].normalized;
-			m_Normals = sums;
 		}
 
 		internal Mesh Duplicate()
