@@ -77,8 +77,8 @@ public class ExtraPortalFinish : MonoBehaviour
 
     void ConsumeAllFuel() {
         float fuelLeft = 0.0f;
-        // Reporting zero as the current fuel leaves the player unable to launch again.
-        Messenger<float>.BroadcastToAllListeners("CurrentFuel", ref fuelLeft);
+        // Empties the tank, which also sets the gauge to zero, so the player cannot launch again.
+        Messenger<float>.BroadcastToAllListeners("SetFuel", ref fuelLeft);
     }
 
     IEnumerator ShowTime() {

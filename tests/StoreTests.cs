@@ -249,6 +249,7 @@ public class StoreTests : GameTest, IDisposable
 		Assert.True(player.position.y > 2.5f && player.position.x == 50f);
 		Engine.StepSeconds(3f);
 		Assert.InRange(player.position.y, 2f, 2.5f);
+		Assert.Equal(0f, Ask<float>("GetFuel"));   // the portal took all the fuel
 	}
 
 	[Fact]
