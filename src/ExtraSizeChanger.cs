@@ -51,7 +51,7 @@ public class ExtraSizeChanger : MonoBehaviour
                 transform.localScale.y,
                 transform.localScale.z ) * m_ScaleMultiplier;
             // Lets sibling components react to the new scale.
-            SendMessage("Scale", SendMessageOptions.DontRequireReceiver);
+            SendMessage("Scale", m_ScaleMultiplier, SendMessageOptions.DontRequireReceiver);
         }
     }
 }

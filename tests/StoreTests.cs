@@ -2,7 +2,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
+using Box2DX.Collision;
+using Box2DX.Dynamics;
 using UnityEngine;
 using Xunit;
 
@@ -88,6 +91,8 @@ public class StoreTests : GameTest, IDisposable
 			spring.m_ExtraID = 41;
 			spring.m_ScaleMultiplier = 2f;
 			spring.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material();
+			spring.gameObject.AddComponent<BoxCollider>();
+			spring.gameObject.AddComponent<ColliderBox2D>();
 			PlayerInput input = Add<PlayerInput>("Input", null);
 			input.m_SpringBoard = spring.gameObject;
 			input.m_BubblePrefab = bubble;
@@ -238,6 +243,8 @@ public class StoreTests : GameTest, IDisposable
 		Tap("Item-41/Use");
 		Tap("Item-41/Use");
 		Assert.Equal(2f, GameObject.Find("Springboard").transform.localScale.x);
+		Body board = (Body)typeof(ColliderBox2D).GetField("m_Body", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Get<ColliderBox2D>("Springboard"));
+		Assert.Equal(1f, ((PolygonShape)board.GetShapeList()).GetCoreVertices().Max(v => v.X));   // its Box2D body grew too: half of 1 x 2
 
 		Tap("Item-40/Buy");
 		Tap("Item-40/Use");
