@@ -188,7 +188,7 @@ namespace UnityEngine
 			return found;
 		}
 
-		/// Calls the method of that name (the overload whose parameter takes the argument), logging what it throws, as Unity does.
+		/// Calls the method of that name (the overload whose parameter takes the argument, else one without parameters; with no argument, never one that takes a parameter), logging what it throws, as Unity does.
 		internal static object CallMethod(Component target, string name, object arg, bool hasArg)
 		{
 			MethodInfo[] all = Methods(target.GetType(), name);
@@ -197,9 +197,9 @@ namespace UnityEngine
 				ParameterInfo[] ps = x.GetParameters();
 				if (hasArg && ps.Length == 1 && (arg == null ? !ps[0].ParameterType.IsValueType : ps[0].ParameterType.IsInstanceOfType(arg))) { m = x; break; }
 			}
-			if (m == null) m = all.FirstOrDefault(x => x.GetParameters().Length == 0) ?? all.FirstOrDefault(x => !hasArg && x.GetParameters().Length == 1);
+			if (m == null) m = all.FirstOrDefault(x => x.GetParameters().Length == 0);
 			if (m == null) return null;
-			object[] args = m.GetParameters().Length == 0 ? new object[0] : new object[] { hasArg ? arg : null };
+			object[] args = m.GetParameters().Length == 0 ? new object[0] : new object[] { arg };
 			try { return m.Invoke(target, args); }
 			catch (TargetInvocationException e) { LogException(e.InnerException); return null; }
 		}
