@@ -57,8 +57,8 @@ public class CollisionHandler : MonoBehaviour
 			= CollidingGameObject.GetComponent<PrefabPointer>();
 
 			Box2DHelpers.MessageArgs<float> Velocity = new Box2DHelpers.MessageArgs<float>();
-			// Components on this object fill Velocity. That value is checked against the
-			// threshold, while Play below scales by rigidbody speed.
+			// Components on this object fill Velocity with the Box2D speed. That value is
+			// checked against the threshold and scales the effect's volume and pitch.
 			SendMessage("OnGetVelocity", Velocity);
 
 			foreach( CollisionMapping Mapping in m_CollisionMappings )
@@ -83,7 +83,7 @@ public class CollisionHandler : MonoBehaviour
 						Collision.Play(
 							gameObject
 							, CollidingGameObject
-							, rigidbody.velocity.magnitude);
+							, Velocity.Value);
 					}
 				}
 			}

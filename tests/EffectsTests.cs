@@ -148,6 +148,13 @@ public class EffectsTests : GameTest
 		return new CollisionHandler.CollisionMapping { m_LayerFilter = layerMask, m_ColliderPrefabFilter = filter, m_CollisionEffectPrefab = effect };
 	}
 
+	/// Hears the speed the Box2D body gives when its object is asked (it sits after RigidBodyBox2D).
+	class Speedometer : MonoBehaviour
+	{
+		public float m_Speed;
+		void OnGetVelocity(Box2DHelpers.MessageArgs<float> args) { m_Speed = args.Value; }
+	}
+
 	[Fact]
 	public void BallHittingTheFloorPlaysTheMappedCollisionEffectScaledByTheHit()
 	{
@@ -156,14 +163,14 @@ public class EffectsTests : GameTest
 		thud.m_CollisionSpeedThreshold = thud.m_VisualMagnitudeFactor = 2f;
 		thud.m_AudioVolumeMagnitudeFactor = thud.m_AudioPitchMagnitudeFactor = 0.1f;
 		thud.particleEmitter.maxSize = 1f;
-		GameObject ball = DropBallOnFloor(floorPrefab, Map(1 << 8, floorPrefab, thud));
-		ball.rigidbody.velocity = new Vector3(0f, -5f, 0f);
+		Speedometer hit = DropBallOnFloor(floorPrefab, Map(1 << 8, floorPrefab, thud)).AddComponent<Speedometer>();
 
 		for (int frame = 0; frame < 100 && Playing("Thud").Length == 0; frame++) Engine.Step();
 		Assert.InRange(Time.time, 0.6f, 0.9f);   // when it lands, not before
-		BasicEffect played = Playing("Thud").Single();   // volume and pitch by the ball's speed 5, particles by the factor
+		Assert.InRange(hit.m_Speed, 5.5f, 7f);   // the Box2D body's speed after a fall of 2
+		BasicEffect played = Playing("Thud").Single();   // volume and pitch by that speed, particles by the factor
 		Assert.True(played.audio.isPlaying);
-		Assert.Equal(new[] { 0.5f, 1.5f, 2f }, new[] { played.audio.volume, played.audio.pitch, played.particleEmitter.maxSize });
+		Assert.Equal(new[] { 0.1f * hit.m_Speed, 1f + 0.1f * hit.m_Speed, 2f }, new[] { played.audio.volume, played.audio.pitch, played.particleEmitter.maxSize });
 	}
 
 	[Fact]
