@@ -136,7 +136,6 @@ public class BasicEffect : ActOnDisable
 
 		if( m_Attach )
 		{
-			m_SourceTransform.localPosition = Vector3.zero;
 			// Snaps the effect to the source now instead of waiting for the next Update.
 			UpdateRegardingGameObjects();
 		}

@@ -71,6 +71,25 @@ public class EffectsTests : GameTest
 	}
 
 	[Fact]
+	public void AnAttachedEffectFollowsItsSourceAndLeavesItWhereItIs()
+	{
+		Camera();
+		BasicEffect flame = EffectPrefab<BasicEffect>("Flame", 0.3f, 0.5f);
+		flame.m_Attach = true;
+		GameObject character = new GameObject("Character"), jetpack = new GameObject("Jetpack");
+		character.transform.position = new Vector3(2f, 1f, 0f);
+		jetpack.transform.parent = character.transform;
+		jetpack.transform.localPosition = new Vector3(0f, 0.5f, 0f);
+
+		BasicEffect played = BasicEffect.PlayEffect(jetpack, flame);
+		Assert.Equal(new Vector3(0f, 0.5f, 0f), jetpack.transform.localPosition);
+		Assert.Equal(new Vector3(2f, 1.5f, 0f), played.transform.position);
+		character.transform.position = new Vector3(4f, 1f, 0f);
+		Engine.Step();
+		Assert.Equal(new Vector3(4f, 1.5f, 0f), played.transform.position);
+	}
+
+	[Fact]
 	public void StopEffectStopsOnlyTheLoopingParts()
 	{
 		Camera();
