@@ -128,11 +128,8 @@ public class BasicEffect : ActOnDisable
 		m_RootRenderer = m_SourceGameObject.transform.root.renderer;
 		m_SourceGameObjectExists = true;
 
-		if( null != TargetGameObject )
-		{
-			m_TargetGameObject = TargetGameObject;
-			m_TargetGameObjectExists = true;
-		}
+		m_TargetGameObject = TargetGameObject;
+		m_TargetGameObjectExists = null != TargetGameObject;
 
 		if( m_Attach )
 		{
@@ -341,10 +338,9 @@ public class BasicEffect : ActOnDisable
 
 	protected void SetTargets()
 	{
-		if( null != m_TargetGameObject
-		&&  null != m_LightningComponent )
+		if( null != m_LightningComponent )
 		{
-			m_LightningComponent.targetTransform = m_TargetGameObject.transform;
+			m_LightningComponent.targetTransform = null != m_TargetGameObject ? m_TargetGameObject.transform : null;
 		}
 	}
 

@@ -67,6 +67,8 @@ public class EffectsTests : GameTest
 		Assert.Same(first, BasicEffect.PlayEffect(star, spark));
 		Assert.Equal(new Vector3(8f, 4f, 0f), first.transform.position);
 		Assert.True(first.audio.isPlaying);
+		Assert.Null(first.GetComponent<Lightning>().targetTransform);   // played with no target: no bolt to the last one
+		Assert.Equal(0, bolt.positionCount);
 		Assert.NotEqual(firstClip, star.animation.Cast<AnimationState>().Single(s => s.enabled).name);
 	}
 
