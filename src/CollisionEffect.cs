@@ -11,6 +11,7 @@ public class CollisionEffect : BasicEffect
 	public float m_CollisionSpeedThreshold = 1.0f;
 	public float m_VisualMagnitudeFactor = 1.0f;
 	public float m_DamageMagnitudeFactor = 1.0f;
+	private bool m_Scaled;
 
 	public override void Awake()
 	{
@@ -56,9 +57,10 @@ public class CollisionEffect : BasicEffect
 	//
 	protected override void PlayVisual()
 	{
-		// Multiplies the emitters' own values on every play, so on a reused instance the scaling
-		// accumulates: factor 2 over three plays gives 8x.
-		float Scale = m_VisualMagnitudeFactor;
+		// Scales the emitters' own values on the first play; a reused instance keeps that scale
+		// rather than growing on every play.
+		float Scale = m_Scaled ? 1.0f : m_VisualMagnitudeFactor;
+		m_Scaled = true;
 
 		foreach( ParticleEmitter Emitter in m_ParticleEmitters )
 		{

@@ -195,6 +195,24 @@ public class EffectsTests : GameTest
 	}
 
 	[Fact]
+	public void AReusedCollisionEffectScalesFromItsOwnParticleValuesEachPlay()
+	{
+		Camera();
+		CollisionEffect sparks = EffectPrefab<CollisionEffect>("Sparks", 0.1f, 0.2f);
+		sparks.m_VisualMagnitudeFactor = 1.5f;
+		sparks.particleEmitter.maxSize = 0.4f;
+		GameObject ball = new GameObject("Ball");
+		CollisionEffect[] plays = new CollisionEffect[3];
+		for (int i = 0; i < plays.Length; i++) {
+			plays[i] = (CollisionEffect)BasicEffect.GetEffect(sparks, Vector3.zero, Quaternion.identity);
+			plays[i].Play(ball, null, 5f);
+			Assert.Equal(0.6f, plays[i].particleEmitter.maxSize, 4);
+			Engine.StepSeconds(1f);   // done: back to the pool
+		}
+		Assert.Single(plays.Distinct());
+	}
+
+	[Fact]
 	public void EveryMappingThatMatchesLayerPrefabAndSpeedPlaysItsOwnEffect()
 	{
 		GameObject floorPrefab = Engine.Prefab(() => new GameObject("FloorPrefab")), otherPrefab = Engine.Prefab(() => new GameObject("Other"));
