@@ -25,7 +25,7 @@ public class MOTDExtrasListener : MonoBehaviour
 		_MOTDExtra = null;
 		Messenger<string>.BroadcastToAllListeners("GetCurrentMOTDExtra", ref _MOTDExtra);
 		
-		if(_MOTDExtra != null) {
+		if(!string.IsNullOrEmpty(_MOTDExtra)) {
 			ShowSelf();
 		} else{
 			HideSelf();

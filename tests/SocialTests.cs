@@ -126,6 +126,7 @@ public class SocialTests : GameTest, IDisposable
 		Assert.Equal(new[] { "http://www.studio.example/trailer" }, Engine.OpenedURLs);
 		m_Next.Tap();
 		ShowsMessage("Tip", "3");
+		Assert.False(m_Link.controlIsEnabled);   // no link in this one
 		Assert.Equal("3,7,12", PlayerPrefs.GetString("ReadMOTD"));
 		Assert.False(m_Badge.enabled);
 		m_Next.Tap();
