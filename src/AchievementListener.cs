@@ -78,8 +78,9 @@ public class AchievementListener : MonoBehaviour
 				if (achievement.IsAchievement)
 				{
 					// Only entries flagged IsAchievement are pushed to the social service, with
-					// the sender's progress.
+					// the sender's progress, and shown in the achievement pop-up under their name.
 					SocialAchievementInterface.UpdateAchievement(achievement.id.ToString(), Progress);
+					Messenger<string>.BroadcastToAllListeners("ShowAchievement", ref achievement.name);
 				}
 
         		//Play effect

@@ -81,7 +81,7 @@ public class LevelsTests : GameTest, IDisposable
 	public void FeatsAwardTheirBonusOncePerRunAndUnlockAchievementsOnTheSocialLayers()
 	{
 		BasicEffect cheer = Engine.Prefab(() => new GameObject("Cheer", typeof(BasicEffect))).GetComponent<BasicEffect>();
-		GameObject feats = Feats(new Feat { name = "Short Hop", id = 1, score = 250, IsTrick = true, Effect = cheer }, new Feat { id = 2, IsAchievement = true });
+		GameObject feats = Feats(new Feat { name = "Short Hop", id = 1, score = 250, IsTrick = true, Effect = cheer }, new Feat { name = "Big Air", id = 2, IsAchievement = true });
 		Add<AchievementLaunching>(feats, 1).m_AchievementMax = 2;
 		Engine.RegisterScene("W1-L1", () => {
 			SocialLayers("2", 22);
@@ -102,9 +102,13 @@ public class LevelsTests : GameTest, IDisposable
 		Assert.Equal(250, Score());
 		Assert.Equal(0f, SocialAchievementInterface.GetAchievement("2"));
 
+		List<string> popUps = new List<string>();
+		Messenger<string>.AddListener(new GameObject("pop-up"), "ShowAchievement", (ref string name) => popUps.Add(name));
+		Launch(PlayerInput.ELaunchMode.Maximum);
 		Launch(PlayerInput.ELaunchMode.Maximum);
 		Assert.Equal(250, Score());
 		Assert.Equal(100f, SocialAchievementInterface.GetAchievement("2"));
+		Assert.Equal(new[] { "Big Air" }, popUps);   // once per run
 		Assert.Equal(new[] { "UnlockAchievement 22" }, OpenFeintFacade.calls.Where(c => !c.StartsWith("Init")));
 	}
 
