@@ -2,8 +2,8 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
-/// The one music player, kept across levels. The newest active mix plays; deactivating it
-/// goes back to the one before.
+/// The one music player, kept across levels. The newest active mix plays; deactivating or
+/// destroying it goes back to the one before.
 /// </summary>
 public class AudioMixer : MonoBehaviour
 {
@@ -58,7 +58,7 @@ public class AudioMixer : MonoBehaviour
         {
             m_FadeOutTime = m_FadeOutLeft = Mix.m_FadeOutTime;
         }
-        else
+        else if (Mix == m_Playing)
         {
             Apply();
         }
@@ -71,6 +71,11 @@ public class AudioMixer : MonoBehaviour
 
     void Update()
     {
+        // A destroyed mix is no longer active. A running fade is left to end.
+        if (m_ActiveMixes.RemoveAll(Mix => !Mix) > 0 && m_FadeOutLeft <= 0.0f)
+        {
+            Apply();
+        }
         if (m_FadeOutLeft > 0.0f)
         {
             m_FadeOutLeft -= Time.deltaTime;
@@ -87,7 +92,7 @@ public class AudioMixer : MonoBehaviour
     {
         m_FadeOutLeft = 0.0f;
         AudioMix Newest = m_ActiveMixes.Count > 0 ? m_ActiveMixes[m_ActiveMixes.Count - 1] : null;
-        if (Newest == m_Playing && audio.isPlaying)
+        if (null != Newest && Newest == m_Playing && audio.isPlaying)
         {
             // A mix activated again while it fades out keeps playing at its own volume.
             audio.volume = Newest.m_Volume;

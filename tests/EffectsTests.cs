@@ -382,6 +382,29 @@ public class AudioSettingsTests : GameTest
 	}
 
 	[Fact]
+	public void ADestroyedMixGivesWayToTheOneBeforeAndDeactivatingAnotherLeavesAFadeRunning()
+	{
+		GameObject mixer = AudioMixer.GetAudioMixerGameObject();
+		Action<AudioMix> on = mix => Messenger<AudioMix>.Broadcast(mixer, "ActivateAudioMix", ref mix);
+		Action<AudioMix> off = mix => { bool fade = true; Messenger<AudioMix, bool>.Broadcast(mixer, "DeactivateAudioMix", ref mix, ref fade); };
+		AudioMix menu = Mix("Menu"), win = Mix("Win"), store = Mix("Store");
+		on(menu);
+		on(win);
+		UnityEngine.Object.Destroy(win.gameObject);   // the won level is left with no Restart
+		Engine.Step(2);
+		Assert.Equal("Menu", Music());
+
+		on(store);
+		off(store);   // fades out over 1 s
+		Engine.StepSeconds(0.4f);
+		off(menu);
+		Assert.Equal("Store", Music());
+		Assert.InRange(mixer.audio.volume, 0.4f, 0.7f);
+		Engine.StepSeconds(0.7f);
+		Assert.Equal("silence", Music());
+	}
+
+	[Fact]
 	public void StoreAndWinningSwitchTheirMixesOnAndOffTheMixer()
 	{
 		NetworkReachability reachable = Application.internetReachability;
