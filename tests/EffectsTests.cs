@@ -67,7 +67,28 @@ public class EffectsTests : GameTest
 		Assert.Same(first, BasicEffect.PlayEffect(star, spark));
 		Assert.Equal(new Vector3(8f, 4f, 0f), first.transform.position);
 		Assert.True(first.audio.isPlaying);
+		Assert.Null(first.GetComponent<Lightning>().targetTransform);   // played with no target: no bolt to the last one
+		Assert.Equal(0, bolt.positionCount);
 		Assert.NotEqual(firstClip, star.animation.Cast<AnimationState>().Single(s => s.enabled).name);
+	}
+
+	[Fact]
+	public void AnAttachedEffectFollowsItsSourceAndLeavesItWhereItIs()
+	{
+		Camera();
+		BasicEffect flame = EffectPrefab<BasicEffect>("Flame", 0.3f, 0.5f);
+		flame.m_Attach = true;
+		GameObject character = new GameObject("Character"), jetpack = new GameObject("Jetpack");
+		character.transform.position = new Vector3(2f, 1f, 0f);
+		jetpack.transform.parent = character.transform;
+		jetpack.transform.localPosition = new Vector3(0f, 0.5f, 0f);
+
+		BasicEffect played = BasicEffect.PlayEffect(jetpack, flame);
+		Assert.Equal(new Vector3(0f, 0.5f, 0f), jetpack.transform.localPosition);
+		Assert.Equal(new Vector3(2f, 1.5f, 0f), played.transform.position);
+		character.transform.position = new Vector3(4f, 1f, 0f);
+		Engine.Step();
+		Assert.Equal(new Vector3(4f, 1.5f, 0f), played.transform.position);
 	}
 
 	[Fact]
@@ -148,6 +169,13 @@ public class EffectsTests : GameTest
 		return new CollisionHandler.CollisionMapping { m_LayerFilter = layerMask, m_ColliderPrefabFilter = filter, m_CollisionEffectPrefab = effect };
 	}
 
+	/// Hears the speed the Box2D body gives when its object is asked (it sits after RigidBodyBox2D).
+	class Speedometer : MonoBehaviour
+	{
+		public float m_Speed;
+		void OnGetVelocity(Box2DHelpers.MessageArgs<float> args) { m_Speed = args.Value; }
+	}
+
 	[Fact]
 	public void BallHittingTheFloorPlaysTheMappedCollisionEffectScaledByTheHit()
 	{
@@ -156,14 +184,32 @@ public class EffectsTests : GameTest
 		thud.m_CollisionSpeedThreshold = thud.m_VisualMagnitudeFactor = 2f;
 		thud.m_AudioVolumeMagnitudeFactor = thud.m_AudioPitchMagnitudeFactor = 0.1f;
 		thud.particleEmitter.maxSize = 1f;
-		GameObject ball = DropBallOnFloor(floorPrefab, Map(1 << 8, floorPrefab, thud));
-		ball.rigidbody.velocity = new Vector3(0f, -5f, 0f);
+		Speedometer hit = DropBallOnFloor(floorPrefab, Map(1 << 8, floorPrefab, thud)).AddComponent<Speedometer>();
 
 		for (int frame = 0; frame < 100 && Playing("Thud").Length == 0; frame++) Engine.Step();
 		Assert.InRange(Time.time, 0.6f, 0.9f);   // when it lands, not before
-		BasicEffect played = Playing("Thud").Single();   // volume and pitch by the ball's speed 5, particles by the factor
+		Assert.InRange(hit.m_Speed, 5.5f, 7f);   // the Box2D body's speed after a fall of 2
+		BasicEffect played = Playing("Thud").Single();   // volume and pitch by that speed, particles by the factor
 		Assert.True(played.audio.isPlaying);
-		Assert.Equal(new[] { 0.5f, 1.5f, 2f }, new[] { played.audio.volume, played.audio.pitch, played.particleEmitter.maxSize });
+		Assert.Equal(new[] { 0.1f * hit.m_Speed, 1f + 0.1f * hit.m_Speed, 2f }, new[] { played.audio.volume, played.audio.pitch, played.particleEmitter.maxSize });
+	}
+
+	[Fact]
+	public void AReusedCollisionEffectScalesFromItsOwnParticleValuesEachPlay()
+	{
+		Camera();
+		CollisionEffect sparks = EffectPrefab<CollisionEffect>("Sparks", 0.1f, 0.2f);
+		sparks.m_VisualMagnitudeFactor = 1.5f;
+		sparks.particleEmitter.maxSize = 0.4f;
+		GameObject ball = new GameObject("Ball");
+		CollisionEffect[] plays = new CollisionEffect[3];
+		for (int i = 0; i < plays.Length; i++) {
+			plays[i] = (CollisionEffect)BasicEffect.GetEffect(sparks, Vector3.zero, Quaternion.identity);
+			plays[i].Play(ball, null, 5f);
+			Assert.Equal(0.6f, plays[i].particleEmitter.maxSize, 4);
+			Engine.StepSeconds(1f);   // done: back to the pool
+		}
+		Assert.Single(plays.Distinct());
 	}
 
 	[Fact]
@@ -333,6 +379,29 @@ public class AudioSettingsTests : GameTest
 		menu = Mix("Menu");
 		Messenger<AudioMix>.Broadcast(AudioMixer.GetAudioMixerGameObject(), "ActivateAudioMix", ref menu);
 		Assert.Equal("Menu (muted)", Music());
+	}
+
+	[Fact]
+	public void ADestroyedMixGivesWayToTheOneBeforeAndDeactivatingAnotherLeavesAFadeRunning()
+	{
+		GameObject mixer = AudioMixer.GetAudioMixerGameObject();
+		Action<AudioMix> on = mix => Messenger<AudioMix>.Broadcast(mixer, "ActivateAudioMix", ref mix);
+		Action<AudioMix> off = mix => { bool fade = true; Messenger<AudioMix, bool>.Broadcast(mixer, "DeactivateAudioMix", ref mix, ref fade); };
+		AudioMix menu = Mix("Menu"), win = Mix("Win"), store = Mix("Store");
+		on(menu);
+		on(win);
+		UnityEngine.Object.Destroy(win.gameObject);   // the won level is left with no Restart
+		Engine.Step(2);
+		Assert.Equal("Menu", Music());
+
+		on(store);
+		off(store);   // fades out over 1 s
+		Engine.StepSeconds(0.4f);
+		off(menu);
+		Assert.Equal("Store", Music());
+		Assert.InRange(mixer.audio.volume, 0.4f, 0.7f);
+		Engine.StepSeconds(0.7f);
+		Assert.Equal("silence", Music());
 	}
 
 	[Fact]
