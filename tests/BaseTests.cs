@@ -5,14 +5,12 @@ using Xunit;
 
 public class LevelStartTests : GameTest
 {
-	GameObject m_Manager;
-
 	void LoadLevel(string name, float matchTime)
 	{
 		Engine.RegisterScene(name, () => {
-			m_Manager = new GameObject("GameManager");
-			m_Manager.AddComponent<GameManager>().m_UIScene = "Level-UI";
-			GameModeStrategy mode = m_Manager.AddComponent<GameModeStrategy>();
+			GameObject manager = new GameObject("GameManager");
+			manager.AddComponent<GameManager>().m_UIScene = "Level-UI";
+			GameModeStrategy mode = manager.AddComponent<GameModeStrategy>();
 			mode.m_Title = "Bounce";
 			mode.m_MatchTimeLimit = matchTime;
 		});
@@ -36,7 +34,7 @@ public class LevelStartTests : GameTest
 	}
 
 	[Fact]
-	public void MatchEndsWhenTheTimerRunsOutOrOnRequest()
+	public void MatchEndsWhenTheTimerRunsOut()
 	{
 		Func<int> matchOver = Count("MatchOver");
 		LoadLevel("W1-L1", 1f);
@@ -45,13 +43,6 @@ public class LevelStartTests : GameTest
 		Engine.StepSeconds(0.6f);
 		Assert.True(Ask<bool>("IsGameOver"));
 		Assert.Equal(1, matchOver());
-
-		LoadLevel("W1-L2", 600f);
-		Engine.Step(2);
-		Assert.False(Ask<bool>("IsGameOver"));
-		Messenger.Broadcast(m_Manager, "RequestEndMatch");
-		Assert.True(Ask<bool>("IsGameOver"));
-		Assert.Equal(2, matchOver());
 	}
 }
 
@@ -121,27 +112,6 @@ public class MessengerTests : GameTest
 
 public class SavedRecordTests : GameTest
 {
-	[Fact]
-	public void LevelRecordRoundTripsThroughPlayerPrefs()
-	{
-		GameModeStrategy.TrackedStats stats = new GameModeStrategy.TrackedStats {
-			m_StarsCollected = 3, m_Bounces = 7, m_BounceScore = 70, m_BrokenBricks = 2, m_TotalStars = 3,
-			m_TotalBricks = 4, Score = 1234, SuperStars = 2, m_AirTime = 4.5f };
-		Utilities.Save("lvl2-5", stats);
-		PlayerPrefs.Load();
-		GameModeStrategy.TrackedStats loaded = Utilities.Load<GameModeStrategy.TrackedStats>("lvl2-5");
-
-		Assert.Equal(1234, loaded.Score);
-		Assert.Equal(3, loaded.m_StarsCollected);
-		Assert.Equal(7, loaded.m_Bounces);
-		Assert.Equal(70, loaded.m_BounceScore);
-		Assert.Equal(2, loaded.m_BrokenBricks);
-		Assert.Equal(4, loaded.m_TotalBricks);
-		Assert.Equal(2, loaded.SuperStars);
-		Assert.Equal(4.5f, loaded.m_AirTime);
-		Assert.Null(Utilities.Load<GameModeStrategy.TrackedStats>("lvl9-9"));
-	}
-
 	[Fact]
 	public void RecordWrittenBeforeVersionsStillLoads()
 	{

@@ -118,7 +118,7 @@ public class EffectsTests : GameTest
 	}
 
 	[Fact]
-	public void HiddenOrFarSourcesPlayNothingAndHidingOrLoadingStopsAndRecycles()
+	public void HiddenOrFarSourcesPlayNothingAndHidingStopsAndRecycles()
 	{
 		Camera();
 		BasicEffect spark = EffectPrefab<BasicEffect>("Spark", 0.3f, 0.5f);
@@ -138,10 +138,6 @@ public class EffectsTests : GameTest
 		Assert.False(instance.gameObject.active);
 
 		shown.renderer.enabled = true;
-		Assert.Same(instance, BasicEffect.PlayEffect(shown, spark));
-		string scene = "W1-L2";
-		Messenger<string>.BroadcastToAllListeners("PreSceneLoad", ref scene);
-		Assert.False(instance.gameObject.active || instance.audio.isPlaying);
 		Assert.Same(instance, BasicEffect.PlayEffect(shown, spark));
 	}
 

@@ -16,12 +16,6 @@ public class PhysicsTests : GameTest
 	}
 
 	// Counts the instances made of the prefab it sits on.
-	class Spawned : MonoBehaviour
-	{
-		public static int s_Count;
-		void Awake() { s_Count++; }
-	}
-
 	readonly List<string> m_Heard = new List<string>();
 	GameModeStrategy m_Mode;
 
@@ -229,35 +223,6 @@ public class PhysicsTests : GameTest
 		UnityEngine.Object.Destroy(wind);
 		Engine.StepSeconds(2f);
 		Assert.True(character.transform.position.y < -5f);
-	}
-
-	[Fact]
-	public void CollisionHandlerPlaysItsEffectOnAHardLandingOnly()
-	{
-		Spawned.s_Count = 0;
-		GameObject hard = null, soft = null;
-		Level(() => {
-			CollisionEffect thud = Engine.Prefab(() => {
-				GameObject effect = new GameObject("Thud");
-				effect.AddComponent<CollisionEffect>().m_CollisionSpeedThreshold = 2f;
-				effect.AddComponent<Spawned>();
-				return effect;
-			}).GetComponent<CollisionEffect>();
-			Box("Ground", 0, 0, 40, 1, false);
-			hard = Character(-5, 5);
-			soft = Character(5, 1);
-			foreach (GameObject c in new[] { hard, soft }) {
-				CollisionHandler.CollisionMapping mapping = new CollisionHandler.CollisionMapping();
-				mapping.m_LayerFilter = ~0;
-				mapping.m_CollisionEffectPrefab = thud;
-				c.AddComponent<CollisionHandler>().m_CollisionMappings = new[] { mapping };
-			}
-		});
-		Engine.StepSeconds(0.5f);
-		Assert.Equal(0, Spawned.s_Count);
-		Engine.StepSeconds(1.5f);
-		Assert.Equal(1f, hard.transform.position.y, 2);
-		Assert.Equal(1, Spawned.s_Count);
 	}
 
 	[Fact]

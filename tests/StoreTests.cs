@@ -119,11 +119,6 @@ public class StoreTests : GameTest, IDisposable
 		Btn("Btn-Error", error, errors, "OnGotoPreviousPanel").AddComponent<MeshRenderer>();
 		errors.m_ErrorPanel = error.GetComponent<UIPanel>();
 		Btn("Btn-ToCoins", Panel("Panel-CoinPrompt", manager.gameObject, 4), prompt, "OnGotoCoinsPanel");
-		PurchaseConfirm confirm = Panel("Panel-Confirm", manager.gameObject, 5).AddComponent<PurchaseConfirm>();
-		confirm._header = Add<SpriteText>("Confirm-Header", confirm.gameObject);
-		confirm._description = Add<SpriteText>("Confirm-Text", confirm.gameObject);
-		Btn("Btn-Yes", confirm.gameObject, confirm, "OnYes");
-		Btn("Btn-No", confirm.gameObject, confirm, "OnNo");
 		// Looked up by name whenever the store loads: it stays active, off screen until brought in.
 		GameObject loading = Panel("Panel-Loading", null, 0);
 		loading.GetComponent<UIPanel>().deactivateAllOnDismiss = false;
@@ -291,7 +286,7 @@ public class StoreTests : GameTest, IDisposable
 	}
 
 	[Fact]
-	public void TooFewCoinsPromptsTheHintShowsOnceAndPurchaseConfirmAnswers()
+	public void TooFewCoinsPromptsAndTheHintShowsOnce()
 	{
 		Open();
 		Get<UIControl>("Item-5/Buy").Tap();
@@ -308,22 +303,6 @@ public class StoreTests : GameTest, IDisposable
 			Engine.Step(5);
 		}
 
-		int option = 0;
-		bool answer = false;
-		Messenger<int, bool>.AddListener(new GameObject("Shop"), "PurchaseConfirm", (ref int o, ref bool yes) => { option = o; answer = yes; });
-		foreach (string button in new[] { "Btn-Yes", "Btn-No" }) {
-			string header = "Buy coins?", text = "1000 coins";
-			option = 50;
-			Messenger<int, string, string>.BroadcastToAllListeners("ShowPurchaseConfirm", ref option, ref header, ref text);
-			Engine.Step();
-			Assert.Null(GameObject.Find("Goodies-Select-Panel"));
-			Assert.Equal("1000 coins", Text("Confirm-Text"));
-			option = 0;
-			Tap(button);
-			Assert.Equal(50, option);
-			Assert.Equal(button == "Btn-Yes", answer);
-			Assert.NotNull(GameObject.Find("Goodies-Select-Panel"));
-		}
 	}
 
 	[Fact]

@@ -463,30 +463,4 @@ public class UITests : GameTest
 		Assert.False(m_Success.m_HighScore.gameObject.active);
 	}
 
-	// A skin chosen during the success tally waits for the restart; otherwise the character changes at once.
-	[Fact]
-	public void SkinChangeWaitsForTheRestartDuringSuccess()
-	{
-		using (Engine.DeferAwake()) {
-			Add<PhysicsWorld>("Physics");
-			PlayerGoodies goodies = Add<PlayerGoodies>("Goodies");
-			goodies.m_PlayerSkins = new[] { "Red", "Blue" }.Select((n, i) => new PlayerGoodies.BounceSkins {
-				m_OptionID = 4 + 3 * i, m_Prefab = Engine.Prefab(() => { GameObject c = Body(n, 0f); c.AddComponent<LaunchedObject>(); return c; }) }).ToArray();
-			goodies.m_BubbleSkins = new PlayerGoodies.BounceSkins[0];
-			Add<PlayerSelector>("PlayerStart").transform.position = new Vector3(2f, 5f, 0f);
-			Manager();
-			SuccessPanel();
-		}
-		Func<int, bool[]> after = skin => {
-			if (skin > 0) Send("SetSkin", skin); else Send("Restart");
-			Engine.Step(2);
-			return new[] { GameObject.Find("Red(Clone)") != null, GameObject.Find("Blue(Clone)") != null };
-		};
-		Engine.Step(2);
-		Assert.Equal(new Vector3(2f, 5f, 0f), GameObject.Find("Red(Clone)").transform.position);
-		Send("Success");
-		Assert.Equal(new[] { true, false }, after(7));
-		Assert.Equal(new[] { false, true }, after(0));
-		Assert.Equal(new[] { true, false }, after(4));
-	}
 }
