@@ -64,7 +64,6 @@ namespace UnityEngine
 	{
 		internal Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
 		internal MonoBehaviour m_Owner;
-		internal string m_MethodName;
 		internal object m_Wait;
 		internal float m_WaitUntil;
 		internal bool m_Done;
@@ -75,12 +74,12 @@ namespace UnityEngine
 		internal List<Coroutine> m_Coroutines = new List<Coroutine>();
 		internal List<Engine.Invocation> m_Invokes = new List<Engine.Invocation>();
 
-		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine, null); }
+		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
 		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
 		public Coroutine StartCoroutine(string methodName, object value)
 		{
 			object r = Engine.CallMethod(this, methodName, value, value != null);
-			return r is IEnumerator ? Engine.StartCoroutine(this, (IEnumerator)r, methodName) : null;
+			return r is IEnumerator ? Engine.StartCoroutine(this, (IEnumerator)r) : null;
 		}
 
 		public void Invoke(string methodName, float time) { m_Invokes.Add(new Engine.Invocation { m_Method = methodName, m_Time = Time.time + time, m_Repeat = -1f }); }

@@ -214,7 +214,7 @@ namespace UnityEngine
 		{
 			if (!HasMethod(c, name)) return;
 			object r = CallMethod(c, name, null, false);
-			if (r is IEnumerator && c is MonoBehaviour) StartCoroutine((MonoBehaviour)c, (IEnumerator)r, name);
+			if (r is IEnumerator && c is MonoBehaviour) StartCoroutine((MonoBehaviour)c, (IEnumerator)r);
 		}
 		internal static void LogException(Exception e) { Exceptions.Add(e); Debug.LogError(e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace); }
 
@@ -231,9 +231,9 @@ namespace UnityEngine
 		public static void SendToAll(string name, object arg) { foreach (GameObject go in SceneObjects()) Send(go, name, arg, arg != null); }
 
 		// ---- coroutines ----
-		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string name)
+		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
 		{
-			Coroutine c = new Coroutine { m_Owner = owner, m_MethodName = name };
+			Coroutine c = new Coroutine { m_Owner = owner };
 			c.m_Stack.Push(routine);
 			owner.m_Coroutines.Add(c);
 			Advance(c);

@@ -18,7 +18,6 @@ namespace UnityEngine
 	{
 		static bool[] s_Buttons = new bool[3], s_LastButtons = new bool[3];
 		static HashSet<KeyCode> s_Keys = new HashSet<KeyCode>(), s_LastKeys = new HashSet<KeyCode>();
-		static Dictionary<string, float> s_Axes = new Dictionary<string, float>();
 		static Touch[] s_Touches = new Touch[0];
 
 		public static Vector3 mousePosition { get; set; }
@@ -30,7 +29,8 @@ namespace UnityEngine
 		public static bool GetMouseButtonDown(int button) { return s_Buttons[button] && !s_LastButtons[button]; }
 		public static bool GetMouseButtonUp(int button) { return !s_Buttons[button] && s_LastButtons[button]; }
 		public static bool GetKeyDown(KeyCode key) { return s_Keys.Contains(key) && !s_LastKeys.Contains(key); }
-		public static float GetAxis(string axisName) { float v; return s_Axes.TryGetValue(axisName, out v) ? v : 0f; }
+		// No host feeds an axis, so every axis (the scroll wheel) stays at rest.
+		public static float GetAxis(string axisName) { return 0f; }
 
 		// ---- host side ----
 		public static void SetMouseButton(int button, bool down) { s_Buttons[button] = down; }
@@ -49,7 +49,7 @@ namespace UnityEngine
 		}
 		internal static void Reset()
 		{
-			s_Buttons = new bool[3]; s_LastButtons = new bool[3]; s_Keys.Clear(); s_LastKeys.Clear(); s_Axes.Clear();
+			s_Buttons = new bool[3]; s_LastButtons = new bool[3]; s_Keys.Clear(); s_LastKeys.Clear();
 			s_Touches = new Touch[0]; mousePosition = Vector3.zero; multiTouchEnabled = true;
 		}
 	}

@@ -68,8 +68,6 @@ namespace UnityEngine
 
 	public class LineRenderer : Renderer
 	{
-		public float startWidth = 1f, endWidth = 1f;
-		public Color startColor = Color.white, endColor = Color.white;
 		Vector3[] m_Positions = new Vector3[2];
 
 		public void SetVertexCount(int count) { Array.Resize(ref m_Positions, count); }
