@@ -120,6 +120,25 @@ public class PhysicsTests : GameTest
 		Assert.True(bubble == null);
 	}
 
+	// A box lying on a face touches at the face's middle, so its weight neither turns nor moves it.
+	[Fact]
+	public void BoxLyingOnItsFaceStaysAtRest()
+	{
+		GameObject crate = null;
+		Level(() => {
+			Box("Ground", 0, -1, 40, 2, false);
+			crate = new GameObject("Crate");
+			crate.transform.position = new Vector3(0, 1, 0);
+			crate.AddComponent<Rigidbody>();
+			crate.AddComponent<BoxCollider>().size = new Vector3(2, 2, 1);
+			crate.AddComponent<RigidBodyBox2D>();
+		});
+		Engine.StepSeconds(3f);
+		Assert.Equal(new Vector3(0, 1, 0), crate.transform.position);
+		Assert.Equal(0f, crate.transform.rotation.eulerAngles.z);
+		Assert.Equal(0f, Speed(crate));
+	}
+
 	[Fact]
 	public void ImpulseMovesAndSpinsTheCharacterAndPauseFreezesThenGivesBackItsVelocity()
 	{
@@ -193,7 +212,7 @@ public class PhysicsTests : GameTest
 		moved.transform.position = new Vector3(0, -3, 0);
 		for (int i = 0; i < 300 && probe.Impulses.Count < 2; i++) Engine.Step();
 		Assert.Equal(2, probe.Impulses.Count);
-		Assert.InRange(character.transform.position.y, -0.6f, -0.3f);
+		Assert.InRange(character.transform.position.y, -1.3f, -0.9f);
 	}
 
 	[Fact]

@@ -270,6 +270,7 @@ public class UITests : GameTest
 		using (Engine.DeferAwake()) {
 			Add<PhysicsWorld>("Physics");
 			Box("Ground", 0f, -1f, 40f, false);
+			Box("Kerb", 2f, 0f, 1f, false);
 			m_Character = Body("Character", 3f);
 			m_Character.AddComponent<FailConditions>().m_FailOnStationary = true;
 			m_Character.AddComponent<LaunchedObject>();
@@ -285,11 +286,13 @@ public class UITests : GameTest
 		}
 		Engine.StepSeconds(3f);
 		Assert.Equal(3f, m_Character.transform.position.y);
-		Send("ShovedOff", Vector3.zero);
+		// The launch impulse acts above the centre, so the character spins; the kerb stops its roll.
+		Send("ShovedOff", Vector3.right);
 		Engine.StepSeconds(2.5f);
+		Assert.Equal(1f, m_Character.transform.position.x, 1);
 		Assert.Equal(0f, m_Character.transform.position.y, 1);
 		Assert.Empty(m_Heard);
-		Engine.StepSeconds(1f);
+		Engine.StepSeconds(2f);
 		Assert.Equal(new[] { "Fail", "SaveGameState" }, m_Heard);
 		Assert.False(Ask<bool>("IsPaused"));
 		Engine.StepSeconds(1f);

@@ -188,24 +188,32 @@ namespace Box2DX.Collision
             return separation <= 0f;
         }
 
-        // Largest separation of vb along the outward edge normals of va, with that normal and the deepest vertex of vb.
+        // Vertices of vb this close to the deepest one share the contact point.
+        private const float Slop = 0.01f;
+
+        // Largest separation of vb along the outward edge normals of va, with that normal and, as the point, the
+        // middle of the vertices of vb that lie as deep as the deepest one.
         private static float MaxSeparation(Vec2[] va, Vec2[] vb, out Vec2 normal, out Vec2 point)
         {
             float Best = float.MinValue;
             normal = new Vec2(0, 1);
-            point = vb[0];
+            Vec2 Face = va[0];
             for (int i = 0; i < va.Length; ++i)
             {
                 Vec2 n = EdgeNormal(va, i);
                 float Min = float.MaxValue;
-                Vec2 Deepest = vb[0];
-                foreach (Vec2 p in vb)
-                {
-                    float s = Vec2.Dot(n, p - va[i]);
-                    if (s < Min) { Min = s; Deepest = p; }
-                }
-                if (Min > Best) { Best = Min; normal = n; point = Deepest; }
+                foreach (Vec2 p in vb) Min = System.Math.Min(Min, Vec2.Dot(n, p - va[i]));
+                if (Min > Best) { Best = Min; normal = n; Face = va[i]; }
             }
+            Vec2 Sum = Vec2.Zero;
+            int Count = 0;
+            foreach (Vec2 p in vb)
+            {
+                if (Vec2.Dot(normal, p - Face) > Best + Slop) continue;
+                Sum += p;
+                ++Count;
+            }
+            point = (1f / Count) * Sum;
             return Best;
         }
 

@@ -134,7 +134,7 @@ namespace Box2DX.Dynamics
         public void SetUserData(object data) { m_UserData = data; }
         public object GetUserData() { return m_UserData; }
 
-        private static float Cross(Vec2 a, Vec2 b) { return a.X * b.Y - a.Y * b.X; }
+        internal static float Cross(Vec2 a, Vec2 b) { return a.X * b.Y - a.Y * b.X; }
     }
 
     public class World
@@ -200,7 +200,7 @@ namespace Box2DX.Dynamics
 
             HashSet<(Shape, Shape)> Touching = new HashSet<(Shape, Shape)>();
             List<ContactPoint> Added = new List<ContactPoint>(), Persisted = new List<ContactPoint>();
-            List<(Shape, Shape, Vec2, float)> Solid = new List<(Shape, Shape, Vec2, float)>();
+            List<(Shape, Shape, Vec2, float, Vec2)> Solid = new List<(Shape, Shape, Vec2, float, Vec2)>();
             for (int i = 0; i < Bodies.Count; ++i)
             {
                 for (int j = i + 1; j < Bodies.Count; ++j)
@@ -215,7 +215,7 @@ namespace Box2DX.Dynamics
                             float Separation;
                             if (!Collide.Test(s1, b1.GetXForm(), s2, b2.GetXForm(), out Normal, out Separation, out Point)) continue;
 
-                            if (!s1.IsSensor && !s2.IsSensor) Solid.Add((s1, s2, Normal, Separation));
+                            if (!s1.IsSensor && !s2.IsSensor) Solid.Add((s1, s2, Normal, Separation, Point));
 
                             ContactPoint Contact = new ContactPoint();
                             Contact.Shape1 = s1;
@@ -234,9 +234,9 @@ namespace Box2DX.Dynamics
                 foreach (ContactPoint c in Added) if (Alive(c.Shape1, c.Shape2)) m_Listener.Add(c);
                 foreach (ContactPoint c in Persisted) if (Alive(c.Shape1, c.Shape2)) m_Listener.Persist(c);
             }
-            foreach ((Shape s1, Shape s2, Vec2 Normal, float Separation) in Solid)
+            foreach ((Shape s1, Shape s2, Vec2 Normal, float Separation, Vec2 Point) in Solid)
             {
-                if (Alive(s1, s2)) Resolve(s1, s2, Normal, Separation);
+                if (Alive(s1, s2)) Resolve(s1, s2, Normal, Separation, Point);
             }
         }
 
@@ -245,9 +245,10 @@ namespace Box2DX.Dynamics
             return s1.GetBody().m_World == this && s2.GetBody().m_World == this;
         }
 
-        // Pushes the bodies apart along the normal (by inverse mass) and applies a bounce impulse with the larger
-        // restitution of the two shapes, plus Coulomb friction with the geometric mean of their frictions.
-        private static void Resolve(Shape s1, Shape s2, Vec2 n, float separation)
+        // Pushes the bodies apart along the normal (by inverse mass) and applies, at the contact point, a bounce
+        // impulse with the larger restitution of the two shapes, plus Coulomb friction with the geometric mean of
+        // their frictions. Both change linear and angular velocity, as in Box2D.
+        private static void Resolve(Shape s1, Shape s2, Vec2 n, float separation, Vec2 point)
         {
             Body b1 = s1.GetBody(), b2 = s2.GetBody();
             float InvSum = b1.m_InvMass + b2.m_InvMass;
@@ -256,19 +257,32 @@ namespace Box2DX.Dynamics
             b1.m_Position += (separation * b1.m_InvMass / InvSum) * n;
             b2.m_Position += (-separation * b2.m_InvMass / InvSum) * n;
 
-            Vec2 Relative = b2.m_Velocity - b1.m_Velocity;
+            Vec2 r1 = point - b1.GetWorldCenter(), r2 = point - b2.GetWorldCenter();
+            Vec2 Relative = b2.m_Velocity + Cross(b2.m_AngularVelocity, r2) - b1.m_Velocity - Cross(b1.m_AngularVelocity, r1);
             float vn = Vec2.Dot(Relative, n);
             if (vn >= 0f) return;
             float Restitution = -vn > BounceThreshold ? System.Math.Max(s1.m_Restitution, s2.m_Restitution) : 0f;
-            float jn = -(1f + Restitution) * vn / InvSum;
+            float jn = -(1f + Restitution) * vn / EffectiveInverseMass(b1, r1, b2, r2, n);
 
             Vec2 t = new Vec2(-n.Y, n.X);
             float Friction = (float)System.Math.Sqrt(s1.m_Friction * s2.m_Friction);
-            float jt = System.Math.Clamp(-Vec2.Dot(Relative, t) / InvSum, -Friction * jn, Friction * jn);
+            float jt = System.Math.Clamp(-Vec2.Dot(Relative, t) / EffectiveInverseMass(b1, r1, b2, r2, t), -Friction * jn, Friction * jn);
 
             Vec2 Impulse = jn * n + jt * t;
             b1.m_Velocity -= b1.m_InvMass * Impulse;
+            b1.m_AngularVelocity -= b1.m_InvI * Body.Cross(r1, Impulse);
             b2.m_Velocity += b2.m_InvMass * Impulse;
+            b2.m_AngularVelocity += b2.m_InvI * Body.Cross(r2, Impulse);
         }
+
+        // invMass + invI * (r x d)^2 of both bodies, along the direction d.
+        private static float EffectiveInverseMass(Body b1, Vec2 r1, Body b2, Vec2 r2, Vec2 d)
+        {
+            float c1 = Body.Cross(r1, d), c2 = Body.Cross(r2, d);
+            return b1.m_InvMass + b1.m_InvI * c1 * c1 + b2.m_InvMass + b2.m_InvI * c2 * c2;
+        }
+
+        // w x r.
+        private static Vec2 Cross(float w, Vec2 r) { return new Vec2(-w * r.Y, w * r.X); }
     }
 }
