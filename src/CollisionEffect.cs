@@ -49,6 +49,8 @@ public class CollisionEffect : BasicEffect
 
 		if( !Play(SourceGameObject) ) return false;
 
+		PlayDamage(CollidingGameObject, CollisionMagnitude);
+
 		return true;
 	}
 

@@ -181,6 +181,8 @@ public class EffectsTests : GameTest
 		thud.m_AudioVolumeMagnitudeFactor = thud.m_AudioPitchMagnitudeFactor = 0.1f;
 		thud.particleEmitter.maxSize = 1f;
 		Speedometer hit = DropBallOnFloor(floorPrefab, Map(1 << 8, floorPrefab, thud)).AddComponent<Speedometer>();
+		float energy = 0f;   // the hit's damage, by the default damage factor of 1
+		Messenger<float, GameObject, string, GameObject>.AddListener(hit.gameObject, "AlterEnergy", (ref float delta, ref GameObject by, ref string type, ref GameObject instigator) => energy += delta);
 
 		for (int frame = 0; frame < 100 && Playing("Thud").Length == 0; frame++) Engine.Step();
 		Assert.InRange(Time.time, 0.6f, 0.9f);   // when it lands, not before
@@ -188,6 +190,7 @@ public class EffectsTests : GameTest
 		BasicEffect played = Playing("Thud").Single();   // volume and pitch by that speed, particles by the factor
 		Assert.True(played.audio.isPlaying);
 		Assert.Equal(new[] { 0.1f * hit.m_Speed, 1f + 0.1f * hit.m_Speed, 2f }, new[] { played.audio.volume, played.audio.pitch, played.particleEmitter.maxSize });
+		Assert.Equal(-hit.m_Speed, energy);
 	}
 
 	[Fact]
