@@ -72,7 +72,7 @@ public class MeshCombine : MonoBehaviour
             MeshCombineUtility.MeshInstance[] instances = (MeshCombineUtility.MeshInstance[]) elements.ToArray(typeof(MeshCombineUtility.MeshInstance));
             
             // We have a maximum of one material, so just attach the mesh to our own game object
-            if (de.Key == renderer.sharedMaterial)
+            if (renderer != null && de.Key == renderer.sharedMaterial)
             {
                 // Make sure we have a mesh filter & renderer
                 if (GetComponent<MeshFilter>() == null)

@@ -300,6 +300,14 @@ public class EffectsTests : GameTest
 		Assert.Same(moss, mossy.renderer.sharedMaterial);
 		Assert.Equal(new Vector3(6f, 1f, 0f), mossy.GetComponent<MeshFilter>().sharedMesh.vertices[2]);
 		Assert.All(wall.transform.Cast<Transform>().Where(t => t.name == "Brick"), t => Assert.False(t.renderer.enabled));
+
+		GameObject heap = new GameObject("Heap"), rubble = new GameObject("Rubble");   // no renderer of its own: the material gets a child
+		rubble.transform.parent = heap.transform;
+		rubble.AddComponent<MeshFilter>().sharedMesh = triangle;
+		rubble.AddComponent<MeshRenderer>().sharedMaterial = stone;
+		heap.AddComponent<MeshCombine>();
+		Engine.Step();
+		Assert.True(heap.transform.Find("Combined mesh").renderer.enabled);
 	}
 
 	[Fact]
