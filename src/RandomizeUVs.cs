@@ -71,18 +71,24 @@ public class RandomizeUVs : MonoBehaviour {
 			
 		Mesh m = filter.sharedMesh;
 		Vector2[] uvs = new Vector2[m.vertices.Length];
-		Vector3 MinBounds = m.bounds.min;
-		Vector3 MaxBounds = m.bounds.max;
+		// The bounds are those of the vertices as turned below, so each UV runs from 0 to 1.
+		Vector3 MinBounds = Vector3.one * float.MaxValue;
+		Vector3 MaxBounds = Vector3.one * float.MinValue;
+		foreach( Vector3 VertexPos in m.vertices )
+		{
+			MinBounds = Vector3.Min(MinBounds, transform.rotation * VertexPos);
+			MaxBounds = Vector3.Max(MaxBounds, transform.rotation * VertexPos);
+		}
 		Vector3 Bounds = (MaxBounds - MinBounds);
 		int Index = 0;
 		
 		foreach( Vector3 VertexPos in m.vertices )
 		{
-			// Vertices are turned by the same random rotation as the transform before being
-			// projected onto XY.
-			Vector3 NewPos = (m_Rotate * VertexPos);
-			uvs[Index].x = ((NewPos.x - MinBounds.x) / (Bounds.x)) % (Bounds.x);
-			uvs[Index].y = ((NewPos.y - MinBounds.y) / (Bounds.y)) % (Bounds.y);
+			// Vertices are turned by the transform's rotation before being projected onto XY. An
+			// axis the mesh is flat on gets 0.
+			Vector3 NewPos = (transform.rotation * VertexPos);
+			uvs[Index].x = Bounds.x > 0.0f ? (NewPos.x - MinBounds.x) / Bounds.x : 0.0f;
+			uvs[Index].y = Bounds.y > 0.0f ? (NewPos.y - MinBounds.y) / Bounds.y : 0.0f;
 						
 			Index++;
 		}

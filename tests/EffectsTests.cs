@@ -273,6 +273,26 @@ public class EffectsTests : GameTest
 	}
 
 	[Fact]
+	public void ZProjectionUVsSpanTheMeshAsItIsTurned()
+	{
+		Mesh sliver = new Mesh();   // flat on x, half a unit tall
+		sliver.vertices = new[] { Vector3.zero, new Vector3(0f, 0.5f, 0f), new Vector3(0f, 0.5f, 1f) };
+		Func<bool, Vector2[]> project = turn => {
+			GameObject go = new GameObject("Sliver");
+			go.AddComponent<MeshFilter>().sharedMesh = sliver;
+			go.AddComponent<MeshRenderer>().sharedMaterial = new Material();
+			RandomizeUVs uvs = go.AddComponent<RandomizeUVs>();
+			uvs.m_CreateZProjectionUVs = true;
+			uvs.m_RandomRotate = turn;
+			Engine.Step();
+			return go.GetComponent<MeshFilter>().sharedMesh.uv2;
+		};
+		Assert.Equal(new[] { Vector2.zero, Vector2.up, Vector2.up }, project(false));
+		Vector2[] turned = project(true);
+		Assert.Equal(new[] { 0f, 1f, 0f, 1f }, new[] { turned.Min(u => u.x), turned.Max(u => u.x), turned.Min(u => u.y), turned.Max(u => u.y) });
+	}
+
+	[Fact]
 	public void MeshCombineMergesTheChildrenMeshesPerMaterial()
 	{
 		Material stone = new Material(), moss = new Material();
