@@ -427,7 +427,9 @@ public class BasicEffect : ActOnDisable
 	{
 		if( null != m_AnimationComponent )
 		{
+			// The clip is gone once an earlier stop removed it.
 			if( !OnlyLoops
+			|| null == m_AnimationComponent[m_AnimationClipTag]
 			|| WrapMode.Loop != m_AnimationComponent[m_AnimationClipTag].wrapMode )
 			{
 				m_AnimationComponent.Stop(m_AnimationClipTag);
