@@ -22,10 +22,10 @@ public class MOTDHandler : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Stays null until the first fetch finishes, so the count and current-message handlers must
-	/// not be called before then.
+	/// Empty until the first fetch finishes, so the count and current-message handlers find no
+	/// message before then.
 	/// </summary>
-	static MOTDComponent[] _MOTDs = null;
+	static MOTDComponent[] _MOTDs = new MOTDComponent[0];
 	static bool    _fetchedList     = false;
 	static private int _unreadMOTDCount = 0;
 	
@@ -79,8 +79,7 @@ public class MOTDHandler : MonoBehaviour {
 					 }
 				}
 		
-				// Replaced even when parsing failed, so _MOTDs becomes an empty array rather than
-				// staying null.
+				// Replaced even when parsing failed, so _MOTDs becomes an empty array.
 				_MOTDs = motdList.ToArray();
 				// Read status must be applied before counting, or every message counts as unread.
 				LoadUpdatedMOTDReadStatus();
@@ -138,7 +137,7 @@ public class MOTDHandler : MonoBehaviour {
 		Messenger.RemoveListener( gameObject, "MOTDOpenNotify", OnMOTDOpenNotify );
 	}
 	/// <summary>
-	/// Caller receives the count by ref; this relies on _MOTDs being set by a finished fetch.
+	/// Caller receives the count by ref; it is 0 until a fetch has finished.
 	/// </summary>
 	private void OnGetMOTDCount( ref int count )
 	{

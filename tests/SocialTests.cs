@@ -28,6 +28,8 @@ public class SocialTests : GameTest, IDisposable
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
 				if (f.GetValue(null) is IDictionary) ((IDictionary)f.GetValue(null)).Clear();
 				else if (!f.IsLiteral && !f.IsInitOnly) f.SetValue(null, null);
+		FieldInfo news = typeof(MOTDHandler).GetField("_MOTDs", BindingFlags.Static | BindingFlags.NonPublic);
+		news.SetValue(null, Array.CreateInstance(news.FieldType.GetElementType(), 0));   // the news list starts empty
 	}
 
 	// Quits and starts the app again with the same saved data.
@@ -157,6 +159,19 @@ public class SocialTests : GameTest, IDisposable
 			StepUntil(() => m_NewsPanel.active);
 			ShowsMessage("A new world", "2");
 		}
+	}
+
+	[Fact]
+	public void NewsOpenedBeforeItsFetchEndsShowsNoMessageUntilItComes()
+	{
+		using (LocalServer server = new LocalServer()) {
+			LoadMainMenu(server.Url + "news/UserGetNews.xml");
+			Engine.Step();
+			m_News.Tap();
+			Assert.False(m_Next.controlIsEnabled || m_Link.controlIsEnabled);
+			StepUntil(() => m_Next.controlIsEnabled);
+		}
+		ShowsMessage("Welcome!", "1");
 	}
 
 	[Fact]
