@@ -227,6 +227,12 @@ using UnityEngine;
 					}
 					Debug.Log("Found version online:" + Version);
 				}
+				else if(!_Downloading && _status != DownloadStatus.Done && Application.internetReachability != NetworkReachability.NotReachable)
+				{
+					// Online, StartDownloading waits for the version, so the screen shows the error and
+					// its retry. Offline it goes on with the cached content or has shown the error.
+					_status = DownloadStatus.Error;
+				}
 			}
 			catch(Exception e)
 			{

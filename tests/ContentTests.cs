@@ -137,6 +137,19 @@ public class ContentTests : GameTest, IDisposable
 	}
 
 	[Fact]
+	public void AFailedVersionCheckShowsTryAgain()
+	{
+		PlayerPrefs.SetInt("CurrentVersion", 24);
+		PlayerPrefs.SetInt("UpdateVersion", 25);
+		RegisterStartScenes("http://127.0.0.1:9/");
+		Application.LoadLevel("Loader");
+		Engine.Step();
+		Click();
+		StepUntil(() => ButtonLabel == "Try Again");
+		Assert.Equal("Error downloading!\nCheck your connection\nand try again.", m_Text.Text);
+	}
+
+	[Fact]
 	public void OfflineWithAKnownUpdateGoesOnWithTheCachedVersion()
 	{
 		using (LocalServer server = new LocalServer()) {
