@@ -242,6 +242,7 @@ using UnityEngine;
 				    _status = DownloadStatus.Error;
 				}
 			}
+			VersionCheck.Dispose();
 		}
 	
 		private void EnableRenderers(GameObject ParentObj, bool Enabled)
@@ -315,7 +316,7 @@ using UnityEngine;
 		            {
 		                btnText.Text = "Download";
 		            }
-		            if (Input.GetMouseButton(0))
+		            if (Input.GetMouseButtonDown(0))
 		            {
 		                _status = DownloadStatus.In_Progress;
 		                EnableRenderers(m_RetryButton.gameObject, false);
@@ -417,7 +418,7 @@ using UnityEngine;
             {
                 try
                 {
-                    LoadLevelList(new StreamReader(CFileName));
+                    using (StreamReader SceneList = new StreamReader(CFileName)) LoadLevelList(SceneList);
                 }
                 catch (Exception e)
                 {
@@ -502,6 +503,7 @@ using UnityEngine;
                     LoadedBundle = null;
                     Debug.LogError(Loader.error);
                     SetProgress(Loader.progress, DownloadStatus.Error, false);
+                    Loader.Dispose();
                 }
             }
             else if (LevelsLoaded)
