@@ -350,11 +350,13 @@ public class SocialNetworkInterface : MonoBehaviour
 
 	/// <summary>
 	/// Subscribes to the login events of both platforms' plugins. OnFacebookLogin removes both on
-	/// the first success.
+	/// the first success; a failed or cancelled login leaves them, so they are removed first.
 	/// </summary>
 	public static void Facebook_Login()
 	{
+		SocialNetworkingManager.facebookLogin -= OnFacebookLogin;
 		SocialNetworkingManager.facebookLogin += OnFacebookLogin;
+		FacebookAndroidManager.authDidSucceedEvent -= OnFacebookLogin;
 		FacebookAndroidManager.authDidSucceedEvent += OnFacebookLogin;
 		SocialNetworkInterface.FacebookInterface.loginWithRequestedPermissions(s_FacebookPermissions);
 	}
@@ -368,7 +370,10 @@ public class SocialNetworkInterface : MonoBehaviour
 		if (s_WallPosts != null && s_WallPosts.ContainsKey(id))
 		{
 			WallPost wallPost = (WallPost)s_WallPosts[id];
+			// A cancelled dialog leaves the handlers of its call, so they are removed first.
+			SocialNetworkingManager.facebookDialogCompleted -= OnFacebookPostSuccess;
 			SocialNetworkingManager.facebookDialogCompleted += OnFacebookPostSuccess;
+			FacebookAndroidManager.dialogDidSucceedEvent -= OnFacebookPostSuccess;
 			FacebookAndroidManager.dialogDidSucceedEvent += OnFacebookPostSuccess;
 			SocialNetworkInterface.FacebookInterface.showPostMessageDialogWithOptions(wallPost.Link, string.Format(wallPost.Title, values), wallPost.Img, string.Format(wallPost.Caption, values));
 		}
@@ -439,7 +444,9 @@ public class SocialNetworkInterface : MonoBehaviour
 	{
 		SocialNetworkingManager.facebookLogin -= OnFacebookLogin;
 		FacebookAndroidManager.authDidSucceedEvent -= OnFacebookLogin;
+		SocialNetworkingManager.facebookReceivedCustomRequest -= OnFacebookIDRequest;
 		SocialNetworkingManager.facebookReceivedCustomRequest += OnFacebookIDRequest;
+		FacebookAndroidManager.restRequestDidSucceedEvent -= OnFacebookIDRequest;
 		FacebookAndroidManager.restRequestDidSucceedEvent += OnFacebookIDRequest;
 		Hashtable hashtable = new Hashtable();
 		hashtable.Add("fields", "id");
