@@ -78,9 +78,12 @@ public class ofunitytest : MonoBehaviour
 		}
 		if(GUI.Button(new Rect(Left+(w/2)+5, y,(w/2)-10,h), "Update Achievement"))
 		{
-			// Uses the achievement ID from the field above. Non-numeric text makes Convert.ToInt32
-			// throw FormatException.
-			OpenFeint.UpdateAchievement(mstr, System.Convert.ToInt32(tempstr), true);
+			// Uses the achievement ID from the field above. Non-numeric text sends nothing.
+			int percentage;
+			if(int.TryParse(tempstr, out percentage))
+			{
+				OpenFeint.UpdateAchievement(mstr, percentage, true);
+			}
 		}
 		y+= d;
 		// This row is split into thirds: leaderboard ID, score, then the submit button.
@@ -96,7 +99,11 @@ public class ofunitytest : MonoBehaviour
 		}
 		if(GUI.Button(new Rect(Left+((w/3)*2)+10, y,(w/3)-5,h), "Submit High Score"))
 		{
-			OpenFeint.SubmitHighScore(System.Convert.ToInt32(mHighscore) ,mLeaderboardID);
+			int score;
+			if(int.TryParse(mHighscore, out score))
+			{
+				OpenFeint.SubmitHighScore(score ,mLeaderboardID);
+			}
 		}
 		
 		y+= d;
