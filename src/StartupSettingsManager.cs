@@ -23,6 +23,10 @@ public class StartupSettingsManager : MonoBehaviour {
 
     void Start()
     {
+        Screen.autorotateToPortrait = m_AllowAutoRotatePortrait;
+        Screen.autorotateToPortraitUpsideDown = m_AllowAutoRotatePortraitUpsideDown;
+        Screen.autorotateToLandscapeRight = m_AllowAutoRotateLandscapeRight;
+        Screen.autorotateToLandscapeLeft = m_AllowAutoRotateLandscapeLeft;
         // Unless keyboard rotation is allowed, the keyboard takes the same orientations the screen
         // allows.
         if(!m_iPhoneAllowKeyboardAutoRotate)
