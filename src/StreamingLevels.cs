@@ -227,6 +227,12 @@ using UnityEngine;
 					}
 					Debug.Log("Found version online:" + Version);
 				}
+				else if(!_Downloading && _status != DownloadStatus.Done && Application.internetReachability != NetworkReachability.NotReachable)
+				{
+					// Online, StartDownloading waits for the version, so the screen shows the error and
+					// its retry. Offline it goes on with the cached content or has shown the error.
+					_status = DownloadStatus.Error;
+				}
 			}
 			catch(Exception e)
 			{
@@ -236,6 +242,7 @@ using UnityEngine;
 				    _status = DownloadStatus.Error;
 				}
 			}
+			VersionCheck.Dispose();
 		}
 	
 		private void EnableRenderers(GameObject ParentObj, bool Enabled)
@@ -309,7 +316,7 @@ using UnityEngine;
 		            {
 		                btnText.Text = "Download";
 		            }
-		            if (Input.GetMouseButton(0))
+		            if (Input.GetMouseButtonDown(0))
 		            {
 		                _status = DownloadStatus.In_Progress;
 		                EnableRenderers(m_RetryButton.gameObject, false);
@@ -411,7 +418,7 @@ using UnityEngine;
             {
                 try
                 {
-                    LoadLevelList(new StreamReader(CFileName));
+                    using (StreamReader SceneList = new StreamReader(CFileName)) LoadLevelList(SceneList);
                 }
                 catch (Exception e)
                 {
@@ -496,6 +503,7 @@ using UnityEngine;
                     LoadedBundle = null;
                     Debug.LogError(Loader.error);
                     SetProgress(Loader.progress, DownloadStatus.Error, false);
+                    Loader.Dispose();
                 }
             }
             else if (LevelsLoaded)
