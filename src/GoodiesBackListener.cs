@@ -9,7 +9,8 @@ public class GoodiesBackListener : MonoBehaviour
     void OnBack()
     {
         // hide waiting screen if gone back
-        UIPanel Panel = GameObject.Find(m_WaitingPanelName).GetComponent<UIPanel>();
+        GameObject Waiting = GameObject.Find(m_WaitingPanelName);
+        UIPanel Panel = null != Waiting ? Waiting.GetComponent<UIPanel>() : null;
         if (null != Panel)
         {
             Panel.Dismiss();

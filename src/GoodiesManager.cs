@@ -118,6 +118,9 @@ public class GoodiesManager : MonoBehaviour
         Messenger<int>.RemoveListener(gameObject, "AddCoins", OnAddCoins);
         Messenger<bool>.RemoveListener(gameObject, "ToggleGoodiesLoading", OnToggleLoading);
         Messenger<bool>.RemoveListener(gameObject, "IsStoreActive", OnIsStoreActive);
+
+        // A fetch this object ran stops with it; the next enable fetches again.
+        m_Fetch = false;
     }
     /// <summary>
     /// Fires when a request is made whether or not the store is active.

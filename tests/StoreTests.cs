@@ -185,6 +185,10 @@ public class StoreTests : GameTest, IDisposable
 		Assert.Equal("Use", Shown(4));
 		Assert.NotNull(GameObject.Find("Rocket(Clone)"));
 		Assert.Null(GameObject.Find("Bouncer(Clone)"));
+
+		GameObject.Find("Panel-Loading").active = false;   // back works with no loading panel about
+		Tap("Btn-Back");
+		Assert.Null(GameObject.Find("Panel-Items"));
 	}
 
 	[Fact]
@@ -214,6 +218,8 @@ public class StoreTests : GameTest, IDisposable
 
 		Tap("Btn-Back");
 		Assert.Null(GameObject.Find("Panel-Items"));
+		Tap("Btn-Goodies");
+		Tap("Btn-Back");   // closed while its fetch runs: the next opening fetches again
 		Application.internetReachability = NetworkReachability.NotReachable;
 		Tap("Btn-Goodies");
 		Assert.False(LoadingShown());
