@@ -134,6 +134,7 @@ public class GameModeStrategy : GameMode
         foreach (ExtraFuel extraFuel in m_FuelExtras) {
             if( Option == extraFuel.m_OptionID && extraFuel.m_Passive && !extraFuel.GetActive() ) {
                 m_PercentBonusFuel += extraFuel.m_Percent;
+                extraFuel.SetActive();
                 // Bonus fuel is added to the current tank straight away, e.g. 1000 base times 0.5
                 // adds 500 to what is left.
                 m_Stats.m_FuelLeft += m_StartingFuel * extraFuel.m_Percent;
@@ -150,6 +151,7 @@ public class GameModeStrategy : GameMode
         foreach (ExtraFuel extraFuel in m_FuelExtras) {
             if( Extra == extraFuel.m_OptionID && !extraFuel.m_Passive && !extraFuel.GetActive()) {
                 m_PercentBonusFuel += extraFuel.m_Percent;
+                extraFuel.SetActive();
                 m_Stats.m_FuelLeft += m_StartingFuel * extraFuel.m_Percent;
                 float OldMax = GetStartingFuel();
                 bool Additive = true;

@@ -236,6 +236,7 @@ public class StoreTests : GameTest, IDisposable
 		Assert.Equal(1330f, Ask<float>("GetStartingFuel"), 1);
 		Tap("Item-31/Buy");
 		Tap("Item-31/Use");
+		Send("ActivateExtra", 31);   // heard again, it adds no more
 		Assert.Equal(1830f, Ask<float>("GetStartingFuel"), 1);
 		Assert.True(Owned(31) > 0);
 		Assert.Equal("Cooldown", Shown(31));
