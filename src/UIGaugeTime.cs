@@ -116,9 +116,9 @@ public class UIGaugeTime : UIGaugeNumber {
 				if (m_CooldownMode) {
 					// Cooldown mode shows only the largest unit. For example, 90 seconds shows
 					// "01m" and 3700 seconds shows "01h".
-					if (0 >= wv.Minutes) {
+					if (1 > wv.TotalMinutes) {
 						m_SpriteText.Text = string.Format(":{0:" + m_FormatString + "}", wv.Seconds);
-					} else if (0 >= wv.Hours) {
+					} else if (1 > wv.TotalHours) {
 						m_SpriteText.Text = string.Format("{0:" + m_FormatString + "}m", wv.Minutes);
 					} else if (0 >= wv.Days) {
 						m_SpriteText.Text = string.Format("{0:" + m_FormatString + "}h", wv.Hours);

@@ -215,6 +215,16 @@ public class UITests : GameTest
 		Assert.Equal(2, Plays.s_Count);
 	}
 
+	// A cooldown shows only its largest unit of time: an hour left reads "01h".
+	[Fact]
+	public void CooldownTimeShowsItsLargestUnit()
+	{
+		UIGaugeTime gauge = Add<UIGaugeTime>("Cooldown");
+		gauge.SetTimer(new Timer(3600f, false));
+		gauge.RefreshValueFromTimer();
+		Assert.Equal("01h", gauge.GetComponent<SpriteText>().Text);
+	}
+
 	// Focus turns into Retry half way through the launch animation; results hide the buttons and restart
 	// brings them back; the shove-off tip shows with DisplayUI and goes at launch; Undo hides once launched.
 	[Fact]
