@@ -155,7 +155,8 @@ public class PlayerOptionParser
                     Debug.Log("Null playerdetail");
                 }
 
-                // m_PlayerOptions is not cleared here, so entries from earlier calls remain.
+                // A record read again replaces the entries of earlier calls.
+                m_PlayerOptions.Clear();
                 XMLNodeList optionNodeList = rootNode.GetNodeList("PlayerDetail>0>options>0>Opt");
                 if (optionNodeList != null)
                 {
@@ -171,7 +172,7 @@ public class PlayerOptionParser
                         buf = ((XMLNode)(optionNodeList[i])).GetValue("progress>0>_text");
                         if (buf != null && buf.Length > 0)
                         {
-                            newOption.Progress = System.Convert.ToSingle(buf);
+                            newOption.Progress = System.Convert.ToSingle(buf, System.Globalization.CultureInfo.InvariantCulture);
                         }
 
                         // Zero and negative parent ids count as top level. Parents are looked up

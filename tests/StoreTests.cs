@@ -1,5 +1,6 @@
 // The goodies store (J17) and in-app purchase (J18), run against the local server.
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -361,6 +362,22 @@ public class StoreTests : GameTest, IDisposable
 		string failure = null;
 		IAPInterface.requestPreviousPurchases(id => { }, () => { }, error => failure = error);
 		Assert.Equal("Billing is not available.", failure);
+	}
+
+	// The player record read again (a refresh) replaces the first; its progress has a dot on any system.
+	[Fact]
+	public void PlayerRecordReadsAgainWhateverTheDecimalSeparator()
+	{
+		string record = "<PlayerDetail><player><handle>Tester</handle><bang>5</bang></player><options>"
+			+ "<Opt><optionID>5</optionID><parentOption>4</parentOption><progress>0.5</progress></Opt></options></PlayerDetail>";
+		PlayerOptionParser parser = new PlayerOptionParser();
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try {
+			Assert.True(parser.ParseRecord(record));
+			Assert.True(parser.ParseRecord(record));
+		} finally { CultureInfo.CurrentCulture = culture; }
+		Assert.Equal(0.5f, parser.m_PlayerOptions[4].m_Children[5].Progress);
 	}
 
 	// A new run of the app does not keep the billing answer of the run before it.
