@@ -30,8 +30,10 @@ public class GoodiesErrorListener : MonoBehaviour {
 	public void OnError(ref string Title, ref string Body, ref bool Final) {
 		
 		if(null != m_MyPanelManager) {
-			// Save the current panel so we can get back to it later.
-			m_PreviousPanelIndex = m_MyPanelManager.CurrentPanel.index;
+			// Save the current panel so we can get back to it later (not the error panel already shown).
+			if(m_ErrorPanel != m_MyPanelManager.CurrentPanel) {
+				m_PreviousPanelIndex = m_MyPanelManager.CurrentPanel.index;
+			}
 			
 			// Show the error
 			m_MyPanelManager.BringIn(m_ErrorPanel.index);

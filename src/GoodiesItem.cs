@@ -238,7 +238,7 @@ public class GoodiesItem : MonoBehaviour {
 				if(null != m_BtnCooldown) {
 
 					if(!m_BtnCooldown.active) {
-						m_BtnCooldown.active = true;		
+						m_BtnCooldown.SetActiveRecursively(true);		
 					}
 					
 					SpriteText[] textFeilds = m_BtnCooldown.GetComponentsInChildren<SpriteText>();

@@ -182,7 +182,7 @@ public class GoodiesManager : MonoBehaviour
                     {
                         int Coins = 0;
                         Messenger<int>.BroadcastToAllListeners("GetCoins", ref Coins);
-                        string URL = m_RefundURL + "id=" + id + "&coins=" + Coins;
+                        string URL = m_RefundURL + "id=" + System.Uri.EscapeDataString(id) + "&coins=" + Coins;
 
                         Request = new WWW(URL);
                         int tries = 0;
@@ -212,11 +212,13 @@ public class GoodiesManager : MonoBehaviour
                                 break;
                             }
 
+                            Request.Dispose();
                             Request = new WWW(URL);
                             ++tries;
                         }
 
-                        if (Request.error == null)
+                        // A request that is not done is the fresh one made after the last try failed.
+                        if (Request.isDone && Request.error == null)
                         {
                             try
                             {
@@ -259,12 +261,13 @@ public class GoodiesManager : MonoBehaviour
                                 break;
                             }
 
+                            Request.Dispose();
                             Request = new WWW(m_URL);
                             ++tries;
                         }
                     }
 
-                    if (Request.error == null)
+                    if (Request.isDone && Request.error == null)
                     {
                         // Parse XML session data.
                         try
@@ -289,7 +292,7 @@ public class GoodiesManager : MonoBehaviour
                     }
                     else
                     {
-                        error += Request.error;
+                        error += Request.isDone ? Request.error : "Failed after " + m_WebTries + " tries.";
                     }
                 }
                 else
