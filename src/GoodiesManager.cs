@@ -118,6 +118,9 @@ public class GoodiesManager : MonoBehaviour
         Messenger<int>.RemoveListener(gameObject, "AddCoins", OnAddCoins);
         Messenger<bool>.RemoveListener(gameObject, "ToggleGoodiesLoading", OnToggleLoading);
         Messenger<bool>.RemoveListener(gameObject, "IsStoreActive", OnIsStoreActive);
+
+        // A fetch this object ran stops with it; the next enable fetches again.
+        m_Fetch = false;
     }
     /// <summary>
     /// Fires when a request is made whether or not the store is active.
@@ -179,7 +182,7 @@ public class GoodiesManager : MonoBehaviour
                     {
                         int Coins = 0;
                         Messenger<int>.BroadcastToAllListeners("GetCoins", ref Coins);
-                        string URL = m_RefundURL + "id=" + id + "&coins=" + Coins;
+                        string URL = m_RefundURL + "id=" + System.Uri.EscapeDataString(id) + "&coins=" + Coins;
 
                         Request = new WWW(URL);
                         int tries = 0;
@@ -209,11 +212,13 @@ public class GoodiesManager : MonoBehaviour
                                 break;
                             }
 
+                            Request.Dispose();
                             Request = new WWW(URL);
                             ++tries;
                         }
 
-                        if (Request.error == null)
+                        // A request that is not done is the fresh one made after the last try failed.
+                        if (Request.isDone && Request.error == null)
                         {
                             try
                             {
@@ -256,12 +261,13 @@ public class GoodiesManager : MonoBehaviour
                                 break;
                             }
 
+                            Request.Dispose();
                             Request = new WWW(m_URL);
                             ++tries;
                         }
                     }
 
-                    if (Request.error == null)
+                    if (Request.isDone && Request.error == null)
                     {
                         // Parse XML session data.
                         try
@@ -286,7 +292,7 @@ public class GoodiesManager : MonoBehaviour
                     }
                     else
                     {
-                        error += Request.error;
+                        error += Request.isDone ? Request.error : "Failed after " + m_WebTries + " tries.";
                     }
                 }
                 else
