@@ -135,7 +135,7 @@ public class Box2DHelpers
 
                     // The first vertex has no predecessor, so no line is drawn. The closing edge
                     // back to vertex 0 is drawn after the loop.
-                    if (FirstPoint != Vector3.zero)
+                    if (vert > 0)
                     {
                         Debug.DrawLine(FirstPoint, CurPoint, ShapeColor);
                     }
@@ -203,7 +203,8 @@ public class Box2DHelpers
 
     /// <summary>
     /// Turns the Unity colliders into Box2D shapes on a single body, using the root's scale and its
-    /// z rotation. Physics material, mass and trigger flag are taken from the root collider.
+    /// z rotation. Physics material and trigger flag are taken from the first collider (the root's own
+    /// when it has one), mass from the root's Rigidbody.
     /// </summary>
     public static Body CreateBodyFromObject(GameObject baseObject, bool UseChildren, float ExtraBounciness)
     {
@@ -242,9 +243,9 @@ public class Box2DHelpers
 
         foreach (Collider Col in Colliders)
         {
-            // Only the first collider is treated as the root. Every later one gets its own local
-            // rotation, scale and position applied on top.
-            bool ScaleShape = Shapes.Count > 0;
+            // Only the root's own colliders are treated as the root. Every child's one gets its own
+            // local rotation, scale and position applied on top.
+            bool ScaleShape = Col.transform != baseObject.transform;
 
             HelperShapeDef Tmp = null;
 
@@ -266,8 +267,8 @@ public class Box2DHelpers
 
                     shapeAngle = (shapeAngle * Mathf.Deg2Rad) * axis.z;
                     if (shapeAngle != float.PositiveInfinity && shapeAngle != float.NegativeInfinity) Descriptor.angle = shapeAngle;
-                    Descriptor.size.X *= Col.transform.localScale.x;
-                    Descriptor.size.Y *= Col.transform.localScale.y;
+                    Descriptor.size.X *= Mathf.Abs(Col.transform.localScale.x);
+                    Descriptor.size.Y *= Mathf.Abs(Col.transform.localScale.y);
                 }
 
             }
@@ -281,7 +282,7 @@ public class Box2DHelpers
 
                 if (ScaleShape)
                 {
-                    Descriptor.size *= Col.transform.localScale.x;
+                    Descriptor.size *= Mathf.Abs(Col.transform.localScale.x);
                 }
             }
             else if (Col.GetType() == typeof(CapsuleCollider))
@@ -310,12 +311,12 @@ public class Box2DHelpers
                     float shapeAngle = 0;
                     axis = Vector3.zero;
 
-                    Col.transform.rotation.ToAngleAxis(out shapeAngle, out axis);
+                    Col.transform.localRotation.ToAngleAxis(out shapeAngle, out axis);
 
                     shapeAngle = (shapeAngle * Mathf.Deg2Rad) * axis.z;
                     if (shapeAngle != float.PositiveInfinity && shapeAngle != float.NegativeInfinity) Descriptor.angle = shapeAngle;
-                    Descriptor.size.X *= Col.transform.localScale.x;
-                    Descriptor.size.Y *= Col.transform.localScale.y;
+                    Descriptor.size.X *= Mathf.Abs(Col.transform.localScale.x);
+                    Descriptor.size.Y *= Mathf.Abs(Col.transform.localScale.y);
                 }
 
                 float Radius = Cap.radius;
@@ -390,7 +391,7 @@ public class Box2DHelpers
 
         // A root without a Rigidbody gets mass 0, which makes the body static.
         NewBody = CreateMultiShape(PhysicsWorld.m_Inst.m_World, baseObject.transform.position.x, baseObject.transform.position.y, angle,
-                                                baseObject.rigidbody ? baseObject.rigidbody.mass : 0, baseObject.collider.material.bounciness + ExtraBounciness, baseObject.collider.material.dynamicFriction, baseObject.collider.isTrigger, Shapes.ToArray());
+                                                baseObject.rigidbody ? baseObject.rigidbody.mass : 0, Colliders[0].material.bounciness + ExtraBounciness, Colliders[0].material.dynamicFriction, Colliders[0].isTrigger, Shapes.ToArray());
 
         // ContactListenerBox2D reads this user data to find the GameObject behind a contact.
         NewBody.SetUserData(baseObject);

@@ -27,8 +27,8 @@ public class BubbleBounce : MonoBehaviour
     //Wobbling
     public bool m_Wobble = false;
     /// <summary>
-    /// Each wobble turn multiplies the rate by minus this value, so -0.55 keeps the sign flipping
-    /// and shrinks it by 0.55.
+    /// Each wobble turn multiplies the rate by this value, so -0.55 flips its sign and shrinks it
+    /// to 0.55 of itself.
     /// </summary>
     public float m_WobbleDecay = -0.55f; 
     /// <summary>
@@ -159,8 +159,8 @@ public class BubbleBounce : MonoBehaviour
 		{
 			return;
 		}
-		// Reads PhysicsWorld.m_Inst without the null check used just above.
-		m_LastTimeApplied = PhysicsWorld.m_Inst.m_Step;
+		// Without a world there is no step to remember.
+		if (null != PhysicsWorld.m_Inst) m_LastTimeApplied = PhysicsWorld.m_Inst.m_Step;
 
 		float force = m_Force;
 		//Adjust weight with size
@@ -283,8 +283,8 @@ public class BubbleBounce : MonoBehaviour
 			}
 			if (hitLimit)
 			{
-                m_WobblingFactor *= -1.0f * m_WobbleDecay;
-                m_WobbleDest *= -1.0f * m_WobbleScalarDecay;
+                m_WobblingFactor *= m_WobbleDecay;
+                m_WobbleDest *= m_WobbleScalarDecay;
 
                 // The wobble stops once the rate has decayed below m_WobbleStop, or grown above it
                 // when the decay magnitude exceeds 1.

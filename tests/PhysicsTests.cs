@@ -1,6 +1,7 @@
 // J4 (bodies fall, bounce off bubbles, wind, pause) and J5 (stars and bricks), through the Box2D scripts as a level holds them.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -213,6 +214,44 @@ public class PhysicsTests : GameTest
 		for (int i = 0; i < 300 && probe.Impulses.Count < 2; i++) Engine.Step();
 		Assert.Equal(2, probe.Impulses.Count);
 		Assert.InRange(character.transform.position.y, -1.3f, -0.9f);
+	}
+
+	// With no Box2D world, Unity's own collision reaches the bubble: it bounces, and its wobble swings below and
+	// above its size before it rests there.
+	[Fact]
+	public void BubbleWithoutABox2DWorldBouncesAndWobblesBothWaysAroundItsSize()
+	{
+		PhysicsWorld.m_Inst = null; // as in a run where no level has made one yet
+		int bounces = 0;
+		Messenger<int>.AddListener(new GameObject("ear"), "Bounced", (ref int s) => bounces++);
+		GameObject bubble = Bubble("Untagged", 0, 0, 4, 3);
+		bubble.GetComponent<BubbleBounce>().m_Wobble = true;
+		Engine.Step();
+		bubble.SendMessage("OnCollisionEnter", new Collision { collider = new GameObject("Character").AddComponent<SphereCollider>() });
+		Assert.Equal(1, bounces);
+		float min = 4f, max = 4f;
+		for (int i = 0; i < 50; i++) { Engine.Step(); min = Mathf.Min(min, bubble.transform.localScale.x); max = Mathf.Max(max, bubble.transform.localScale.x); }
+		Assert.Equal(new[] { 2f, 5f, 4f }, new[] { min, max, bubble.transform.localScale.x });
+		Assert.False(bubble.collider.isTrigger);
+	}
+
+	// A root with no collider of its own: each child's shape sits and turns by the child's own transform, the
+	// root's turn coming once, from the body.
+	[Fact]
+	public void BodyFromChildCollidersOnlyPlacesAndTurnsEachShapeByItsChild()
+	{
+		Level(() => { });
+		GameObject root = new GameObject("Root"), cap = new GameObject("Capsule");
+		root.transform.rotation = Quaternion.Euler(0, 0, 90);
+		cap.transform.parent = root.transform;
+		cap.transform.localPosition = new Vector3(2, 0, 0);
+		cap.transform.localRotation = Quaternion.identity;
+		CapsuleCollider capsule = cap.AddComponent<CapsuleCollider>();
+		capsule.direction = 0; capsule.height = 6; capsule.radius = 1;
+		Box2DX.Dynamics.Body body = Box2DHelpers.CreateBodyFromObject(root, true, 0);
+		Assert.Equal(Mathf.PI / 2, body.GetAngle(), 4);
+		Box2DX.Common.Vec2[] box = ((Box2DX.Collision.PolygonShape)body.GetShapeList().GetNext().GetNext()).GetCoreVertices();
+		Assert.Equal(new[] { 0f, -1f, 4f, 1f }, new[] { box[0].X, box[0].Y, box[2].X, box[2].Y }.Select(f => (float)Math.Round(f, 4)));
 	}
 
 	[Fact]
