@@ -30,9 +30,10 @@ public class BettyDavisEyes : MonoBehaviour
 	//Get base transforms
     void Awake()
     {
-        // Rest rotations are kept so that each frame rotates from rest instead of accumulating.
-        m_LeftEyeBase = m_LeftEye.rotation;
-        m_RightEyeBase = m_RightEye.rotation;
+        // Rest rotations are kept so that each frame rotates from rest instead of accumulating. They
+        // are local, so the eyes turn with the character.
+        m_LeftEyeBase = m_LeftEye.localRotation;
+        m_RightEyeBase = m_RightEye.localRotation;
     }
 
 	//Subscribe to FollowMe, ShovedOff and Bounced messages
@@ -104,13 +105,13 @@ public class BettyDavisEyes : MonoBehaviour
         
         pointToTrack -= transform.position;
 
-        m_RightEye.rotation = m_RightEyeBase;
+        m_RightEye.localRotation = m_RightEyeBase;
         // Offset divided by scale, clamped to plus or minus m_MaxRotate; for example x 150 over 75
         // gives 2, clamped to 1.
         m_RightEye.RotateAround(m_RightEye.up, Mathf.Clamp(pointToTrack.x / m_HorzScale, m_MaxRotate * -1.0f, m_MaxRotate));
         m_RightEye.RotateAround(m_RightEye.forward, Mathf.Clamp(pointToTrack.y / m_VertScale, m_MaxRotate * -1.0f, m_MaxRotate));
 
-        m_LeftEye.rotation = m_LeftEyeBase;
+        m_LeftEye.localRotation = m_LeftEyeBase;
         m_LeftEye.RotateAround(m_LeftEye.up, Mathf.Clamp(pointToTrack.x / m_HorzScale, m_MaxRotate * -1.0f, m_MaxRotate));
         m_LeftEye.RotateAround(m_LeftEye.forward, Mathf.Clamp(pointToTrack.y / m_VertScale, m_MaxRotate * -1.0f, m_MaxRotate));
     }

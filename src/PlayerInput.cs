@@ -311,7 +311,7 @@ public class PlayerInput : MonoBehaviour {
 			// whole m_LaunchSteps and clamped to [0, m_LaunchHalfway]. With the defaults, a drag
 			// of 15 world units gives 15/30 = 0.5, times 0.5 = 0.25, which is 12.5 steps.
 			// Mathf.Round turns that into 12 steps, so the time is 0.24. Launch compares this time
-			// with == against m_LaunchHalfway and m_LaunchSteps, so the rounding here decides
+			// with == against m_LaunchHalfway and m_LaunchMinPoint, so the rounding here decides
 			// which launch mode is reported.
 			float magnitude = delta.magnitude;
 			
@@ -553,7 +553,7 @@ public class PlayerInput : MonoBehaviour {
 			{
 				launchMode = ELaunchMode.Maximum;
 			}
-			else if(m_LaunchAnimation.normalizedTime == m_LaunchSteps)
+			else if(m_LaunchAnimation.normalizedTime == m_LaunchMinPoint)
 			{
 				launchMode = ELaunchMode.Minimum;
 			}
@@ -659,6 +659,8 @@ public class PlayerInput : MonoBehaviour {
 			m_MovingBubble = null;
 			return true;
 		}
+		// A tap released before the drag delay lets go of the bubble as well.
+		m_MovingBubble = null;
 		return false;
 	}
 	
@@ -755,9 +757,9 @@ public class PlayerInput : MonoBehaviour {
 				m_LastGoodPosition = m_PreviousBubbleMovedPosition = m_MovingBubble.transform.position;
 				
 				Vector3 touchWorldPos = Camera.main.ScreenToWorldPoint(new Vector3(Position.x, Position.y, WORLDDEPTH - Camera.main.transform.position.z));
-				touchWorldPos.z = 0;
+				touchWorldPos.z = m_LastGoodPosition.z;
 				// Keeps the grab point under the finger instead of snapping the bubble's centre to
-				// it.
+				// it; the offset has no depth, so the bubble goes to WORLDDEPTH.
 				m_PositionOffset = m_LastGoodPosition - touchWorldPos;
 			}
 		}

@@ -85,7 +85,7 @@ public class ShowGhostedPosition : MonoBehaviour {
 	
 	//===================================
 	// OnSetGhostedRotation( Rotation direction ) -- used by the replay manager, show and
-	//	rotate me to the new position using my parent's local rotation.
+	//	rotate me to the new position from my parent's world rotation.
 	//===================================
 	void OnSetGhostedRotation( ref float GhostedRotation )
 	{
@@ -95,12 +95,11 @@ public class ShowGhostedPosition : MonoBehaviour {
 		{
 			m_ShouldShow = true;
 			Quaternion TargetRot = Quaternion.Euler(new Vector3( 0.0f, 0.0f, GhostedRotation ) );
-			// Quaternion.Angle has no sign and ranges from 0 to 180, so the ghost always turns one
-			// way. For example, a parent at 30 and a target at 90 give 60, and the ghost is set to
-			// the parent rotation turned by -60.
-			float RotAngles = Quaternion.Angle( transform.parent.localRotation, TargetRot );
+			// The signed turn from the parent's world z to the target. For example, a parent at 30
+			// and a target at 90 give 60, and the ghost is set to the parent rotation turned by 60.
+			float RotAngles = Mathf.DeltaAngle( transform.parent.rotation.eulerAngles.z, TargetRot.eulerAngles.z );
 			transform.rotation = transform.parent.rotation;
-			transform.Rotate( new Vector3( 0, 0, -RotAngles ) );
+			transform.Rotate( new Vector3( 0, 0, RotAngles ) );
 			// Stored so LateUpdate keeps holding this rotation.
 			m_ParentRotation = transform.rotation;
 			renderer.enabled = m_ShouldShow;

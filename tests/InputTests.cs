@@ -169,6 +169,13 @@ public class InputTests : GameTest
 		Near(new Vector3(-30, 0, -1), bubble.transform.position);
 		Messenger.BroadcastToAllListeners("Undo");
 		Near(new Vector3(-30, -24, 0), bubble.transform.position);
+		// Dragged twice, it stays on the plane the input works on.
+		for (int y = -24; y < 0; y += 12) {
+			Mouse(-30, y, true, 6);
+			Mouse(-30, y + 12, true);
+			Mouse(-30, y + 12, false);
+		}
+		Near(new Vector3(-30, 0, -1), bubble.transform.position);
 
 		UIButton pause = new GameObject("Pause").AddComponent<UIButton>();
 		pause.transform.position = Screen(20, 20);
@@ -216,6 +223,10 @@ public class InputTests : GameTest
 		List<PlayerInput.ELaunchMode> modes = Heard<PlayerInput.ELaunchMode>("Launching");
 		List<Vector3> shoves = Heard<Vector3>("ShovedOff");
 		AnimationState launch = m_Board.animation["Launch"];
+		// A quick tap deflates a bubble and lets go of it: the next press reaches the springboard.
+		Stroke(20, 20, 26, 20);
+		Mouse(20, 20, true);
+		Mouse(20, 20, false);
 		Mouse(-40, -30, true);
 		Assert.Equal(Color.green, m_Board.renderer.material.color);
 		Mouse(-40, -44, true);
@@ -233,7 +244,8 @@ public class InputTests : GameTest
 	public void AShortPullTakesTheLastShoveOrTheMinimumAndUndoRestoresThePreviousLaunch()
 	{
 		Level(false);
-		new GameObject("Achievements").AddComponent<AchievementLaunching>().m_AchievementMax = 6;
+		AchievementLaunching launching = new GameObject("Achievements").AddComponent<AchievementLaunching>();
+		launching.m_Achievement = 5; launching.m_AchievementMax = 6;
 		List<PlayerInput.ELaunchMode> modes = Heard<PlayerInput.ELaunchMode>("Launching");
 		List<Vector3> shoves = Heard<Vector3>("ShovedOff");
 		List<int> achievements = new List<int>();
@@ -258,8 +270,8 @@ public class InputTests : GameTest
 		Mouse(-40, -80, false, 5);
 		Assert.Single(shoves);
 		Engine.Step(10);
-		Assert.Equal(new[] { PlayerInput.ELaunchMode.Normal, PlayerInput.ELaunchMode.Maximum }, modes);
-		Assert.Equal(new[] { 6 }, achievements);
+		Assert.Equal(new[] { PlayerInput.ELaunchMode.Minimum, PlayerInput.ELaunchMode.Maximum }, modes);
+		Assert.Equal(new[] { 5, 6 }, achievements);
 		Near(new Vector3(2, 2, 0), shoves[0]);
 		Near(new Vector3(10, 10, 0), shoves[1]);
 		Assert.Equal(50f, Ask<float>("GetGhostedRotation"), 2);
@@ -269,6 +281,9 @@ public class InputTests : GameTest
 		Assert.Equal(20f, Ask<float>("GetGhostedRotation"), 2);
 		launch();
 		Near(new Vector3(2, 2, 0), shoves[2]);
+		float ahead = 80f;
+		Messenger<float>.BroadcastToAllListeners("SetGhostedRotation", ref ahead);
+		Assert.Equal(80f, Ask<float>("GetGhostedRotation"), 2);
 	}
 
 	static T Control<T>(string name, Type listener) where T : UIControl
@@ -383,6 +398,7 @@ public class InputTests : GameTest
 				eyes[i] = new GameObject("Eyes").AddComponent<BettyDavisEyes>();
 				eyes[i].m_LeftEye = new GameObject("Left Eye").transform;
 				eyes[i].m_RightEye = new GameObject("Right Eye").transform;
+				eyes[i].m_RightEye.parent = eyes[i].transform;
 				eyes[i].m_FollowPlayer = i == 0;
 			}
 		Transform target = m_Character.transform;
@@ -392,5 +408,9 @@ public class InputTests : GameTest
 		// Turned by the offset over 75, in radians: -40 gives -0.53, the pointer's 50.5 gives 0.67.
 		Assert.Equal(Mathf.Sin(-40f / 75f), eyes[0].m_LeftEye.forward.x, 2);
 		Assert.Equal(Mathf.Sin(50.5f / 75f), eyes[1].m_RightEye.forward.x, 2);
+		// The character turns after Awake: its eyes turn with it.
+		eyes[1].transform.rotation = Quaternion.Euler(0, 0, 90);
+		Engine.Step();
+		Near(eyes[1].transform.up, eyes[1].m_RightEye.up);
 	}
 }
