@@ -103,10 +103,12 @@ public class SuccessListener : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The pause comes before the coroutine so nothing moves while the panel tallies.
+	/// The pause comes before the coroutine so nothing moves while the panel tallies. A Success
+	/// heard again before Restart (another collider in the zone) starts no second tally.
 	/// </summary>
 	void OnSuccess()
 	{
+		if (m_SuccessMode) return;
 		bool Pause = true;
 		Messenger<bool>.BroadcastToAllListeners("PauseWorld", ref Pause);
 

@@ -429,6 +429,8 @@ public class UITests : GameTest
 		Vector3 centre = Vector3.zero;
 		Messenger<Vector3>.AddListener(Obj("FollowXY"), "CenterCamera", (ref Vector3 c) => centre = c);
 		PlayToSuccess();
+		// A second collider of the character enters the zone: the tally runs once.
+		Send("Success");
 		Engine.Step();
 		Assert.True(Ask<bool>("IsPaused"));
 		Assert.Equal(Quaternion.identity, m_Character.transform.rotation);
