@@ -186,12 +186,13 @@ public class LaunchedObject : MonoBehaviour
 	
 	void OnSetKinematic(bool Kinematic)
 	{
-		RecursiveDeepActivation(transform, Kinematic);
-
+		// Motion is stored before the body turns kinematic.
 		if (Kinematic) {
 			m_StoredVelocity = rigidbody.velocity;
 			m_StoredAngular = rigidbody.angularVelocity;
 		}
+
+		RecursiveDeepActivation(transform, Kinematic);
 
 	}
 	

@@ -10,6 +10,7 @@ public class PreviousTrail : FollowXY {
 	TrailRenderer m_Trail = null;
 	bool m_Follow = false;
 	float m_OldTime = 0.0f;
+	bool m_Stopped = false;
 	
 	//====================================================================================
 	// Awake() -- Set up the trail before the base class initializes.
@@ -107,6 +108,7 @@ public class PreviousTrail : FollowXY {
 	//====================================================================================
 	IEnumerator StopFollowing()
 	{
+		m_Stopped = true;
 		m_Follow = false;
 		// A very long trail time keeps the trail already drawn from fading while following is
 		// stopped.
@@ -119,10 +121,13 @@ public class PreviousTrail : FollowXY {
 	//====================================================================================
 	IEnumerator StartFollowing()
 	{
+		m_Stopped = false;
 		// A zero time clears the old trail before following resumes.
 		m_Trail.time = 0.0f;
-		// Waits one physics step before hiding the layer and restoring the trail length.
+		// Waits one physics step before hiding the layer and restoring the trail length, unless
+		// a stop came in meanwhile.
 		yield return new WaitForFixedUpdate();
+		if( m_Stopped ) yield break;
 		// Removes this object's layer from the main camera's culling mask.
 		Camera.mainCamera.cullingMask &= ~(1 << (gameObject.layer&31));
 		m_Trail.time = m_OldTime;
