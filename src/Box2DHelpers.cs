@@ -85,10 +85,11 @@ public class Box2DHelpers
 
         if (Mass > 0f)
         {
-            // Shape densities are all 1, so this only sets the distribution. The mass is then
-            // forced to Mass and the inertia scaled to match, times 7.
+            // Shape densities are all 1, so this only sets the distribution and the centre. The mass
+            // is then forced to Mass and the inertia scaled to match, times 7.
             BoxBody.SetMassFromShapes();
             MassData Data = new MassData();
+            Data.Center = BoxBody.GetLocalCenter();
             Data.I = BoxBody.GetInertia() * (Mass / BoxBody.GetMass()) * 7;
             Data.Mass = Mass;
             BoxBody.SetMass(Data);

@@ -91,8 +91,8 @@ public class RigidBodyBox2D : MonoBehaviour
     }
 
     /// <summary>
-    /// Kinematic is emulated with mass 0. The mass, inertia and velocity from before are kept so
-    /// they can be restored. A body that starts with zero mass is never given one.
+    /// Kinematic is emulated with mass 0, about the same mass centre. The mass, inertia and velocity
+    /// from before are kept so they can be restored. A body that starts with zero mass is never given one.
     /// </summary>
     void OnSetKinematic(bool Kinematic)
     {
@@ -108,6 +108,7 @@ public class RigidBodyBox2D : MonoBehaviour
             m_StoredAngular = m_Body.GetAngularVelocity();
 
             MassData Data = new MassData();
+            Data.Center = m_Body.GetLocalCenter();
             Data.Mass = 0;
             m_Body.SetMass(Data);
         }
@@ -115,6 +116,7 @@ public class RigidBodyBox2D : MonoBehaviour
         {
             MassData Data = new MassData();
             Data.Mass = m_PreviousMass;
+            Data.Center = m_Body.GetLocalCenter();
             Data.I = m_PreviousIntertia;
 
             m_Body.SetMass(Data);

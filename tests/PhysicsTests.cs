@@ -140,6 +140,21 @@ public class PhysicsTests : GameTest
 		Assert.Equal(0f, Speed(crate));
 	}
 
+	// A body whose collider sits off its origin turns about the collider's middle: it lands without spinning,
+	// even after a pause.
+	[Fact]
+	public void BodyWithAnOffCentreColliderLandsWithoutSpinning()
+	{
+		GameObject ball = null;
+		Level(() => { Box("Ground", 0, -1, 40, 2, false); ball = Character(0, 3); ball.GetComponent<SphereCollider>().center = new Vector3(1, 0, 0); });
+		Engine.Step(10);
+		Pause(true);
+		Pause(false);
+		Engine.StepSeconds(2f);
+		Assert.Equal(0f, Mathf.DeltaAngle(0f, ball.transform.eulerAngles.z), 2);
+		Assert.Equal(0.5f, ball.transform.position.y, 2);
+	}
+
 	[Fact]
 	public void ImpulseMovesAndSpinsTheCharacterAndPauseFreezesThenGivesBackItsVelocity()
 	{

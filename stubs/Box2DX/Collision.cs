@@ -64,8 +64,8 @@ namespace Box2DX.Collision
         public Body GetBody() { return m_Body; }
         public new abstract ShapeType GetType();
 
-        // Mass and rotational inertia about the body origin.
-        internal abstract void ComputeMass(out float mass, out float inertia);
+        // Mass, its centre and rotational inertia about the body origin.
+        internal abstract void ComputeMass(out float mass, out Vec2 center, out float inertia);
     }
 
     public class CircleShape : Shape
@@ -83,9 +83,10 @@ namespace Box2DX.Collision
         public float GetRadius() { return m_Radius; }
         public override ShapeType GetType() { return ShapeType.CircleShape; }
 
-        internal override void ComputeMass(out float mass, out float inertia)
+        internal override void ComputeMass(out float mass, out Vec2 center, out float inertia)
         {
             mass = m_Density * (float)System.Math.PI * m_Radius * m_Radius;
+            center = m_LocalPosition;
             inertia = mass * (0.5f * m_Radius * m_Radius + Vec2.Dot(m_LocalPosition, m_LocalPosition));
         }
     }
@@ -101,17 +102,20 @@ namespace Box2DX.Collision
         public Vec2[] GetCoreVertices() { return m_Vertices; }
         public override ShapeType GetType() { return ShapeType.PolygonShape; }
 
-        internal override void ComputeMass(out float mass, out float inertia)
+        internal override void ComputeMass(out float mass, out Vec2 center, out float inertia)
         {
             float Area = 0, Second = 0;
+            Vec2 Sum = Vec2.Zero;
             for (int i = 0; i < m_Vertices.Length; ++i)
             {
                 Vec2 a = m_Vertices[i], b = m_Vertices[(i + 1) % m_Vertices.Length];
                 float Cross = a.X * b.Y - a.Y * b.X;
                 Area += 0.5f * Cross;
+                Sum += Cross * (a + b);
                 Second += Cross * (Vec2.Dot(a, a) + Vec2.Dot(a, b) + Vec2.Dot(b, b)) / 12f;
             }
             mass = m_Density * Area;
+            center = (1f / (6f * Area)) * Sum;
             inertia = m_Density * Second;
         }
     }

@@ -8,6 +8,7 @@ namespace Box2DX.Dynamics
     public struct MassData
     {
         public float Mass;
+        public Vec2 Center;
         public float I;
     }
 
@@ -30,11 +31,11 @@ namespace Box2DX.Dynamics
         public virtual void Persist(ContactPoint point) { }
     }
 
-    // A rigid body; its mass centre is its origin. Mass 0 makes it static.
+    // A rigid body placed by its origin; it moves and turns about its mass centre (body space). Mass 0 makes it static.
     public class Body
     {
         internal World m_World;
-        internal Vec2 m_Position, m_Velocity, m_Force;
+        internal Vec2 m_Position, m_Velocity, m_Force, m_LocalCenter;
         internal float m_Angle, m_AngularVelocity, m_Torque;
         internal float m_Mass, m_I, m_InvMass, m_InvI;
         private Shape m_ShapeList;
@@ -69,16 +70,23 @@ namespace Box2DX.Dynamics
 
         public Shape GetShapeList() { return m_ShapeList; }
 
-        // Mass and inertia from the shapes' densities and areas.
+        // Mass, centre and inertia about the centre from the shapes' densities and areas.
         public void SetMassFromShapes()
         {
             MassData Data = new MassData();
             for (Shape s = m_ShapeList; null != s; s = s.m_Next)
             {
                 float Mass, Inertia;
-                s.ComputeMass(out Mass, out Inertia);
+                Vec2 Center;
+                s.ComputeMass(out Mass, out Center, out Inertia);
                 Data.Mass += Mass;
+                Data.Center += Mass * Center;
                 Data.I += Inertia;
+            }
+            if (Data.Mass > 0f)
+            {
+                Data.Center = (1f / Data.Mass) * Data.Center;
+                Data.I -= Data.Mass * Vec2.Dot(Data.Center, Data.Center);
             }
             SetMass(Data);
         }
@@ -86,6 +94,7 @@ namespace Box2DX.Dynamics
         public void SetMass(MassData data)
         {
             m_Mass = data.Mass > 0f ? data.Mass : 0f;
+            m_LocalCenter = data.Center;
             m_I = data.I > 0f ? data.I : 0f;
             m_InvMass = m_Mass > 0f ? 1f / m_Mass : 0f;
             m_InvI = m_Mass > 0f && m_I > 0f ? 1f / m_I : 0f;
@@ -98,6 +107,7 @@ namespace Box2DX.Dynamics
 
         public float GetMass() { return m_Mass; }
         public float GetInertia() { return m_I; }
+        public Vec2 GetLocalCenter() { return m_LocalCenter; }
 
         public void ApplyForce(Vec2 force, Vec2 point)
         {
@@ -129,7 +139,7 @@ namespace Box2DX.Dynamics
         }
 
         public Vec2 GetWorldPoint(Vec2 localPoint) { return Common.Math.Mul(GetXForm(), localPoint); }
-        public Vec2 GetWorldCenter() { return m_Position; }
+        public Vec2 GetWorldCenter() { return GetWorldPoint(m_LocalCenter); }
 
         public void SetUserData(object data) { m_UserData = data; }
         public object GetUserData() { return m_UserData; }
@@ -192,8 +202,10 @@ namespace Box2DX.Dynamics
                 if (0f == b.m_InvMass) continue;
                 b.m_Velocity += dt * (m_Gravity + b.m_InvMass * b.m_Force);
                 b.m_AngularVelocity += dt * b.m_InvI * b.m_Torque;
-                b.m_Position += dt * b.m_Velocity;
+                // The centre moves with the velocity and the body turns about it.
+                Vec2 Center = b.GetWorldCenter() + dt * b.m_Velocity;
                 b.m_Angle += dt * b.m_AngularVelocity;
+                b.m_Position += Center - b.GetWorldCenter();
                 b.m_Force = Vec2.Zero;
                 b.m_Torque = 0f;
             }
