@@ -344,7 +344,7 @@ using UnityEngine;
 		        }
 		
 		        // wait for tap to restart if not
-		        if (Input.GetMouseButton(0))
+		        if (Input.GetMouseButtonDown(0))
 		        {
 		            EnableRenderers(m_RetryButton.gameObject, false);
 		            _status = DownloadStatus.Idle;
