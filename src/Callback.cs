@@ -7,5 +7,5 @@ public delegate void Callback();
 /// </summary>
 public delegate void Callback<Type1>(ref Type1 Argument1);
 public delegate void Callback<Type1, Type2>(ref Type1 Argument1, ref Type2 Argument2);
-public delegate void Callback<Type1, Type2, Type3>(ref Type1 Arguemnt1, ref Type2 Argument2, ref Type3 Argument3);
-public delegate void Callback<Type1, Type2, Type3, Type4>(ref Type1 Arguemnt1, ref Type2 Argument2, ref Type3 Argument3, ref Type4 Arguement4);
+public delegate void Callback<Type1, Type2, Type3>(ref Type1 Argument1, ref Type2 Argument2, ref Type3 Argument3);
+public delegate void Callback<Type1, Type2, Type3, Type4>(ref Type1 Argument1, ref Type2 Argument2, ref Type3 Argument3, ref Type4 Argument4);
