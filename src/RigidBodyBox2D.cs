@@ -32,7 +32,7 @@ public class RigidBodyBox2D : MonoBehaviour
     private Body m_Body;
 
     private float m_PreviousMass = 0;
-    private float m_PreviousIntertia = 0;
+    private float m_PreviousInertia = 0;
     private bool m_Kinematic = false;
 
     private Vec2 m_StoredVelocity;
@@ -102,7 +102,7 @@ public class RigidBodyBox2D : MonoBehaviour
         if (Kinematic && m_Body.GetMass() > 0f)
         {
             m_PreviousMass = m_Body.GetMass();
-            m_PreviousIntertia = m_Body.GetInertia();
+            m_PreviousInertia = m_Body.GetInertia();
 
             m_StoredVelocity = m_Body.GetLinearVelocity();
             m_StoredAngular = m_Body.GetAngularVelocity();
@@ -117,7 +117,7 @@ public class RigidBodyBox2D : MonoBehaviour
             MassData Data = new MassData();
             Data.Mass = m_PreviousMass;
             Data.Center = m_Body.GetLocalCenter();
-            Data.I = m_PreviousIntertia;
+            Data.I = m_PreviousInertia;
 
             m_Body.SetMass(Data);
         }
