@@ -138,10 +138,10 @@ public class GameModeStrategy : GameMode
                 // Bonus fuel is added to the current tank straight away, e.g. 1000 base times 0.5
                 // adds 500 to what is left.
                 m_Stats.m_FuelLeft += m_StartingFuel * extraFuel.m_Percent;
-                float OldMax = GetStartingFuel();
+                float NewMax = GetStartingFuel();
                 bool Additive = false;
-                // OldMax already holds the new maximum here, since the percent was added first.
-                Messenger<float,bool>.BroadcastToAllListeners("UpdateMaxFuel", ref OldMax, ref Additive);
+                // NewMax already holds the new maximum here, since the percent was added first.
+                Messenger<float,bool>.BroadcastToAllListeners("UpdateMaxFuel", ref NewMax, ref Additive);
                 break;
             }
         }
@@ -153,9 +153,9 @@ public class GameModeStrategy : GameMode
                 m_PercentBonusFuel += extraFuel.m_Percent;
                 extraFuel.SetActive();
                 m_Stats.m_FuelLeft += m_StartingFuel * extraFuel.m_Percent;
-                float OldMax = GetStartingFuel();
+                float NewMax = GetStartingFuel();
                 bool Additive = true;
-                Messenger<float,bool>.BroadcastToAllListeners("UpdateMaxFuel", ref OldMax, ref Additive);
+                Messenger<float,bool>.BroadcastToAllListeners("UpdateMaxFuel", ref NewMax, ref Additive);
                 break;
             }
         }
