@@ -192,8 +192,8 @@ public class GameModeStrategy : GameMode
             // that has no bricks.
             if (m_Stats.m_BrokenBricks == m_Stats.m_TotalBricks) {
                 int achievementID = 10;
-                float p = 100f;
-                Messenger<int,float>.BroadcastToAllListeners("Achievement", ref achievementID, ref p);                
+                float progress = 100f;
+                Messenger<int,float>.BroadcastToAllListeners("Achievement", ref achievementID, ref progress);                
             }
         }
     }
