@@ -218,8 +218,8 @@ public class GameModeStrategy : GameMode
         Fuel = m_Stats.m_FuelLeft;
     }
 
-    void OnGetFuelBonus(ref float Fuel, ref float OldMax) {
-        Fuel = m_PercentBonusFuel;
+    void OnGetFuelBonus(ref float PercentBonus, ref float OldMax) {
+        PercentBonus = m_PercentBonusFuel;
         OldMax = m_StartingFuel;
     }
 
