@@ -23,10 +23,10 @@ public class PhysicsWorld : MonoBehaviour
         m_Inst = this;
 
         // Bodies outside ±1000 on either axis fall outside the world bounds.
-        AABB allForSomeReason = new AABB();
-        allForSomeReason.LowerBound.X = -1000.0f; allForSomeReason.LowerBound.Y = -1000.0f;
-        allForSomeReason.UpperBound.X = 1000.0f; allForSomeReason.UpperBound.Y = 1000.0f;
-        m_World = new World(allForSomeReason, new Vec2(Physics.gravity.x,Physics.gravity.y), true);
+        AABB WorldBounds = new AABB();
+        WorldBounds.LowerBound.X = -1000.0f; WorldBounds.LowerBound.Y = -1000.0f;
+        WorldBounds.UpperBound.X = 1000.0f; WorldBounds.UpperBound.Y = 1000.0f;
+        m_World = new World(WorldBounds, new Vec2(Physics.gravity.x,Physics.gravity.y), true);
 
         m_World.SetContactListener(new ContactListenerBox2D());
 
