@@ -126,7 +126,7 @@ public class Box2DHelpers
 
                 Vec2[] BoxVerts = Poly.GetCoreVertices();
 
-                Vector3 FirstPoint = Vector3.zero;
+                Vector3 PreviousPoint = Vector3.zero;
                 for (int vert = 0; vert < Poly.VertexCount; ++vert)
                 {
                     Vec2 BoxVert = BoxVerts[vert];
@@ -138,16 +138,16 @@ public class Box2DHelpers
                     // back to vertex 0 is drawn after the loop.
                     if (vert > 0)
                     {
-                        Debug.DrawLine(FirstPoint, CurPoint, ShapeColor);
+                        Debug.DrawLine(PreviousPoint, CurPoint, ShapeColor);
                     }
 
-                    FirstPoint = CurPoint;
+                    PreviousPoint = CurPoint;
                 }
 
-                Vec2 SecondBoxVert = Box2DX.Common.Math.Mul(body.GetXForm(), BoxVerts[0]);
-                Vector3 SecondPoint = new Vector3(SecondBoxVert.X, SecondBoxVert.Y, 0);
+                Vec2 FirstBoxVert = Box2DX.Common.Math.Mul(body.GetXForm(), BoxVerts[0]);
+                Vector3 FirstPoint = new Vector3(FirstBoxVert.X, FirstBoxVert.Y, 0);
 
-                Debug.DrawLine(FirstPoint, SecondPoint, ShapeColor);
+                Debug.DrawLine(PreviousPoint, FirstPoint, ShapeColor);
             }
             else
             {
