@@ -248,7 +248,7 @@ public class Box2DHelpers
             // local rotation, scale and position applied on top.
             bool ScaleShape = Col.transform != baseObject.transform;
 
-            HelperShapeDef Tmp = null;
+            HelperShapeDef ShapeDescriptor = null;
 
             if (Col.GetType() == typeof(BoxCollider))
             {
@@ -256,7 +256,7 @@ public class Box2DHelpers
                 // The halving turns Unity's full size into Box2D half extents. A size of 2 at
                 // scale 3 gives a half width of 3.
                 SBoxDef Descriptor = new SBoxDef(new Vec2(Box.size.x * Scale.X / 2f, Box.size.y * Scale.Y / 2f));
-                Tmp = Descriptor;
+                ShapeDescriptor = Descriptor;
                 Descriptor.offset = new Vec2(Box.center.x, Box.center.y);
 
                 if (ScaleShape)
@@ -279,7 +279,7 @@ public class Box2DHelpers
                 float RadScale = Sph.radius * Scale.X;
 
                 SCircleDef Descriptor = new SCircleDef(new Vec2(Sph.center.x, Sph.center.y), RadScale);
-                Tmp = Descriptor;
+                ShapeDescriptor = Descriptor;
 
                 if (ScaleShape)
                 {
@@ -303,7 +303,7 @@ public class Box2DHelpers
                 }
 
                 SBoxDef Descriptor = new SBoxDef(new Vec2(BoxSize.x, BoxSize.y));
-                Tmp = Descriptor;
+                ShapeDescriptor = Descriptor;
 
                 Descriptor.offset = new Vec2(Cap.center.x, Cap.center.y);
 
@@ -365,7 +365,7 @@ public class Box2DHelpers
                 Vector2 Size = new Vector2(Col.bounds.size.x / 2, Col.bounds.size.y / 2);
 
                 SBoxDef Descriptor = new SBoxDef(new Vec2(Size.x, Size.y));
-                Tmp = Descriptor;
+                ShapeDescriptor = Descriptor;
 
                 if (ScaleShape)
                 {
@@ -379,15 +379,15 @@ public class Box2DHelpers
                 }
             }
 
-            Tmp.offset.X *= Scale.X;
-            Tmp.offset.Y *= Scale.Y;
+            ShapeDescriptor.offset.X *= Scale.X;
+            ShapeDescriptor.offset.Y *= Scale.Y;
 
             if (ScaleShape)
             {
-                Tmp.offset += new Vec2(Col.transform.localPosition.x * Scale.X, Col.transform.localPosition.y * Scale.Y);
+                ShapeDescriptor.offset += new Vec2(Col.transform.localPosition.x * Scale.X, Col.transform.localPosition.y * Scale.Y);
             }
 
-            Shapes.Add(Tmp);
+            Shapes.Add(ShapeDescriptor);
         }
 
         // A root without a Rigidbody gets mass 0, which makes the body static.
