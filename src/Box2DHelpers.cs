@@ -68,19 +68,19 @@ public class Box2DHelpers
 
         foreach(HelperShapeDef Desc in shapes)
         {
-            ShapeDef SplineShape = null;
+            ShapeDef NewShapeDef = null;
             if (Desc.type == ShapeType.PolygonShape)
             {
-                SplineShape = CreateBoxShape((SBoxDef)Desc, Bounciness, Friction);
+                NewShapeDef = CreateBoxShape((SBoxDef)Desc, Bounciness, Friction);
             }
             else
             {
-                SplineShape = CreateSphereShape((SCircleDef)Desc, Bounciness, Friction);
+                NewShapeDef = CreateSphereShape((SCircleDef)Desc, Bounciness, Friction);
             }
 
-            SplineShape.IsSensor = Sensor;
+            NewShapeDef.IsSensor = Sensor;
 
-            BoxBody.CreateShape(SplineShape);
+            BoxBody.CreateShape(NewShapeDef);
         }
 
         if (Mass > 0f)
