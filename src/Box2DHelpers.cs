@@ -332,9 +332,9 @@ public class Box2DHelpers
 
                 // Places one circle at each end, at plus and minus the half length from the
                 // centre.
-                for (int capsScale = 0; capsScale < 2; ++capsScale)
+                for (int capIndex = 0; capIndex < 2; ++capIndex)
                 {
-                    float Flip = capsScale > 0 ? -1 : 1;
+                    float Flip = capIndex > 0 ? -1 : 1;
 
                     Vec2 capsulePos = Descriptor.offset;
                     if (Cap.direction == 0)
