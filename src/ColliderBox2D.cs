@@ -81,12 +81,12 @@ public class ColliderBox2D : MonoBehaviour
             angle = (angle * Mathf.Deg2Rad) * axis.z;
             if(angle == float.PositiveInfinity || angle == float.NegativeInfinity) angle = 0;
 
-            float Angle = m_Body.GetAngle();
+            float BodyAngle = m_Body.GetAngle();
 
             // The transform drives the body. SetXForm is called only when position or angle
             // differ, so unchanged bodies are not touched.
             if (Pos != m_Body.GetPosition() ||
-                Angle != angle)
+                BodyAngle != angle)
             {
                 m_Body.SetXForm(Pos, angle);
             }
