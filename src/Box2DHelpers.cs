@@ -68,19 +68,19 @@ public class Box2DHelpers
 
         foreach(HelperShapeDef Desc in shapes)
         {
-            ShapeDef SplineShape = null;
+            ShapeDef NewShapeDef = null;
             if (Desc.type == ShapeType.PolygonShape)
             {
-                SplineShape = CreateBoxShape((SBoxDef)Desc, Bounciness, Friction);
+                NewShapeDef = CreateBoxShape((SBoxDef)Desc, Bounciness, Friction);
             }
             else
             {
-                SplineShape = CreateSphereShape((SCircleDef)Desc, Bounciness, Friction);
+                NewShapeDef = CreateSphereShape((SCircleDef)Desc, Bounciness, Friction);
             }
 
-            SplineShape.IsSensor = Sensor;
+            NewShapeDef.IsSensor = Sensor;
 
-            BoxBody.CreateShape(SplineShape);
+            BoxBody.CreateShape(NewShapeDef);
         }
 
         if (Mass > 0f)
@@ -126,7 +126,7 @@ public class Box2DHelpers
 
                 Vec2[] BoxVerts = Poly.GetCoreVertices();
 
-                Vector3 FirstPoint = Vector3.zero;
+                Vector3 PreviousPoint = Vector3.zero;
                 for (int vert = 0; vert < Poly.VertexCount; ++vert)
                 {
                     Vec2 BoxVert = BoxVerts[vert];
@@ -138,16 +138,16 @@ public class Box2DHelpers
                     // back to vertex 0 is drawn after the loop.
                     if (vert > 0)
                     {
-                        Debug.DrawLine(FirstPoint, CurPoint, ShapeColor);
+                        Debug.DrawLine(PreviousPoint, CurPoint, ShapeColor);
                     }
 
-                    FirstPoint = CurPoint;
+                    PreviousPoint = CurPoint;
                 }
 
-                Vec2 SecondBoxVert = Box2DX.Common.Math.Mul(body.GetXForm(), BoxVerts[0]);
-                Vector3 SecondPoint = new Vector3(SecondBoxVert.X, SecondBoxVert.Y, 0);
+                Vec2 FirstBoxVert = Box2DX.Common.Math.Mul(body.GetXForm(), BoxVerts[0]);
+                Vector3 FirstPoint = new Vector3(FirstBoxVert.X, FirstBoxVert.Y, 0);
 
-                Debug.DrawLine(FirstPoint, SecondPoint, ShapeColor);
+                Debug.DrawLine(PreviousPoint, FirstPoint, ShapeColor);
             }
             else
             {
@@ -248,7 +248,7 @@ public class Box2DHelpers
             // local rotation, scale and position applied on top.
             bool ScaleShape = Col.transform != baseObject.transform;
 
-            HelperShapeDef Tmp = null;
+            HelperShapeDef ShapeDescriptor = null;
 
             if (Col.GetType() == typeof(BoxCollider))
             {
@@ -256,7 +256,7 @@ public class Box2DHelpers
                 // The halving turns Unity's full size into Box2D half extents. A size of 2 at
                 // scale 3 gives a half width of 3.
                 SBoxDef Descriptor = new SBoxDef(new Vec2(Box.size.x * Scale.X / 2f, Box.size.y * Scale.Y / 2f));
-                Tmp = Descriptor;
+                ShapeDescriptor = Descriptor;
                 Descriptor.offset = new Vec2(Box.center.x, Box.center.y);
 
                 if (ScaleShape)
@@ -279,7 +279,7 @@ public class Box2DHelpers
                 float RadScale = Sph.radius * Scale.X;
 
                 SCircleDef Descriptor = new SCircleDef(new Vec2(Sph.center.x, Sph.center.y), RadScale);
-                Tmp = Descriptor;
+                ShapeDescriptor = Descriptor;
 
                 if (ScaleShape)
                 {
@@ -303,7 +303,7 @@ public class Box2DHelpers
                 }
 
                 SBoxDef Descriptor = new SBoxDef(new Vec2(BoxSize.x, BoxSize.y));
-                Tmp = Descriptor;
+                ShapeDescriptor = Descriptor;
 
                 Descriptor.offset = new Vec2(Cap.center.x, Cap.center.y);
 
@@ -332,9 +332,9 @@ public class Box2DHelpers
 
                 // Places one circle at each end, at plus and minus the half length from the
                 // centre.
-                for (int capsScale = 0; capsScale < 2; ++capsScale)
+                for (int capIndex = 0; capIndex < 2; ++capIndex)
                 {
-                    float Flip = capsScale > 0 ? -1 : 1;
+                    float Flip = capIndex > 0 ? -1 : 1;
 
                     Vec2 capsulePos = Descriptor.offset;
                     if (Cap.direction == 0)
@@ -365,7 +365,7 @@ public class Box2DHelpers
                 Vector2 Size = new Vector2(Col.bounds.size.x / 2, Col.bounds.size.y / 2);
 
                 SBoxDef Descriptor = new SBoxDef(new Vec2(Size.x, Size.y));
-                Tmp = Descriptor;
+                ShapeDescriptor = Descriptor;
 
                 if (ScaleShape)
                 {
@@ -379,15 +379,15 @@ public class Box2DHelpers
                 }
             }
 
-            Tmp.offset.X *= Scale.X;
-            Tmp.offset.Y *= Scale.Y;
+            ShapeDescriptor.offset.X *= Scale.X;
+            ShapeDescriptor.offset.Y *= Scale.Y;
 
             if (ScaleShape)
             {
-                Tmp.offset += new Vec2(Col.transform.localPosition.x * Scale.X, Col.transform.localPosition.y * Scale.Y);
+                ShapeDescriptor.offset += new Vec2(Col.transform.localPosition.x * Scale.X, Col.transform.localPosition.y * Scale.Y);
             }
 
-            Shapes.Add(Tmp);
+            Shapes.Add(ShapeDescriptor);
         }
 
         // A root without a Rigidbody gets mass 0, which makes the body static.
