@@ -64,17 +64,17 @@ public class LaunchedObject : MonoBehaviour
 		// Going kinematic records the pose of every transform in this hierarchy into m_SavedBones.
 		SendMessage("OnSetKinematic", true);
 		
-		bool b = true;
+		bool first = true;
 		
 		// The first entry, this object's own pose, is skipped because OnSuccess walks only the
 		// children.
-		foreach (SBoneInfo i in m_SavedBones)
+		foreach (SBoneInfo bone in m_SavedBones)
 		{
-			if (!b) {
-				m_InitialBones.Add(i);
+			if (!first) {
+				m_InitialBones.Add(bone);
 			}
 			
-			b = false;
+			first = false;
 		}
 	}
 	
@@ -105,15 +105,15 @@ public class LaunchedObject : MonoBehaviour
 	
 	void RecursiveDeepActivation(Transform trans, bool kinematic)
 	{
-		bool b = kinematic;
+		bool makeKinematic = kinematic;
 		
 		// When physics is overridden, a parentless transform stays kinematic on release.
 		if (trans.parent == null && !kinematic) {
-			b = m_PhysicsOverride;
+			makeKinematic = m_PhysicsOverride;
 		}
 		
 		if (null != trans.rigidbody) {			
-			trans.rigidbody.isKinematic = b;
+			trans.rigidbody.isKinematic = makeKinematic;
 		}
 		
 		if (kinematic) {
