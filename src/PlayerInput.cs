@@ -59,7 +59,7 @@ public class PlayerInput : MonoBehaviour {
 	bool		m_Launching = false;
 	AnimationState	m_LaunchAnimation;
 	Vector3		m_LaunchPos = Vector3.zero;
-	float		m_LauchScalar;
+	float		m_LaunchScalar;
 	bool		m_KickingOff = false;
 	bool		m_BadBubblePosition = false;
 	Vector3		m_LastGoodPosition = Vector3.zero;
@@ -389,20 +389,20 @@ public class PlayerInput : MonoBehaviour {
 		// The loop stops after the first renderer. UpdateMaterial is called once per bubble, and
 		// only renderers without the script's materials get a direct colour change.
 		dirtySkin = dirtyBubble.GetComponentsInChildren<Renderer>();
-		BubbleBounce bounceScipt = dirtyBubble.GetComponent<BubbleBounce>();
+		BubbleBounce bounceScript = dirtyBubble.GetComponent<BubbleBounce>();
 		
 		foreach(Renderer r in dirtySkin)
 		{
 			switch(State)
 			{
 			case EBubbleState.BAD:
-				if( null != bounceScipt.m_InvalidBallMaterial )
+				if( null != bounceScript.m_InvalidBallMaterial )
 				{
 					if( EBubbleState.NORMAL == m_CurrentBallState )
 					{
 						m_LastGoodMaterial = r.material;
 					}
-					bounceScipt.UpdateMaterial( bounceScipt.m_InvalidBallMaterial, false );
+					bounceScript.UpdateMaterial( bounceScript.m_InvalidBallMaterial, false );
 				}
 				else
 				{
@@ -416,9 +416,9 @@ public class PlayerInput : MonoBehaviour {
 				{
 					m_LastGoodMaterial = r.material;
 				}
-				if( null != bounceScipt.m_MovingBallMaterial )
+				if( null != bounceScript.m_MovingBallMaterial )
 				{
-					bounceScipt.UpdateMaterial( bounceScipt.m_MovingBallMaterial, false );
+					bounceScript.UpdateMaterial( bounceScript.m_MovingBallMaterial, false );
 				}
 				else
 				{
@@ -428,7 +428,7 @@ public class PlayerInput : MonoBehaviour {
 			case EBubbleState.NORMAL:
 				if( null != m_LastGoodMaterial )
 				{
-					bounceScipt.UpdateMaterial( m_LastGoodMaterial, false );
+					bounceScript.UpdateMaterial( m_LastGoodMaterial, false );
 				}
 				else
 				{
@@ -508,7 +508,7 @@ public class PlayerInput : MonoBehaviour {
 			// clip ends, so a launch is still sent if the point was skipped.
 			if(m_LaunchAnimation.normalizedTime >= m_LaunchAnimPoint || m_LaunchAnimation.enabled == false)
 			{
-				Vector3 Scale = m_LauchScalar*m_ShoveOffForce;
+				Vector3 Scale = m_LaunchScalar*m_ShoveOffForce;
 				Messenger<Vector3>.BroadcastToAllListeners("ShovedOff", ref Scale);
 				m_ShovedOff = true;
 				m_Launching = false;
@@ -562,9 +562,9 @@ public class PlayerInput : MonoBehaviour {
 			
 			// This works out to normalizedTime / m_LaunchHalfway. A pull to 0.24 gives 0.48 of
 			// m_ShoveOffForce, and a full pull to 0.5 gives 1.
-			m_LauchScalar = 1f-(m_LaunchHalfway-m_LaunchAnimation.normalizedTime)*(1f/m_LaunchHalfway);
-			if(m_LauchScalar > 1)
-				m_LauchScalar = 1;
+			m_LaunchScalar = 1f-(m_LaunchHalfway-m_LaunchAnimation.normalizedTime)*(1f/m_LaunchHalfway);
+			if(m_LaunchScalar > 1)
+				m_LaunchScalar = 1;
 			// Mirrors the pulled time about the halfway point so the clip plays the release from
 			// the matching spot. A pull to 0.24 resumes at 0.76, which already passes the default
 			// m_LaunchAnimPoint of 0.7, so KickOff fires on the next Update.
