@@ -272,17 +272,17 @@ public class PlayerInput : MonoBehaviour {
 		{
 			Ray ray = Camera.main.ScreenPointToRay (position);
 			RaycastHit hit = new RaycastHit();
-			int SpringBoardLayer = 0;
+			int layerMask = 0;
 			if(m_UseSpringBoardAsClickTarget)
 			{
-				SpringBoardLayer = 1 << m_SpringBoard.layer;
+				layerMask = 1 << m_SpringBoard.layer;
 			}
 			else
 			{
-				SpringBoardLayer = (1 << m_PlayerLayer);
+				layerMask = (1 << m_PlayerLayer);
 			}
 			
-			if (Physics.Raycast (ray, out hit, GetRayLength(), SpringBoardLayer)) {     
+			if (Physics.Raycast (ray, out hit, GetRayLength(), layerMask)) {     
 				BasicEffect.PlayEffect( m_SpringBoard, m_EffectPullLauncher );
 				m_Launching = true;
 				m_SpringBoard.renderer.material.SetColor("_Color", Color.green);
@@ -349,13 +349,13 @@ public class PlayerInput : MonoBehaviour {
 		// halved to get the sphere radius.
 		Radius *= .5f;
 		
-		bool burp = Physics.CheckSphere(position, Radius, (1 << m_PlayerLayer) | (1 << m_SpringBoard.layer) );
+		bool overlapping = Physics.CheckSphere(position, Radius, (1 << m_PlayerLayer) | (1 << m_SpringBoard.layer) );
 		
-		bool Was = m_BadBubblePosition;
-		m_BadBubblePosition = burp;
+		bool WasBad = m_BadBubblePosition;
+		m_BadBubblePosition = overlapping;
 		// The error effect plays only on the change into a bad position, not on every frame it
 		// stays bad.
-		if(!Was && m_BadBubblePosition)
+		if(!WasBad && m_BadBubblePosition)
 		{
 			BasicEffect.PlayEffect(bubbleGameObject, m_EffectBubbleError);
 		}
@@ -508,8 +508,8 @@ public class PlayerInput : MonoBehaviour {
 			// clip ends, so a launch is still sent if the point was skipped.
 			if(m_LaunchAnimation.normalizedTime >= m_LaunchAnimPoint || m_LaunchAnimation.enabled == false)
 			{
-				Vector3 Scale = m_LaunchScalar*m_ShoveOffForce;
-				Messenger<Vector3>.BroadcastToAllListeners("ShovedOff", ref Scale);
+				Vector3 Force = m_LaunchScalar*m_ShoveOffForce;
+				Messenger<Vector3>.BroadcastToAllListeners("ShovedOff", ref Force);
 				m_ShovedOff = true;
 				m_Launching = false;
 				m_SpringBoard.renderer.material.SetColor("_Color", m_BootColor);
@@ -572,9 +572,9 @@ public class PlayerInput : MonoBehaviour {
 			
 			m_LaunchAnimation.speed = 1;
 			
-			Animation y = m_SpringBoard.GetComponent<Animation>();
+			Animation Animation = m_SpringBoard.GetComponent<Animation>();
 			
-			y.Play();
+			Animation.Play();
 			
 			m_KickingOff = true;
 			
@@ -776,14 +776,14 @@ public class PlayerInput : MonoBehaviour {
 				Vector3 newPosition = new Vector3( Position.x, Position.y , WORLDDEPTH - Camera.main.transform.position.z);
 				Vector3 worldPos = Camera.main.ScreenToWorldPoint(newPosition);
 				worldPos.z = WORLDDEPTH;
-				bool Was = m_BadBubblePosition;
+				bool WasBad = m_BadBubblePosition;
 				
 				worldPos += m_PositionOffset;
 				
 				CheckForOverlapping( m_MovingBubble, worldPos, m_MovingBubble.transform.localScale.x );
 				
 				m_MovingBubble.transform.position = worldPos;
-				if(Was != m_BadBubblePosition)
+				if(WasBad != m_BadBubblePosition)
 				{
 					ShowBubbleColor(m_BadBubblePosition?EBubbleState.BAD:EBubbleState.SELECTED);
 				}
@@ -886,8 +886,8 @@ public class PlayerInput : MonoBehaviour {
 			}
 			else
 			{
-				Vector2 touchHalfDiff = Input.touches[0].position - Input.touches[1].position;
-				Vector2 touchMid = Input.touches[0].position - touchHalfDiff/2;
+				Vector2 touchDelta = Input.touches[0].position - Input.touches[1].position;
+				Vector2 touchMid = Input.touches[0].position - touchDelta/2;
 				
 				Vector3 posA = Camera.main.ScreenToWorldPoint(new Vector3( Input.touches[0].position.x, Input.touches[0].position.y, WORLDDEPTH - Camera.main.transform.position.z));
 				Vector3 posB = Camera.main.ScreenToWorldPoint(new Vector3( Input.touches[1].position.x, Input.touches[1].position.y, WORLDDEPTH - Camera.main.transform.position.z));
@@ -911,7 +911,7 @@ public class PlayerInput : MonoBehaviour {
 				}
 				else
 				{
-					thisdist = touchHalfDiff.magnitude;
+					thisdist = touchDelta.magnitude;
 					if(m_ZoomStart == 0)
 					{
 						m_ZoomTimeout = Time.realtimeSinceStartup;
