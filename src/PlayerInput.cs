@@ -319,8 +319,7 @@ public class PlayerInput : MonoBehaviour {
 
 			slideScalar = slideScalar*m_LaunchHalfway;
 
-			float div = (slideScalar/m_LaunchSteps);
-			int steps = (int)Mathf.Round(div);
+			int steps = (int)Mathf.Round(slideScalar/m_LaunchSteps);
 			slideScalar = steps*m_LaunchSteps;
 
 			m_LaunchAnimation.normalizedTime = Mathf.Clamp(slideScalar, 0, m_LaunchHalfway);
