@@ -59,7 +59,7 @@ public class PlayerInput : MonoBehaviour {
 	bool		m_Launching = false;
 	AnimationState	m_LaunchAnimation;
 	Vector3		m_LaunchPos = Vector3.zero;
-	float		m_LauchScalar;
+	float		m_LaunchScalar;
 	bool		m_KickingOff = false;
 	bool		m_BadBubblePosition = false;
 	Vector3		m_LastGoodPosition = Vector3.zero;
@@ -272,17 +272,17 @@ public class PlayerInput : MonoBehaviour {
 		{
 			Ray ray = Camera.main.ScreenPointToRay (position);
 			RaycastHit hit = new RaycastHit();
-			int SpringBoardLayer = 0;
+			int layerMask = 0;
 			if(m_UseSpringBoardAsClickTarget)
 			{
-				SpringBoardLayer = 1 << m_SpringBoard.layer;
+				layerMask = 1 << m_SpringBoard.layer;
 			}
 			else
 			{
-				SpringBoardLayer = (1 << m_PlayerLayer);
+				layerMask = (1 << m_PlayerLayer);
 			}
 			
-			if (Physics.Raycast (ray, out hit, GetRayLength(), SpringBoardLayer)) {     
+			if (Physics.Raycast (ray, out hit, GetRayLength(), layerMask)) {     
 				BasicEffect.PlayEffect( m_SpringBoard, m_EffectPullLauncher );
 				m_Launching = true;
 				m_SpringBoard.renderer.material.SetColor("_Color", Color.green);
@@ -319,8 +319,7 @@ public class PlayerInput : MonoBehaviour {
 
 			slideScalar = slideScalar*m_LaunchHalfway;
 
-			float div = (slideScalar/m_LaunchSteps);
-			int steps = (int)Mathf.Round(div);
+			int steps = (int)Mathf.Round(slideScalar/m_LaunchSteps);
 			slideScalar = steps*m_LaunchSteps;
 
 			m_LaunchAnimation.normalizedTime = Mathf.Clamp(slideScalar, 0, m_LaunchHalfway);
@@ -349,13 +348,13 @@ public class PlayerInput : MonoBehaviour {
 		// halved to get the sphere radius.
 		Radius *= .5f;
 		
-		bool burp = Physics.CheckSphere(position, Radius, (1 << m_PlayerLayer) | (1 << m_SpringBoard.layer) );
+		bool overlapping = Physics.CheckSphere(position, Radius, (1 << m_PlayerLayer) | (1 << m_SpringBoard.layer) );
 		
-		bool Was = m_BadBubblePosition;
-		m_BadBubblePosition = burp;
+		bool WasBad = m_BadBubblePosition;
+		m_BadBubblePosition = overlapping;
 		// The error effect plays only on the change into a bad position, not on every frame it
 		// stays bad.
-		if(!Was && m_BadBubblePosition)
+		if(!WasBad && m_BadBubblePosition)
 		{
 			BasicEffect.PlayEffect(bubbleGameObject, m_EffectBubbleError);
 		}
@@ -389,20 +388,20 @@ public class PlayerInput : MonoBehaviour {
 		// The loop stops after the first renderer. UpdateMaterial is called once per bubble, and
 		// only renderers without the script's materials get a direct colour change.
 		dirtySkin = dirtyBubble.GetComponentsInChildren<Renderer>();
-		BubbleBounce bounceScipt = dirtyBubble.GetComponent<BubbleBounce>();
+		BubbleBounce bounceScript = dirtyBubble.GetComponent<BubbleBounce>();
 		
 		foreach(Renderer r in dirtySkin)
 		{
 			switch(State)
 			{
 			case EBubbleState.BAD:
-				if( null != bounceScipt.m_InvalidBallMaterial )
+				if( null != bounceScript.m_InvalidBallMaterial )
 				{
 					if( EBubbleState.NORMAL == m_CurrentBallState )
 					{
 						m_LastGoodMaterial = r.material;
 					}
-					bounceScipt.UpdateMaterial( bounceScipt.m_InvalidBallMaterial, false );
+					bounceScript.UpdateMaterial( bounceScript.m_InvalidBallMaterial, false );
 				}
 				else
 				{
@@ -416,9 +415,9 @@ public class PlayerInput : MonoBehaviour {
 				{
 					m_LastGoodMaterial = r.material;
 				}
-				if( null != bounceScipt.m_MovingBallMaterial )
+				if( null != bounceScript.m_MovingBallMaterial )
 				{
-					bounceScipt.UpdateMaterial( bounceScipt.m_MovingBallMaterial, false );
+					bounceScript.UpdateMaterial( bounceScript.m_MovingBallMaterial, false );
 				}
 				else
 				{
@@ -428,7 +427,7 @@ public class PlayerInput : MonoBehaviour {
 			case EBubbleState.NORMAL:
 				if( null != m_LastGoodMaterial )
 				{
-					bounceScipt.UpdateMaterial( m_LastGoodMaterial, false );
+					bounceScript.UpdateMaterial( m_LastGoodMaterial, false );
 				}
 				else
 				{
@@ -508,8 +507,8 @@ public class PlayerInput : MonoBehaviour {
 			// clip ends, so a launch is still sent if the point was skipped.
 			if(m_LaunchAnimation.normalizedTime >= m_LaunchAnimPoint || m_LaunchAnimation.enabled == false)
 			{
-				Vector3 Scale = m_LauchScalar*m_ShoveOffForce;
-				Messenger<Vector3>.BroadcastToAllListeners("ShovedOff", ref Scale);
+				Vector3 Force = m_LaunchScalar*m_ShoveOffForce;
+				Messenger<Vector3>.BroadcastToAllListeners("ShovedOff", ref Force);
 				m_ShovedOff = true;
 				m_Launching = false;
 				m_SpringBoard.renderer.material.SetColor("_Color", m_BootColor);
@@ -562,9 +561,9 @@ public class PlayerInput : MonoBehaviour {
 			
 			// This works out to normalizedTime / m_LaunchHalfway. A pull to 0.24 gives 0.48 of
 			// m_ShoveOffForce, and a full pull to 0.5 gives 1.
-			m_LauchScalar = 1f-(m_LaunchHalfway-m_LaunchAnimation.normalizedTime)*(1f/m_LaunchHalfway);
-			if(m_LauchScalar > 1)
-				m_LauchScalar = 1;
+			m_LaunchScalar = 1f-(m_LaunchHalfway-m_LaunchAnimation.normalizedTime)*(1f/m_LaunchHalfway);
+			if(m_LaunchScalar > 1)
+				m_LaunchScalar = 1;
 			// Mirrors the pulled time about the halfway point so the clip plays the release from
 			// the matching spot. A pull to 0.24 resumes at 0.76, which already passes the default
 			// m_LaunchAnimPoint of 0.7, so KickOff fires on the next Update.
@@ -572,9 +571,9 @@ public class PlayerInput : MonoBehaviour {
 			
 			m_LaunchAnimation.speed = 1;
 			
-			Animation y = m_SpringBoard.GetComponent<Animation>();
+			Animation Animation = m_SpringBoard.GetComponent<Animation>();
 			
-			y.Play();
+			Animation.Play();
 			
 			m_KickingOff = true;
 			
@@ -776,14 +775,14 @@ public class PlayerInput : MonoBehaviour {
 				Vector3 newPosition = new Vector3( Position.x, Position.y , WORLDDEPTH - Camera.main.transform.position.z);
 				Vector3 worldPos = Camera.main.ScreenToWorldPoint(newPosition);
 				worldPos.z = WORLDDEPTH;
-				bool Was = m_BadBubblePosition;
+				bool WasBad = m_BadBubblePosition;
 				
 				worldPos += m_PositionOffset;
 				
 				CheckForOverlapping( m_MovingBubble, worldPos, m_MovingBubble.transform.localScale.x );
 				
 				m_MovingBubble.transform.position = worldPos;
-				if(Was != m_BadBubblePosition)
+				if(WasBad != m_BadBubblePosition)
 				{
 					ShowBubbleColor(m_BadBubblePosition?EBubbleState.BAD:EBubbleState.SELECTED);
 				}
@@ -886,8 +885,8 @@ public class PlayerInput : MonoBehaviour {
 			}
 			else
 			{
-				Vector2 touchHalfDiff = Input.touches[0].position - Input.touches[1].position;
-				Vector2 touchMid = Input.touches[0].position - touchHalfDiff/2;
+				Vector2 touchDelta = Input.touches[0].position - Input.touches[1].position;
+				Vector2 touchMid = Input.touches[0].position - touchDelta/2;
 				
 				Vector3 posA = Camera.main.ScreenToWorldPoint(new Vector3( Input.touches[0].position.x, Input.touches[0].position.y, WORLDDEPTH - Camera.main.transform.position.z));
 				Vector3 posB = Camera.main.ScreenToWorldPoint(new Vector3( Input.touches[1].position.x, Input.touches[1].position.y, WORLDDEPTH - Camera.main.transform.position.z));
@@ -911,7 +910,7 @@ public class PlayerInput : MonoBehaviour {
 				}
 				else
 				{
-					thisdist = touchHalfDiff.magnitude;
+					thisdist = touchDelta.magnitude;
 					if(m_ZoomStart == 0)
 					{
 						m_ZoomTimeout = Time.realtimeSinceStartup;
