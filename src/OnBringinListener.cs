@@ -40,13 +40,13 @@ public class OnBringinListener : MonoBehaviour {
     {
         if( null != transform.parent )
         {
-            UIPanel panel = transform.parent.gameObject.GetComponent<UIPanel>() as UIPanel;
+            UIPanel panel = transform.parent.gameObject.GetComponent<UIPanel>();
             if( null != panel )
             {
                 GameObject o = GameObject.Find("Panel-Manager");
                 if( null != o ) 
                 {
-                    UIPanelManager PanelControl = o.GetComponent<UIPanelManager>() as UIPanelManager;
+                    UIPanelManager PanelControl = o.GetComponent<UIPanelManager>();
                     PanelControl.MoveBack();
                 }
             }

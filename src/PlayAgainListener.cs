@@ -8,7 +8,7 @@ public class PlayAgainListener : MonoBehaviour {
 	{
 		Messenger.BroadcastToAllListeners("Restart");
 		// Assumes the UIPanelManager sits on the root object.
-		UIPanelManager PanelManager = transform.root.gameObject.GetComponent<UIPanelManager>() as UIPanelManager;
+		UIPanelManager PanelManager = transform.root.gameObject.GetComponent<UIPanelManager>();
 		PanelManager.BringIn("In-Game-UI-Panel", UIPanelManager.MENU_DIRECTION.UNSPECIFIED);
 	}
 }

@@ -9,7 +9,7 @@ public class SuccessHideListener : MonoBehaviour {
 
 	void Awake()
     {
-		m_Btn = GetComponent<UIButton>() as UIButton;
+		m_Btn = GetComponent<UIButton>();
     }
 
 	private void OnEnable()
