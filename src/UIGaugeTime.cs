@@ -108,7 +108,7 @@ public class UIGaugeTime : UIGaugeNumber {
 			// Rounding up keeps 0.2 seconds left showing as one second, so the text hides only at
 			// zero.
 			int nSeconds			= Mathf.CeilToInt(m_Value);
-			System.TimeSpan wv		= new System.TimeSpan(0, 0, nSeconds);
+			System.TimeSpan timeLeft		= new System.TimeSpan(0, 0, nSeconds);
 			
 			if (nSeconds > 0) {
 				m_SpriteText.Hide(false);
@@ -116,18 +116,18 @@ public class UIGaugeTime : UIGaugeNumber {
 				if (m_CooldownMode) {
 					// Cooldown mode shows only the largest unit. For example, 90 seconds shows
 					// "01m" and 3700 seconds shows "01h".
-					if (1 > wv.TotalMinutes) {
-						m_SpriteText.Text = string.Format(":{0:" + m_FormatString + "}", wv.Seconds);
-					} else if (1 > wv.TotalHours) {
-						m_SpriteText.Text = string.Format("{0:" + m_FormatString + "}m", wv.Minutes);
-					} else if (0 >= wv.Days) {
-						m_SpriteText.Text = string.Format("{0:" + m_FormatString + "}h", wv.Hours);
+					if (1 > timeLeft.TotalMinutes) {
+						m_SpriteText.Text = string.Format(":{0:" + m_FormatString + "}", timeLeft.Seconds);
+					} else if (1 > timeLeft.TotalHours) {
+						m_SpriteText.Text = string.Format("{0:" + m_FormatString + "}m", timeLeft.Minutes);
+					} else if (0 >= timeLeft.Days) {
+						m_SpriteText.Text = string.Format("{0:" + m_FormatString + "}h", timeLeft.Hours);
 					} else {
-						m_SpriteText.Text = string.Format("{0}d", wv.Days);
+						m_SpriteText.Text = string.Format("{0}d", timeLeft.Days);
 					}
 				} else {
 					// Hours and days are dropped here, so 3725 seconds shows "02:05".
-					m_SpriteText.Text = string.Format("{0:" + m_FormatString + "}:{1:" + m_FormatString + "}", wv.Minutes, wv.Seconds);
+					m_SpriteText.Text = string.Format("{0:" + m_FormatString + "}:{1:" + m_FormatString + "}", timeLeft.Minutes, timeLeft.Seconds);
 				}
 			} else {
 				m_SpriteText.Hide(true);
