@@ -12,10 +12,10 @@ public class Persistent : MonoBehaviour
 			st.Persistent = true;
 		}
 		
-		var uiSlider = GetComponentsInChildren<UIProgressBar>();
-        foreach (var us in uiSlider)
+		var uiProgressBar = GetComponentsInChildren<UIProgressBar>();
+        foreach (var bar in uiProgressBar)
         {
-            us.persistent = true;
+            bar.persistent = true;
         }
         
         var uiButton = GetComponentsInChildren<UIButton>();
