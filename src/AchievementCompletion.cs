@@ -76,10 +76,10 @@ public class AchievementCompletion : Achievement
 			// Sums saved super stars across every world up to the last original world.
 			for (int i = worldLimit; i > 0; --i)
 			{
-				GameModeStrategy.TrackedStats s1 = Utilities.Load<GameModeStrategy.TrackedStats>("world" + i);
-				if (s1 != null)
+				GameModeStrategy.TrackedStats worldStats = Utilities.Load<GameModeStrategy.TrackedStats>("world" + i);
+				if (worldStats != null)
 				{
-					totalStars += s1.SuperStars;
+					totalStars += worldStats.SuperStars;
 				}
 			}
 			// Nothing is reported when no stars have been earned anywhere.
