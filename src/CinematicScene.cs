@@ -10,7 +10,7 @@ public class CinematicScene : MonoBehaviour
     
     void Start()
     {
-       ((UIButton)m_LoadingBtn).controlIsEnabled = false;
+       m_LoadingBtn.controlIsEnabled = false;
        
        if (m_MarkAsSeen)
        {
