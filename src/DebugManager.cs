@@ -20,19 +20,19 @@ public class DebugManager : MonoBehaviour
     /// </summary>
     void CheckTouches() {
 	    if (Input.touchCount == 3) {
-            bool top = false;
-            bool bot = false;
+            bool touchAtBottom = false;
+            bool touchAtTop = false;
 	        for(int i = 0; i < Input.touchCount; ++i) {
 	            // Touch y is measured from the bottom of the screen, so this band is the bottom 50
-	            // pixels even though the flag is named top.
+	            // pixels.
 	            if( Input.touches[i].position.y < 50.0f ) {
-	                top = true;
+	                touchAtBottom = true;
 	            }
 	            if( Input.touches[i].position.y > Screen.height - 50 ) {
-	                bot = true;
+	                touchAtTop = true;
 	            }
 	        }
-	        if( top && bot ) {
+	        if( touchAtBottom && touchAtTop ) {
 	            Debug.LogWarning("Unlocked levels");
 	            m_DEBUGUnlockAllLevels = true;
 	        }
