@@ -120,7 +120,7 @@ public class LvlButton : MonoBehaviour {
             StreamingLevels.loadedLevel = StreamingLevels.GetIndexFromName(LevelName);
             StreamingLevels.loadedLevelName = LevelName;
 
-            StartCoroutine(LoadLevel2());
+            StartCoroutine(LoadScene());
 
 		}
 		else{
@@ -131,7 +131,7 @@ public class LvlButton : MonoBehaviour {
         }
 	}
 
-    private IEnumerator LoadLevel2()
+    private IEnumerator LoadScene()
     {
         GetComponent<UIBtnLoadScene>().DoExternalLoad();
         yield break;
