@@ -434,23 +434,23 @@ using UnityEngine;
 	            List<string> TmpLevels = new List<string>();
 	            string Pattern = @"W(.+)\.";
 	            Regex RegTest = new Regex(Pattern, RegexOptions.IgnoreCase);
-	            string String;
+	            string Line;
 	            do
 	            {
-	                String = SceneList.ReadLine();
+	                Line = SceneList.ReadLine();
 	                {
-	                    if (null != String && String.Length > 0)
+	                    if (null != Line && Line.Length > 0)
 	                    {
-	                        Match RexMatch = RegTest.Match(String);
+	                        Match RexMatch = RegTest.Match(Line);
 	                        if (RexMatch.Success)
 	                        {
-	                            String = string.Format("W{0}", RexMatch.Groups[1].Value);
+	                            Line = string.Format("W{0}", RexMatch.Groups[1].Value);
 	                        }
-	                        TmpLevels.Add(String);
+	                        TmpLevels.Add(Line);
 	                    }
 	                }
 	            }
-	            while (null != String && String.Length > 0);
+	            while (null != Line && Line.Length > 0);
 	            Levels = TmpLevels.ToArray();
 	        }
 	    }
