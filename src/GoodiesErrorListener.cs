@@ -38,9 +38,9 @@ public class GoodiesErrorListener : MonoBehaviour {
 			// Show the error
 			m_MyPanelManager.BringIn(m_ErrorPanel.index);
 
-			SpriteText[] textFeilds = m_ErrorPanel.GetComponentsInChildren<SpriteText>();
-			textFeilds[0].Text = Title;
-			textFeilds[1].Text = Body;
+			SpriteText[] textFields = m_ErrorPanel.GetComponentsInChildren<SpriteText>();
+			textFields[0].Text = Title;
+			textFields[1].Text = Body;
 
 			UIButton btn = m_ErrorPanel.GetComponentInChildren<UIButton>();
 			btn.renderer.enabled = !Final;
