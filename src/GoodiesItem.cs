@@ -241,18 +241,18 @@ public class GoodiesItem : MonoBehaviour {
 						m_BtnCooldown.SetActiveRecursively(true);		
 					}
 					
-					SpriteText[] textFeilds = m_BtnCooldown.GetComponentsInChildren<SpriteText>();
+					SpriteText[] textFields = m_BtnCooldown.GetComponentsInChildren<SpriteText>();
 						
 					int index = -1;
-					if(textFeilds.Length > 1) {
+					if(textFields.Length > 1) {
 						index = 1;
-					} else if(textFeilds.Length == 1) {
+					} else if(textFields.Length == 1) {
 						index = 0;
 					}
 					
 					if(index > -1) {
 						System.TimeSpan ts = new System.TimeSpan(0,0,(int)(m_SecondsBetweenUse - (Utilities.GetSeconds() - lastTimeUsed)));
-						textFeilds[index].Text = string.Format ("{0:00}:{1:00}", ts.Minutes, ts.Seconds);
+						textFields[index].Text = string.Format ("{0:00}:{1:00}", ts.Minutes, ts.Seconds);
 					}
 				}
 				
