@@ -47,7 +47,7 @@ public class PurchaseConfirm : MonoBehaviour {
            // becomes the current panel.
            _previousPanelIndex = _myPanelManager.CurrentPanel.index;
            
-           _myPanelManager.BringIn((UIPanelBase)_myPanel);
+           _myPanelManager.BringIn(_myPanel);
            _header.Text = header;
            _description.Text = description;
            // The option is kept so the answer can be broadcast with it; -1 means no request has
