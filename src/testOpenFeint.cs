@@ -44,11 +44,11 @@ public class testOpenFeint : MonoBehaviour
 		// The field is refilled from mAchievement on every call, so text that fails to parse,
 		// including empty text, is dropped and the last valid number shows again.
 		string achievementText=GUI.TextField(new Rect(170,310,100,30), mAchievement.ToString());
-		int temp;
+		int parsedAchievement;
         // Only a parsed, changed value is stored; typing "12a" after "12" keeps 12.
-        if (int.TryParse(achievementText, out temp) && mAchievement != temp)
+        if (int.TryParse(achievementText, out parsedAchievement) && mAchievement != parsedAchievement)
         {
-            mAchievement = temp;
+            mAchievement = parsedAchievement;
         }
 		
 		if (GUI.Button (new Rect (10,310,150,30), "UnlockAchievement"))
@@ -57,20 +57,20 @@ public class testOpenFeint : MonoBehaviour
 			SocialAchievementInterface.UnlockAchievement(achievementText);
 		}
 		string highscoreText=GUI.TextField(new Rect(170,345,200,30), mHighscore.ToString());
-		int temp2;
-		if (int.TryParse(highscoreText, out temp2) && mHighscore!=temp2)
+		int parsedHighscore;
+		if (int.TryParse(highscoreText, out parsedHighscore) && mHighscore!=parsedHighscore)
 		{
-			mHighscore=temp2;
+			mHighscore=parsedHighscore;
 		}
 		if (GUI.Button (new Rect (10,345,150,30), "ReportScore"))
 		{
 			SocialAchievementInterface.ReportScore("overall", mHighscore);
 		}
 		string achievementpercentage=GUI.TextField(new Rect(170,380,100,30), mAchievementPercentage.ToString());
-		float  temp3;
-		if (float.TryParse(achievementpercentage, out temp3) && mAchievementPercentage!=temp3)
+		float  parsedPercentage;
+		if (float.TryParse(achievementpercentage, out parsedPercentage) && mAchievementPercentage!=parsedPercentage)
 		{
-			mAchievementPercentage=temp3;
+			mAchievementPercentage=parsedPercentage;
 		}
         if(GUI.Button (new Rect (10,385,150,30), "UpdateAchievement"))
 		{
