@@ -61,41 +61,41 @@ public class ofunitytest : MonoBehaviour
   			OpenFeint.LaunchDashboard(OpenFeint.eDashboardPage.ACHIEVEMENTS);
 		}
 		y+= d;
-		string mstr =GUI.TextField(new Rect(Left,y,(w/2)-5,h), mAchievementID);		
-		if(mstr != mAchievementID)
+		string achievementstr =GUI.TextField(new Rect(Left,y,(w/2)-5,h), mAchievementID);		
+		if(achievementstr != mAchievementID)
 		{
-			mAchievementID = mstr;
+			mAchievementID = achievementstr;
 		}
 		if(GUI.Button(new Rect(Left+(w/2)+5, y,(w/2)-10,h), "Unlock Achievement"))
 		{
-			OpenFeint.UnlockAchievement(mstr);
+			OpenFeint.UnlockAchievement(achievementstr);
 		}
 		y+= d;
-		string tempstr = GUI.TextField(new Rect(Left,y,(w/2)-5,h), mAchievementPercentage);
-		if(tempstr != mAchievementPercentage)
+		string percentagestr = GUI.TextField(new Rect(Left,y,(w/2)-5,h), mAchievementPercentage);
+		if(percentagestr != mAchievementPercentage)
 		{
-			mAchievementPercentage = tempstr;
+			mAchievementPercentage = percentagestr;
 		}
 		if(GUI.Button(new Rect(Left+(w/2)+5, y,(w/2)-10,h), "Update Achievement"))
 		{
 			// Uses the achievement ID from the field above. Non-numeric text sends nothing.
 			int percentage;
-			if(int.TryParse(tempstr, out percentage))
+			if(int.TryParse(percentagestr, out percentage))
 			{
-				OpenFeint.UpdateAchievement(mstr, percentage, true);
+				OpenFeint.UpdateAchievement(achievementstr, percentage, true);
 			}
 		}
 		y+= d;
 		// This row is split into thirds: leaderboard ID, score, then the submit button.
-		string highscorestr = GUI.TextField(new Rect(Left,y,(w/3)-5,h), mLeaderboardID);
-		if(highscorestr != mLeaderboardID)
+		string leaderboardstr = GUI.TextField(new Rect(Left,y,(w/3)-5,h), mLeaderboardID);
+		if(leaderboardstr != mLeaderboardID)
 		{
-			mLeaderboardID = highscorestr;
+			mLeaderboardID = leaderboardstr;
 		}
-		string tempscore = GUI.TextField(new Rect(Left+(w/3),y,(w/3)-5,h), mHighscore);
-		if(mHighscore!=tempscore)
+		string highscorestr = GUI.TextField(new Rect(Left+(w/3),y,(w/3)-5,h), mHighscore);
+		if(mHighscore!=highscorestr)
 		{
-			mHighscore = tempscore;
+			mHighscore = highscorestr;
 		}
 		if(GUI.Button(new Rect(Left+((w/3)*2)+10, y,(w/3)-5,h), "Submit High Score"))
 		{
