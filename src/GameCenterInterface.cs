@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 public class GameCenterInterface : MonoBehaviour
 {
-    public static Dictionary<string, GameCenterAchievement> m_PlayerAcheivements = null;
+    public static Dictionary<string, GameCenterAchievement> m_PlayerAchievements = null;
     public static Dictionary<string, GameCenterAchievementMetadata> m_Achievements;
     private static bool m_Init = false;
 
@@ -119,15 +119,15 @@ public class GameCenterInterface : MonoBehaviour
     {
         foreach (GameCenterAchievement achievement in achievements)
         {
-            // Later entries replace earlier ones with the same identifier. m_PlayerAcheivements
+            // Later entries replace earlier ones with the same identifier. m_PlayerAchievements
             // must be assigned first, because it starts null.
-            if (!m_PlayerAcheivements.ContainsKey(achievement.identifier))
+            if (!m_PlayerAchievements.ContainsKey(achievement.identifier))
             {
-                m_PlayerAcheivements.Add(achievement.identifier, achievement);
+                m_PlayerAchievements.Add(achievement.identifier, achievement);
             }
             else
             {
-                m_PlayerAcheivements[achievement.identifier] = achievement;
+                m_PlayerAchievements[achievement.identifier] = achievement;
             }
         }
     }
