@@ -289,15 +289,15 @@ public class SocialNetworkInterface : MonoBehaviour
 	{
 		get
 		{
-			if (PlayerPrefs.HasKey("fbid"))
+			if (PlayerPrefs.HasKey(s_FacebookIDKey))
 			{
-				return PlayerPrefs.GetString("fbid");
+				return PlayerPrefs.GetString(s_FacebookIDKey);
 			}
 			return null;
 		}
 		set
 		{
-			PlayerPrefs.SetString("fbid", value);
+			PlayerPrefs.SetString(s_FacebookIDKey, value);
 		}
 	}
 
