@@ -389,9 +389,8 @@ public class SocialNetworkInterface : MonoBehaviour
 		{
 			return;
 		}
-		bool flag = false;
-		flag = TwitterAndroid.isLoggedIn();
-		if (!flag)
+		bool isLoggedIn = TwitterAndroid.isLoggedIn();
+		if (!isLoggedIn)
 		{
 			m_StoredTwitterPostID = id;
 			m_StoredTwitterValues = values;
@@ -470,8 +469,8 @@ public class SocialNetworkInterface : MonoBehaviour
 	/// </summary>
 	private static void OnFacebookPostSuccess()
 	{
-		bool @bool = true;
-		Messenger<bool>.BroadcastToAllListeners("OnFacebookPost", ref @bool);
+		bool success = true;
+		Messenger<bool>.BroadcastToAllListeners("OnFacebookPost", ref success);
 		SocialNetworkingManager.facebookDialogCompleted -= OnFacebookPostSuccess;
 		FacebookAndroidManager.dialogDidSucceedEvent -= OnFacebookPostSuccess;
 	}
