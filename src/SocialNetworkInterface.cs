@@ -174,10 +174,10 @@ public class SocialNetworkInterface : MonoBehaviour
 				// The Android plugin takes raw bytes, so the file is read whole. Convert.ToInt32
 				// throws for a length above int.MaxValue.
 				FileStream fileStream = File.OpenRead(pathToImage);
-				byte[] array = new byte[fileStream.Length];
-				fileStream.Read(array, 0, Convert.ToInt32(fileStream.Length));
+				byte[] imageBytes = new byte[fileStream.Length];
+				fileStream.Read(imageBytes, 0, Convert.ToInt32(fileStream.Length));
 				fileStream.Close();
-				FacebookAndroid.postImage(array, caption);
+				FacebookAndroid.postImage(imageBytes, caption);
 			}
 		}
 
@@ -239,12 +239,12 @@ public class SocialNetworkInterface : MonoBehaviour
 			{
 				// The Android plugin takes a string dictionary. Values that are not strings become
 				// null through "as", and a key that is null or not a string throws in Add.
-				Dictionary<string, string> dictionary = new Dictionary<string, string>();
+				Dictionary<string, string> parameters = new Dictionary<string, string>();
 				foreach (DictionaryEntry item in keyValueHash)
 				{
-					dictionary.Add(item.Key as string, item.Value as string);
+					parameters.Add(item.Key as string, item.Value as string);
 				}
-				FacebookAndroid.graphRequest(graphPath, httpMethod, dictionary);
+				FacebookAndroid.graphRequest(graphPath, httpMethod, parameters);
 			}
 		}
 	}
@@ -447,19 +447,19 @@ public class SocialNetworkInterface : MonoBehaviour
 		SocialNetworkingManager.facebookReceivedCustomRequest += OnFacebookIDRequest;
 		FacebookAndroidManager.restRequestDidSucceedEvent -= OnFacebookIDRequest;
 		FacebookAndroidManager.restRequestDidSucceedEvent += OnFacebookIDRequest;
-		Hashtable hashtable = new Hashtable();
-		hashtable.Add("fields", "id");
-		SocialNetworkInterface.FacebookInterface.graphRequest("me", "GET", hashtable);
+		Hashtable parameters = new Hashtable();
+		parameters.Add("fields", "id");
+		SocialNetworkInterface.FacebookInterface.graphRequest("me", "GET", parameters);
 	}
 
 	private static void OnFacebookIDRequest(object result)
 	{
 		SocialNetworkingManager.facebookReceivedCustomRequest -= OnFacebookIDRequest;
 		FacebookAndroidManager.restRequestDidSucceedEvent -= OnFacebookIDRequest;
-		Hashtable hashtable = result as Hashtable;
-		if (hashtable.ContainsKey("id"))
+		Hashtable response = result as Hashtable;
+		if (response.ContainsKey("id"))
 		{
-			FacebookID = hashtable["id"].ToString();
+			FacebookID = response["id"].ToString();
 		}
 	}
 
@@ -481,29 +481,29 @@ public class SocialNetworkInterface : MonoBehaviour
 	/// </summary>
 	private static Hashtable LoadWallPostData(string Text)
 	{
-		Hashtable hashtable = new Hashtable();
-		XMLParser xMLParser = new XMLParser();
-		XMLNode xMLNode = xMLParser.Parse(Text);
-		if (xMLNode != null)
+		Hashtable posts = new Hashtable();
+		XMLParser parser = new XMLParser();
+		XMLNode rootNode = parser.Parse(Text);
+		if (rootNode != null)
 		{
-			XMLNodeList nodeList = xMLNode.GetNodeList("xml>0>WallPosts>0>WallPost");
+			XMLNodeList nodeList = rootNode.GetNodeList("xml>0>WallPosts>0>WallPost");
 			if (nodeList != null)
 			{
 				for (int i = 0; i < nodeList.Count; i++)
 				{
-					XMLNode xMLNode2 = (XMLNode)nodeList[i];
+					XMLNode postNode = (XMLNode)nodeList[i];
 					WallPost wallPost = new WallPost();
-					wallPost.ID = xMLNode2.GetValueAsInt("id>0>_text");
-					wallPost.Title = xMLNode2.GetValue("title>0>_text");
-					wallPost.Caption = xMLNode2.GetValue("caption>0>_text");
-					wallPost.Link = xMLNode2.GetValue("link>0>_text");
-					wallPost.Img = xMLNode2.GetValue("img>0>_text");
+					wallPost.ID = postNode.GetValueAsInt("id>0>_text");
+					wallPost.Title = postNode.GetValue("title>0>_text");
+					wallPost.Caption = postNode.GetValue("caption>0>_text");
+					wallPost.Link = postNode.GetValue("link>0>_text");
+					wallPost.Img = postNode.GetValue("img>0>_text");
 					// Keys are boxed ints, so lookups must use int ids. A repeated id makes Add
 					// throw.
-					hashtable.Add(wallPost.ID, wallPost);
+					posts.Add(wallPost.ID, wallPost);
 				}
 			}
 		}
-		return hashtable;
+		return posts;
 	}
 }
