@@ -50,31 +50,29 @@ public class SocialAchievementInterface : MonoBehaviour
 		// ContainsKey.
 		if (m_Achievements != null)
 		{
-			SSocialLayerInfo[] achievements = m_Achievements;
-			foreach (SSocialLayerInfo sSocialLayerInfo in achievements)
+			foreach (SSocialLayerInfo info in m_Achievements)
 			{
-				if (!m_IndexedAchievements.ContainsKey(sSocialLayerInfo.id))
+				if (!m_IndexedAchievements.ContainsKey(info.id))
 				{
-					m_IndexedAchievements.Add(sSocialLayerInfo.id, sSocialLayerInfo);
+					m_IndexedAchievements.Add(info.id, info);
 				}
 				else
 				{
-					Debug.LogWarning("Duplicate achievement:" + sSocialLayerInfo.id);
+					Debug.LogWarning("Duplicate achievement:" + info.id);
 				}
 			}
 		}
 		if (m_Leaderboards != null)
 		{
-			SSocialLayerInfo[] leaderboards = m_Leaderboards;
-			foreach (SSocialLayerInfo sSocialLayerInfo in leaderboards)
+			foreach (SSocialLayerInfo info in m_Leaderboards)
 			{
-				if (!m_IndexedLeaderboards.ContainsKey(sSocialLayerInfo.id))
+				if (!m_IndexedLeaderboards.ContainsKey(info.id))
 				{
-					m_IndexedLeaderboards.Add(sSocialLayerInfo.id, sSocialLayerInfo);
+					m_IndexedLeaderboards.Add(info.id, info);
 				}
 				else
 				{
-					Debug.LogWarning("Duplicate leaderboard:" + sSocialLayerInfo.id);
+					Debug.LogWarning("Duplicate leaderboard:" + info.id);
 				}
 			}
 		}
