@@ -103,7 +103,7 @@ public class MOTDHandler : MonoBehaviour {
 	
 	void BringInUIPanel() 
 	{
-		UIPanelManager UIControl = GetComponent<UIPanelManager>() as UIPanelManager;
+		UIPanelManager UIControl = GetComponent<UIPanelManager>();
 		if(null != UIControl && _MotdPanelName != null)
 		{
 			UIControl.BringIn(_MotdPanelName);
